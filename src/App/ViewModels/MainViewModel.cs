@@ -1,0 +1,252 @@
+using Dravevio.NextGenAP.App.Models;
+using Dravevio.NextGenAP.App.Services.Interfaces;
+using Dravevio.NextGenAP.App.ViewModels.BlockViewModels;
+using Dravevio.NextGenAP.Common.Services.Interfaces;
+using Dravevio.NextGenAP.Controls.Abstract;
+using Dravevio.NextGenAP.Controls.BlockElements;
+using Dravevio.NextGenAP.Controls.BlockElements.BlocksInSequenceState;
+using Dravevio.NextGenAP.Controls.Commands;
+using Dravevio.NextGenAP.Controls.DiagramElements;
+using Dravevio.NextGenAP.Controls.Enums;
+using Dravevio.NextGenAP.Controls.Helpers;
+using Dravevio.NextGenAP.Controls.Hosts;
+using Dravevio.NextGenAP.Controls.IOElements.DiagramOutputs.BooleanDiagramOutputs;
+using Dravevio.NextGenAP.Controls.Messages.AppMessages;
+using Dravevio.NextGenAP.Controls.SequenceElements;
+using Dravevio.NextGenAP.Core;
+using Dravevio.NextGenAP.Core.Messages.UserInterface;
+using Dravevio.NextGenAP.Core.Models;
+using Dravevio.NextGenAP.Core.Models.CourtesyShift;
+using Dravevio.NextGenAP.Core.Services.Interfaces;
+using Dravevio.NextGenAP.Core.ViewModels;
+using Dravevio.Tools.Common.Dialog.Base;
+using Dravevio.Tools.Common.Messaging;
+using Core.Lib;
+using Core.Lib.Interface;
+using Microsoft.Practices.Prism;
+using Microsoft.Practices.Prism.Commands;
+using Microsoft.Practices.Prism.Mvvm;
+using System;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Media;
+using Dravevio.NextGenAP.App.ViewModels.BlockViewModels.BlocksInSequenceState;
+using ProgramMetadata = Dravevio.NextGenAP.App.Models.ProgramMetadata;
+using DriveAccessibility = Core.Lib.BaseClass.DriveAccessibility;
+
+namespace Dravevio.NextGenAP.App.ViewModels
+{
+    using System.Windows.Documents;
+    using System.Collections.Generic;
+    using System.Xml.Serialization;
+
+    public partial class MainViewModel : ProgressViewModel, IPrintable, IPrintableContentSelection, IPrintableUserParameters
+    {
+        #region Constructors
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="MainViewModel"/> class.
+        /// </summary>
+        public MainViewModel(SequenceHost sequenceHost)
+            : base()
+        {
+            dZXOFtnFHR = string.Empty;
+            gXMOeYo9LA = true;
+
+            pfLO4Y0deV = "Blockcount Exceeded";
+            dfGOcCT0NJ = "Blockcount Not Exceeded";
+            lnaOJIh1Gm = "Error During Blockcount Calculation";
+
+            N9MO9u1Ld8 = DriveAccessHelper.GetDriveAccessibility();
+
+            ViewModelRegistry.Register(this);
+            ResourceRegistry.RegisterAssembly(typeof(MainViewModel).Assembly);
+
+            InitializeCommands();
+
+            AvailableBlocks = new ObservableCollection<GroupedElementViewModel>(){ };
+            AvailableBlocks.CollectionChanged += (s, e) => PrintCommand.RaiseCanExecuteChanged();
+
+            this.SequenceHost = sequenceHost;
+            AttachSequenceHost(SequenceHost);
+
+            this.DriveSettings = new DriveSettings();
+            this.DriveSettings.IsDefault = true;
+
+            pAYOVQi1kB = new ProgramMetadata();
+
+            UpdateAvailableBlockIoElements(Enumerable.Empty<BaseBlockIoElement>());
+            UpdateAvailableDiagramOutputs(Enumerable.Empty<BaseDiagramOutputElement>());
+            UpdateAvailableSequenceStates(Enumerable.Empty<SequenceStateElement>());
+
+            AvailableStateTransitionOutputs = new ObservableCollection<GroupedElementViewModel<BaseDiagramOutputElement>>() { };
+
+            Paragraph paragraph = new Paragraph();
+            string noteText = LocalizationService.Instance.GetTranslation(this, "NoteDocumentText");
+            paragraph.Inlines.Add(noteText);
+            YeNO88Csyx = new FlowDocument(paragraph);
+
+            Messager.Instance.Subscribe<SelectedElementDocumentChangedMessage>(SelectedElementDocumentChangedMessageAction);
+            Messager.Instance.Subscribe<FetchDraggedElementMessage>(FetchDraggedElementMessageAction);
+            Messager.Instance.Subscribe<FetchDiagramOutputFromShelfMessage>(FetchDiagramOutputFromShelfMessageAction);
+            Messager.Instance.Subscribe<UpdateBlockCountIndicatorMessage>(UpdateBlockCountMessageAction);
+            Messager.Instance.Subscribe<SequenceStatesChangedMessage>(SequenceStatesChangedMessageAction);
+            Messager.Instance.Subscribe<IsMaximizedChangedMessage>(IsMaximizedChangedMessageAction);
+            Messager.Instance.Subscribe<DeleteSequenceStateRequestMessage>(DeleteSequenceStateRequestMessageAction);
+            Messager.Instance.Subscribe<ValueUpdatesMessage>(ValueUpdatesMessageAction);
+            Messager.Instance.Subscribe<DiagramLoadFinishedMessage>(DiagramLoadFinishedMessageAction);
+
+            InitializeSettings();
+
+            WorkMode = ApWorkMode.Unknown;
+
+            UpdateBlockCountDescription();
+
+            HFpOPKjy0x = new BackgroundWorker();
+
+            HFpOPKjy0x.DoWork += BackgroundWorkerBlockCountUpdate_DoWork;
+            HFpOPKjy0x.RunWorkerCompleted += BackgroundWorkerBlockCountUpdate_RunWorkerCompleted;
+            HFpOPKjy0x.WorkerSupportsCancellation = true;
+
+            UpdateBlockCountVisibilityAndColor();
+        }
+
+        #endregion
+
+        public override void Dispose()
+        {
+            if (HFpOPKjy0x != null)
+            {
+                HFpOPKjy0x.DoWork -= BackgroundWorkerBlockCountUpdate_DoWork;
+                HFpOPKjy0x.RunWorkerCompleted -= BackgroundWorkerBlockCountUpdate_RunWorkerCompleted;
+                HFpOPKjy0x.CancelAsync();
+            }
+            HFpOPKjy0x = null;
+
+            base.Dispose();
+        }
+
+        public void UnsubscribeMessages()
+        {
+            Messager.Instance.Unsubscribe<SelectedElementDocumentChangedMessage>(SelectedElementDocumentChangedMessageAction);
+            Messager.Instance.Unsubscribe<FetchDraggedElementMessage>(FetchDraggedElementMessageAction);
+            Messager.Instance.Unsubscribe<FetchDiagramOutputFromShelfMessage>(FetchDiagramOutputFromShelfMessageAction);
+            Messager.Instance.Unsubscribe<UpdateBlockCountIndicatorMessage>(UpdateBlockCountMessageAction);
+            Messager.Instance.Unsubscribe<SequenceStatesChangedMessage>(SequenceStatesChangedMessageAction);
+            Messager.Instance.Unsubscribe<IsMaximizedChangedMessage>(IsMaximizedChangedMessageAction);
+            Messager.Instance.Unsubscribe<DeleteSequenceStateRequestMessage>(DeleteSequenceStateRequestMessageAction);
+            Messager.Instance.Unsubscribe<ValueUpdatesMessage>(ValueUpdatesMessageAction);
+            Messager.Instance.Unsubscribe<DiagramLoadFinishedMessage>(DiagramLoadFinishedMessageAction);
+            Messager.Instance.Unsubscribe<SequenceHostContextChangedMessage>(SequenceHostContextChangedMessageAction);
+        }
+
+        #region Private Methods
+
+        private void DiagramLoadFinishedMessageAction(DiagramLoadFinishedMessage messageObject)
+        {
+            UpdateAvailableItems();
+        }
+
+        #region MessengerService related methods
+
+        private void SequenceStatesChangedMessageAction(SequenceStatesChangedMessage messageObject)
+        {
+            if (!IsCorrectDevice(messageObject.Channel, messageObject.DriveNode))
+            {
+                return;
+            }
+
+            List<StateTransitionDiagramOutput> stateTransitions = new List<StateTransitionDiagramOutput>();
+
+            if (AvailableStateTransitionOutputs != null)
+            {
+                AvailableStateTransitionOutputs.Clear();
+            }
+            else
+            {
+                AvailableStateTransitionOutputs = new ObservableCollection<GroupedElementViewModel<BaseDiagramOutputElement>>();
+            }
+
+            foreach (var state in messageObject.States)
+            {
+                StateTransitionDiagramOutput stateTransition = new StateTransitionDiagramOutput();
+
+                stateTransition.ExecuteXml(state);
+
+                stateTransitions.Add(stateTransition);
+            }
+            
+            AvailableStateTransitionOutputs.AddRange(stateTransitions.Select(output => new DiagramOutputElementViewModel(output)));
+        }
+
+        private void UpdateBlockCountMessageAction(UpdateBlockCountIndicatorMessage obj)
+        {
+            if (!IsCorrectDevice(obj.Channel, obj.DriveNode))
+            {
+                return;
+            }
+            UpdateBlockCountVisibilityAndColor();
+        }
+
+        private void UpdateBlockCountVisibilityAndColor()
+        {
+
+            Brush newBrush;
+
+            f8FOMd8oQ5 = false;
+            BlockCountIndicatorVisibility = Visibility.Hidden;
+
+            if (HQNONiNsVj <= 0)
+            {
+                return;
+            }
+
+            newBrush = App.Current.FindResource("SolidColorBrush.LangFrom") as Brush;
+            BlockCountIndicatorVisibility = Visibility.Visible;
+
+            var sequenceHost = (SequenceHost)HostLocator.Instance.GetActiveHost();
+            if (sequenceHost == null)
+            {
+                return;
+            }
+
+            int blockCount = 0;
+
+            if (sequenceHost.GetActiveLogicProgram() != null && sequenceHost.GetActiveLogicProgram().HostRef != null)
+            {
+                var blockElementsFromDiagram = ((DiagramHost)sequenceHost.GetActiveLogicProgram().HostRef).GetBlockElements();
+                blockCount += blockElementsFromDiagram.Count();
+            }
+
+            foreach (SequenceStateElement sequenceState in sequenceHost.GetChildrenSequenceElements().OfType<SequenceStateElement>().ToList())
+            {
+                if (sequenceState.HostRef != null)
+                {
+                    var blockElementCountInSequenceState = ((DiagramHost)sequenceState.HostRef).GetBlockElements();
+                    blockCount += blockElementCountInSequenceState.Count();
+                }
+            }
+
+            CurrentBlockCount = blockCount;
+            MaxBlockCount = (int)HQNONiNsVj;
+
+            if (CurrentBlockCount > (int)HQNONiNsVj)
+            {
+                newBrush = new SolidColorBrush(BlockCountColorLogic.GetTextColorLightCore());
+                f8FOMd8oQ5 = true;
+            }
+
+            RaiseBlockCountPropertiesChanged();
+
+            CurrentBlockCountColor = newBrush;
+
+            UpdateBlockCountDescription();
+        }
+
+        #endregion MessengerService related methods
+
+        #endregion
+    }
+}

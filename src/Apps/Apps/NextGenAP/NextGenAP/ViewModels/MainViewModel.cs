@@ -1,0 +1,500 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using System.Windows;
+using Dravevio.NextGenAP.Controls;
+using Dravevio.NextGenAP.Controls.BlockElements;
+using Dravevio.NextGenAP.Controls.Abstract;
+using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.BooleanIoElements;
+using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.DoubleIoElements;
+using Dravevio.NextGenAP.Controls.IOElements.DiagramOutputs.BooleanDiagramOutputs;
+using Dravevio.NextGenAP.Controls.IOElements.DiagramOutputs.NumericDiagramOutputs;
+using Dravevio.NextGenAP.Controls.Messages;
+using Dravevio.NextGenAP.Controls.SequenceElements;
+using Dravevio.NextGenAP.Controls.Messages.AppMessages;
+using Dravevio.NextGenAP.Controls.Hosts;
+using Dravevio.NextGenAP.Core.Models;
+using Dravevio.NextGenAP.Core.Messages.Forces;
+using Microsoft.Practices.Prism.Commands;
+using System.ComponentModel.Composition;
+using Dravevio.NextGenAP.Core.Messages.Parameters;
+using Dravevio.NextGenAP.Core.Messages.ToolStrip;
+using Ionic.Zip;
+using Dravevio.NextGenAP.Core.Models.FileHandling.Zip;
+using Dravevio.NextGenAP.Core.Messages.Dialogs;
+using Dravevio.NextGenAP.Core.Messages;
+using Dravevio.NextGenAP.Core.Messages.PrintService;
+using Dravevio.NextGenAP.Core.Messages.BlockLibrary;
+using Core.Lib.Interface;
+using Core.Lib.BaseClass;
+using System.ComponentModel.Design;
+using Dravevio.Tools.Common.Messaging;
+using Dravevio.Tools.Common.Localization;
+
+namespace Dravevio.NextGenAP.App.ViewModels
+{
+    public partial class MainViewModel : ProgressViewModel, IPrintable, IPrintableContentSelection, IPrintableUserParameters
+    {
+        #region Private Methods
+
+        /// <summary>
+        /// Publish parameter choosed to the ParameterSelectionWindowRequestMessage to open the parameter/signal/constant selection window
+        /// </summary>
+        /// <param name="c">
+        /// Message holding the BaseIoElement type input element which sent the message
+        /// </param>
+        private void OpenSelectionWindow(ParameterSelectionRequestMessage c)
+        {
+            if (DriveSettings.IsOffline)
+            {
+                MessageBox.Show(Localizer.Instance.GetString(this, "TXTMsg_NoDoCountAvailable"), Localizer.Instance.GetString(this, "TxtMessageBox"), MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
+            IDtOtkyocu = (BaseIoElement)c.Sender;
+            Type type = IDtOtkyocu.GetType();
+            Type dataType = IDtOtkyocu.DataType;
+            string specifiedParameterName = string.Empty;
+
+            if (!string.IsNullOrEmpty((string)c.Value))
+            {
+                if (((string)c.Value).Contains("VariableInput"))
+                {
+                    specifiedParameterName = ((string)c.Value).Replace("VariableInput", string.Empty);
+                }
+                else
+                {
+                    specifiedParameterName = (string)c.Value;
+                }
+            }
+
+            if (type == typeof(ParameterBooleanIoElement))
+            {
+                ((Messager)Messager).Publish(new ParameterSelectionWindowRequestMessage(DriveSettings.Channel, DriveSettings.DriveNode, false, true, dataType, specifiedParameterName));
+            }
+            else if (type == typeof(ParameterNumericIoElement))
+            {
+                ((Messager)Messager).Publish(new ParameterSelectionWindowRequestMessage(DriveSettings.Channel, DriveSettings.DriveNode, false, false, dataType, specifiedParameterName));
+            }
+            else if (type == typeof(ParameterBooleanDiagramOutput) ||
+                     type == typeof(ParameterNumericDiagramOutput))
+            {
+                ((Messager)Messager).Publish(new ParameterSelectionWindowRequestMessage(DriveSettings.Channel, DriveSettings.DriveNode, true, false, dataType, specifiedParameterName));
+            }
+        }
+
+        /// <summary>
+        /// Handle the published parameter selection window result message
+        /// </summary>
+        /// <param name="c">
+        /// DriveParameterSelectedMessage type message which contains information about the parameter
+        /// selected using the parameter selection window
+        /// </param>
+        private void HandleSelectedParameter(DriveParameterSelectedMessage c)
+        {
+            if (!IsCorrectDevice(c.Channel, c.DriveNode))
+            {
+                return;
+            }
+
+            if (c.Parameter == null)
+            {
+                return;
+            }
+
+            ParameterType type = ParameterType.Parameter;
+
+            if (c.ParameterType == DriveParameterType.ConstantBit)
+            {
+                type = ParameterType.ParameterBitPointer;
+            }
+            else if (c.ParameterType == DriveParameterType.Constant)
+            {
+                type = ParameterType.ParameterPointer;
+            }
+
+            ((Messager)Messager).Publish(new ParameterSelectedMessage(IDtOtkyocu, c.Parameter.Name, c.Parameter.ParameterType, (string)c.Parameter.BindingName, c.Bit, (int)type));
+        }
+
+        /// <summary>
+        /// Enables/Disables save as zip command
+        /// </summary>
+        /// <param name="c"></param>
+        /// <param name="e"></param>
+        private void HandleChangeInZipFolderComboBoxItems(object c, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            SaveToZipCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// Method for enable and disable Redo and Undo buttons appropriately
+        /// </summary>
+        /// <param name="c">
+        /// SequenceHostContextChangedMessage type message object
+        /// </param>
+        private void HandleSequenceHostContextChanged(SequenceHostContextChangedMessage c)
+        {
+            UndoCommand.RaiseCanExecuteChanged();
+            RedoCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// Converts a diagram output element into a ViewModel
+        /// </summary>
+        /// <param name="c">
+        /// Model of the diagram output element
+        /// </param>
+        /// <returns>
+        /// Returns a new DiagramOutputElementViewModel
+        /// </returns>
+        private DiagramOutputElementViewModel ConvertToViewModel(StateTransitionDiagramOutput c)
+        {
+            return new DiagramOutputElementViewModel(c, SequenceHost);
+        }
+
+        /// <summary>
+        /// Validation method for checking whether is there any available block(s) in the Block Library
+        /// </summary>
+        /// <param name="c"></param>
+        /// <returns>
+        /// Boolean value as the validation result
+        /// </returns>
+        private bool CanGetRandomBlockExecute(string c)
+        {
+            return AvailableBlocks.Any();
+        }
+
+        /// <summary>
+        /// Validation method whether save as zip command is executable or not
+        /// </summary>
+        /// <param name="c"></param>
+        /// <returns>
+        /// Boolean value as the validation result
+        /// </returns>
+        private bool CanSaveToZipExecute(string c)
+        {
+            return WorkMode == ApWorkMode.Engineering || WorkMode == ApWorkMode.Startup;
+        }
+
+        /// <summary>
+        /// Validation method for export zipentries based on their directories
+        /// </summary>
+        /// <param name="c">
+        /// Element in zip file
+        /// </param>
+        /// <returns>
+        /// Boolean value of validation
+        /// </returns>
+        private bool ExportZipEntriesSelector(ZipEntry c)
+        {
+            return ZipEntryExtensions.GetZipEntryDirectory(c).Equals(pfLO4Y0deV);
+        }
+
+        /// <summary>
+        /// Validation method for import block zipentries based on their directories
+        /// </summary>
+        /// <param name="c">
+        /// Element in zip file
+        /// </param>
+        /// <returns>
+        /// Boolean value of validation
+        /// </returns>
+        private bool ImportBlockZipEntriesSelector(ZipEntry c)
+        {
+            return ZipEntryExtensions.GetZipEntryDirectory(c).Equals(dfGOcCT0NJ);
+        }
+
+        /// <summary>
+        /// Validation method for import state zipentries based on their directories
+        /// </summary>
+        /// <param name="c">
+        /// Element in zip file
+        /// </param>
+        /// <returns>
+        /// Boolean value of validation
+        /// </returns>
+        private bool ImportStateZipEntriesSelector(ZipEntry c)
+        {
+            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(lnaOJIh1Gm);
+        }
+
+        /// <summary>
+        /// Validation method for export zipentries based on the start of their directories
+        /// </summary>
+        /// <param name="c">
+        /// Element in zip file
+        /// </param>
+        /// <returns>
+        /// Boolean value of validation
+        /// </returns>
+        private bool ExportZipSubEntriesSelector(ZipEntry c)
+        {
+            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(pfLO4Y0deV);
+        }
+
+        /// <summary>
+        /// Validation method for import block zipentries based on the start of their directories
+        /// </summary>
+        /// <param name="c">
+        /// Element in zip file
+        /// </param>
+        /// <returns>
+        /// Boolean value of validation
+        /// </returns>
+        private bool ImportBlockZipSubEntriesSelector(ZipEntry c)
+        {
+            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(dfGOcCT0NJ);
+        }
+
+        /// <summary>
+        /// Upgrade the Sequence of blocks
+        /// </summary>
+        /// <param name="c">
+        /// SequenceStateElement type state element
+        /// </param>
+        private void UpgradeSequence(SequenceStateElement c)
+        {
+            UpgradeSequence(c, SequenceHost);
+        }
+
+        /// <summary>
+        /// Swap the Sequence of blocks
+        /// </summary>
+        /// <param name="c">
+        /// SequenceStateElement type state element
+        /// </param>
+        private void SwapSequence(SequenceStateElement c)
+        {
+            UpgradeSequence(c, SequenceHost);
+        }
+
+        /// <summary>
+        /// Create a new StateElementViewModel for External Actions
+        /// </summary>
+        /// <param name="c">
+        /// External SequenceStateElement
+        /// </param>
+        /// <returns>
+        /// Returns a créated StateElementViewModel
+        /// </returns>
+        private StateElementViewModel ConvertToViewModel(SequenceStateElement c)
+        {
+            return new StateElementViewModel(c, SequenceHost);
+        }
+
+        /// <summary>
+        /// Create a new BlockElementViewModel for Technology blocks
+        /// </summary>
+        /// <param name="c">
+        /// External BlockElement
+        /// </param>
+        /// <returns>
+        /// Returns a created BlockElementViewModel
+        /// </returns>
+        private BlockElementViewModel ToBlockElementViewModel(BlockElement c)
+        {
+            return new BlockElementViewModel(c, SequenceHost);
+        }
+
+        /// <summary>
+        /// Create a new BlockElementViewModel for Technology blocks
+        /// </summary>
+        /// <param name="c">
+        /// External BlockElement
+        /// </param>
+        /// <returns>
+        /// Returns a created BlockElementViewModel
+        /// </returns>
+        private BlockElementViewModel ToHandlerBlockElementViewModel(BlockElement c)
+        {
+            return new BlockElementViewModel(c, SequenceHost);
+        }
+
+        /// <summary>
+        /// Create a new DiagramOutputElementViewModel for LastTransitionTime
+        /// </summary>
+        /// <param name="c">
+        /// External StateTransitionDiagramOutput
+        /// </param>
+        /// <returns>
+        /// Returns a créated DiagramOutputElementViewModel
+        /// </returns>
+        private DiagramOutputElementViewModel ToLastTransitionViewModel(StateTransitionDiagramOutput c)
+        {
+            return new DiagramOutputElementViewModel(c, SequenceHost);
+        }
+
+        /// <summary>
+        /// Create a new DiagramOutputElementViewModel for External Ios
+        /// </summary>
+        /// <param name="c">
+        /// External BaseDiagramOutputElement
+        /// </param>
+        /// <returns>
+        /// Returns a créated DiagramOutputElementViewModel
+        /// </returns>
+        private DiagramOutputElementViewModel ToViewModel(BaseDiagramOutputElement c)
+        {
+            return new DiagramOutputElementViewModel(c, SequenceHost);
+        }
+
+        /// <summary>
+        /// Create a new BlockInputElementViewModel for Function Block element
+        /// </summary>
+        /// <param name="c">
+        /// External BaseBlockIoElement
+        /// </param>
+        /// <returns>
+        /// Returns a created BlockInputElementViewModel
+        /// </returns>
+        private BlockInputElementViewModel ToViewModel(BaseBlockIoElement c)
+        {
+            return new BlockInputElementViewModel(c, SequenceHost);
+        }
+
+        /// <summary>
+        /// Validation method for refreshing the IOs after a compare operation
+        /// </summary>
+        /// <returns>
+        /// Boolean value of refreshment command
+        /// </returns>
+        private bool CanRefreshIosAfterCompare()
+        {
+            return IsSequenceLoaded() && WorkMode != ApWorkMode.Engineering && IsWorkModeValid();
+        }
+
+        /// <summary>
+        /// Enables/Disables commissioning command for the available work modes
+        /// </summary>
+        /// <returns>
+        /// Boolean value of the commissioning command validation
+        /// </returns>
+        private bool CanDoCommissioning()
+        {
+            return IsSequenceLoaded() && WorkMode == ApWorkMode.Engineering && IsWorkModeValid() && !f8FOMd8oQ5 && N9MO9u1Ld8.IsAccessible;
+        }
+
+        /// <summary>
+        /// Enables/Disables leave commissioning command for the available work modes
+        /// </summary>
+        /// <returns>
+        /// Boolean value of the leave commissioning command validation
+        /// </returns>
+        private bool CanLeaveCommissioning()
+        {
+            return IsSequenceLoaded() && WorkMode == ApWorkMode.Commissioning && IsWorkModeValid() && N9MO9u1Ld8.IsAccessible;
+        }
+
+        /// <summary>
+        /// Enables/Disables feedback command for the available work modes
+        /// </summary>
+        /// <returns>
+        /// Boolean value of the feedback command validation
+        /// </returns>
+        private bool CanFeedback()
+        {
+            return IsSequenceLoaded() && WorkMode == ApWorkMode.Engineering && IsWorkModeValid() && N9MO9u1Ld8.IsAccessible;
+        }
+
+        /// <summary>
+        /// Refreshes the IOs after a compare operation
+        /// </summary>
+        private void DoRefreshIosAfterCompare()
+        {
+            //unselect selected sequence
+            DeselectAllSequences();
+            // unselect selected element
+            UnselectAllElements();
+        }
+
+        /// <summary>
+        /// Validation method for unlock safety command
+        /// </summary>
+        /// <returns>
+        /// Boolean value of unlock safety command
+        /// </returns>
+        private bool CanDoUnlockSafety()
+        {
+            return SequenceSafety.Instance.LockedCount > 0 && (WorkMode == ApWorkMode.Engineering || WorkMode == ApWorkMode.Startup);
+        }
+
+        /// <summary>
+        /// Validation method for lock safety command
+        /// </summary>
+        /// <returns>
+        /// Boolean value of lock safety command
+        /// </returns>
+        private bool CanDoLockSafety()
+        {
+            return SequenceSafety.Instance.UnlockedCount > 0 && (WorkMode == ApWorkMode.Engineering || WorkMode == ApWorkMode.Startup);
+        }
+
+        /// <summary>
+        /// Handles the Undo command Validator
+        /// </summary>
+        /// <param name="c"></param>
+        /// <param name="e"></param>
+        private void UndoOnChanged(object c, EventArgs e)
+        {
+            UndoCommand.RaiseCanExecuteChanged();
+            RedoCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// Handles the redo command validator
+        /// </summary>
+        /// <param name="c"></param>
+        /// <param name="e"></param>
+        private void RedoOnChanged(object c, EventArgs e)
+        {
+            UndoCommand.RaiseCanExecuteChanged();
+            RedoCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// Refreshes the undo and redo commands
+        /// </summary>
+        /// <param name="c"></param>
+        /// <param name="e"></param>
+        private void HandleSequenceHostContextChanged(object c, EventArgs e)
+        {
+            UndoCommand.RaiseCanExecuteChanged();
+            RedoCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// Refreshes the undo and redo commands
+        /// </summary>
+        /// <param name="c"></param>
+        private void OnSequenceHostContextChanged(SequenceHostContextChangedMessage c)
+        {
+            UndoCommand.RaiseCanExecuteChanged();
+            RedoCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// Updates the block elements of the base state and of every sequence state
+        /// </summary>
+        private void UpdateAllBlockElements()
+        {
+            if (BaseState != null && BaseState.DiagramHost != null)
+            {
+                IEnumerable<BlockElement> baseBlocks = BaseState.DiagramHost.GetBlockElements();
+                UpdateBlockElements(false, baseBlocks);
+            }
+
+            foreach (SequenceStateElement state in SequenceHost.GetSequenceStates())
+            {
+                if (state.DiagramHost == null)
+                {
+                    continue;
+                }
+
+                IEnumerable<BlockElement> blocks = state.DiagramHost.GetBlockElements();
+                UpdateBlockElements(false, blocks);
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+using Dravevio.NextGenAP.Controls.Models.Converters;
+
+namespace Dravevio.NextGenAP.App.Converters
+{
+    public class WorkModeToToolbarWidthConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter,
+            CultureInfo culture)
+        {
+            return WorkModeConverterHelper.EditTabCanBeUsed(value)
+                       ? (object) parameter
+                       : 215;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter,
+            CultureInfo culture)
+        {
+            return value;
+        }
+    }
+}

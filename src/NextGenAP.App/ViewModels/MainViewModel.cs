@@ -1,0 +1,446 @@
+using Dravevio.NextGenAP.Contracts.BlockConfigurations;
+using Dravevio.NextGenAP.Contracts.DtDataTypes;
+using Dravevio.NextGenAP.Contracts.InstructionSetSupport;
+using Dravevio.NextGenAP.Contracts.ProgramConstruction;
+using Dravevio.NextGenAP.Contracts.SequenceProgramming;
+using Dravevio.NextGenAP.Contracts.SequenceProgramming.SequenceValidation;
+using Dravevio.NextGenAP.Contracts.SupportedSerialCommunication;
+using Dravevio.NextGenAP.Contracts.SystemConfigurations;
+using Dravevio.NextGenAP.Contracts.SystemParameters;
+using Dravevio.NextGenAP.Controls.Abstract;
+using Dravevio.NextGenAP.Controls.BlockElements;
+using Dravevio.NextGenAP.Controls.Commands;
+using Dravevio.NextGenAP.Controls.EditorElements;
+using Dravevio.NextGenAP.Controls.Hosts;
+using Dravevio.NextGenAP.Controls.IOElements;
+using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements;
+using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.BooleanIoElements;
+using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.DoubleIoElements;
+using Dravevio.NextGenAP.Controls.Local.ProgramFile;
+using Dravevio.NextGenAP.Controls.Messages.AppMessages;
+using Dravevio.NextGenAP.Controls.Misc;
+using Dravevio.NextGenAP.Controls.PopupElements;
+using Dravevio.NextGenAP.Controls.Utils;
+using Dravevio.NextGenAP.ControlsIo.ModbusMaster.Scanner;
+using Dravevio.NextGenAP.Core.Enums.Local.ModbusSlave.State;
+using Dravevio.NextGenAP.Core.Helpers;
+using Dravevio.NextGenAP.Core.IPC.ConnectionState;
+using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
+using Dravevio.NextGenAP.Core.Messages.BlockConnections;
+using Dravevio.NextGenAP.Core.Messages.LocalAppMessages;
+using Dravevio.NextGenAP.Core.Messages.ModbusRobotState;
+using Dravevio.NextGenAP.Core.Messages.ProgramFile;
+using Dravevio.NextGenAP.Core.Models;
+using Dravevio.NextGenAP.Core.Models.Device;
+using Dravevio.NextGenAP.Core.Services.ModbusSlave.State;
+using Dravevio.NextGenAP.Core.ViewModels;
+using Dravevio.Tools.Common;
+using Dravevio.Tools.Common.Localization;
+using Dravevio.Tools.Common.Messaging;
+using Common.Lib.Constants.ProgramComponentPlaceHolder;
+using Core.Lib.Interface;
+using Microsoft.Practices.Prism.Mvvm;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using IdBlockMap = System.Collections.Generic.Dictionary<uint, Dravevio.NextGenAP.Controls.Abstract.BaseBlockElement>;
+using InternalData_ProgramComponentId = System.UInt32;
+
+namespace Dravevio.NextGenAP.App.ViewModels
+{
+    using System.ComponentModel.Composition;
+
+    using Dravevio.NextGenAP.Contracts.ModbusServer;
+    using Dravevio.NextGenAP.Core.Documents.AbPr.Converter;
+    using Dravevio.NextGenAP.Core.Documents.InstructionSetState;
+    using Dravevio.NextGenAP.Core.Interfaces;
+    using Dravevio.NextGenAP.Core.Messages.Alarming;
+    using Dravevio.NextGenAP.Core.Misc;
+    using Dravevio.NextGenAP.Core.Models.InstructionSetState;
+    using Dravevio.NextGenAP.Core.Services.InstructionSetHandling;
+    using Dravevio.NextGenAP.Core.Services.SerialCommunicationResource.Interfaces;
+
+    using Common.Lib.Constants;
+
+    using CommunicationAdapter.ADSAdapter.Contracts;
+    using CommunicationAdapter.ADSAdapter.Contracts.Interfaces;
+
+    using Core.Lib.Interface;
+
+    public partial class MainViewModel : ProgressViewModel, IPrintable, IPrintableContentSelection,
+                                         IPrintableUserParameters
+    {
+        #region Message handlers
+
+        /// <summary>
+        /// Handles the result of ending the edit mode on the drive.
+        /// </summary>
+        /// <param name="message">The result message.</param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void OnEndEditModeResult(EndEditModeResultMessage message)
+        {
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
+            {
+                return;
+            }
+
+            if (message.Result == null || message.Result.Length == 0)
+            {
+                MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text5838"),
+                                LocalizationManager.Instance.GetString(this, "Text1124"),
+                                MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
+            if (message.Result[0] == 0)
+            {
+                WorkMode = ApWorkMode.Stopped;
+                qA5NB3s75Y();
+                INANPkrZfD();
+            }
+            else if (message.Result[0] == 1)
+            {
+                MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text5874"),
+                                LocalizationManager.Instance.GetString(this, "Text1124"),
+                                MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+            else if (message.Result[0] == 41)
+            {
+                MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text5912"),
+                                LocalizationManager.Instance.GetString(this, "Text1124"),
+                                MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+            else
+            {
+                MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text5874"),
+                                LocalizationManager.Instance.GetString(this, "Text1124"),
+                                MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
+        /// Requests the running mode from the drive.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void RequestRunningMode()
+        {
+            Messager.Instance.Publish(new RequestRunningModeMessage(DriveSettings.Channel, DriveSettings.DriveNode));
+        }
+
+        /// <summary>
+        /// Handles the result of the running mode request.
+        /// </summary>
+        /// <param name="message">The result message.</param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void OnRequestRunningModeResult(RequestRunningModeResultMessage message)
+        {
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
+            {
+                return;
+            }
+
+            if (message.Result == null || message.Result.Length == 0)
+            {
+                MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text5970"),
+                                LocalizationManager.Instance.GetString(this, "Text1124"),
+                                MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
+            switch (message.Result[0])
+            {
+                case 0:
+                    WorkMode = ApWorkMode.Running;
+                    qA5NB3s75Y();
+                    StartValueUpdates();
+                    break;
+                case 1:
+                    MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text6006"),
+                                    LocalizationManager.Instance.GetString(this, "Text1124"),
+                                    MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+                case 2:
+                    MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text6044"),
+                                    LocalizationManager.Instance.GetString(this, "Text1124"),
+                                    MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+                case 3:
+                    MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text6100"),
+                                    LocalizationManager.Instance.GetString(this, "Text1124"),
+                                    MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+                case 4:
+                    MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text6162"),
+                                    LocalizationManager.Instance.GetString(this, "Text1124"),
+                                    MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+                default:
+                    MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text6006"),
+                                    LocalizationManager.Instance.GetString(this, "Text1124"),
+                                    MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Asks the user for confirmation and requests erasing the program on the drive.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void EraseProgram()
+        {
+            if (MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text6220"),
+                                LocalizationManager.Instance.GetString(this, "Text1124"),
+                                MessageBoxButton.YesNo, MessageBoxImage.Exclamation) != MessageBoxResult.Yes)
+            {
+                return;
+            }
+
+            Messager.Instance.Publish(new EraseProgramMessage(DriveSettings.Channel, DriveSettings.DriveNode));
+        }
+
+        /// <summary>
+        /// Handles the result of erasing the program and reloads the program file on success.
+        /// </summary>
+        /// <param name="message">The result message.</param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void OnEraseProgramResult(EraseProgramResultMessage message)
+        {
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
+            {
+                return;
+            }
+
+            if (message.Result == null || message.Result.Length == 0)
+            {
+                MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text6276"),
+                                LocalizationManager.Instance.GetString(this, "Text1124"),
+                                MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
+            if (message.Result[0] != 0)
+            {
+                MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text6314"),
+                                LocalizationManager.Instance.GetString(this, "Text1124"),
+                                MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
+            Messager.Instance.Publish(new ProgramFileReadingRequestMessage(DriveSettings.Channel,
+                                                                            DriveSettings.DriveNode,
+                                                                            DriveSettings.DriveId,
+                                                                            DriveSettings.ApFileId));
+        }
+
+        /// <summary>
+        /// Starts or stops the value updates.
+        /// </summary>
+        /// <param name="message">The value updates message.</param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void OnValueUpdates(ValueUpdatesMessage message)
+        {
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
+            {
+                return;
+            }
+
+            if (!message.Enabled)
+            {
+                StopBackgroundWorkerForValueUpdates();
+                return;
+            }
+
+            StartValueUpdates();
+        }
+
+        #endregion
+
+        #region Value updates
+
+        /// <summary>
+        /// Starts the background worker for value updates, or defers the start
+        /// until the active sequence state is loaded.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void StartValueUpdates()
+        {
+            if (ActiveSequenceState == null)
+            {
+                return;
+            }
+
+            if (HFpOPKjy0x.IsBusy)
+            {
+                return;
+            }
+
+            if (ActiveSequenceState.Steps.Any())
+            {
+                ApDho37wGx();
+                HFpOPKjy0x.RunWorkerAsync();
+                SequenceHost.StartValueUpdatesWhenActiveStateLoaded = false;
+            }
+            else
+            {
+                SequenceHost.StartValueUpdatesWhenActiveStateLoaded = true;
+            }
+        }
+
+        /// <summary>
+        /// Stops the background worker for value updates.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void StopBackgroundWorkerForValueUpdates()
+        {
+            if (HFpOPKjy0x.IsBusy)
+            {
+                HFpOPKjy0x.CancelAsync();
+            }
+        }
+
+        /// <summary>
+        /// Requests the block values periodically while the drive is running.
+        /// </summary>
+        /// <param name="sender">The sender.</param>
+        /// <param name="e">The <see cref="DoWorkEventArgs"/> instance containing the event data.</param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void OnValueUpdatesDoWork(object sender, DoWorkEventArgs e)
+        {
+            Application.Current.Dispatcher.Invoke(new Action(NRbhIB7Z9E));
+
+            while (WorkMode == ApWorkMode.Running)
+            {
+                uint[] blockIds = new uint[0];
+
+                if (HFpOPKjy0x.CancellationPending)
+                {
+                    e.Cancel = true;
+                    break;
+                }
+
+                Application.Current.Dispatcher.Invoke(new Action(() => blockIds = GetBlockIdsForValueUpdates()));
+
+                if (WorkMode != ApWorkMode.Running)
+                {
+                    e.Cancel = true;
+                    break;
+                }
+
+                if (!blockIds.Any())
+                {
+                    Thread.Sleep(100);
+                }
+
+                foreach (uint blockId in blockIds)
+                {
+                    if (WorkMode != ApWorkMode.Running)
+                    {
+                        e.Cancel = true;
+                        break;
+                    }
+
+                    Messager.Instance.Publish(new BlockIoValueRequestMessage(DriveSettings.Channel,
+                                                                             DriveSettings.DriveNode,
+                                                                             0u,
+                                                                             new uint[] { blockId }));
+                    Messager.Instance.Publish(new BlockIoValueRequestMessage(DriveSettings.Channel,
+                                                                             DriveSettings.DriveNode,
+                                                                             1u,
+                                                                             new uint[] { blockId }));
+                    Thread.Sleep(100);
+                }
+
+                if (WorkMode != ApWorkMode.Running)
+                {
+                    e.Cancel = true;
+                    break;
+                }
+
+                if (SequenceProgrammingSupported)
+                {
+                    Messager.Instance.Publish(new ActiveSequenceStateRequestMessage(DriveSettings.Channel,
+                                                                                    DriveSettings.DriveNode));
+                }
+            }
+
+            if (WorkMode == ApWorkMode.Editing)
+            {
+                Application.Current.Dispatcher.Invoke(new Action(E0MhUyQHmE));
+            }
+        }
+
+        #endregion
+
+        #region Helper
+
+        /// <summary>
+        /// Enables or disables specific (parameter) elements
+        /// </summary>
+        /// <param name="canAdjustInputs">if set to <c>true</c> parameters can be adjusted by user.</param>
+        /// <param name="elementsToChange">The elements to change.</param>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void SetElementsAdjustability(bool canAdjustInputs, IEnumerable<BlockElement> elementsToChange)
+        {
+            if (elementsToChange.Any())
+            {
+                foreach (BlockElement blockElement in elementsToChange)
+                {
+                    if (blockElement.InputPlaceholders.Any())
+                    {
+                        foreach (BlockIoPlaceholder inputPlaceholder in blockElement.InputPlaceholders)
+                        {
+                            if (inputPlaceholder.IoElement != null)
+                            {
+                                if (inputPlaceholder.IoElement as BaseBlockIoElement != null)
+                                {
+                                    if (inputPlaceholder.IoElement is BaseBlockIoElement currentBlockIoElement)
+                                    {
+                                        if (currentBlockIoElement.GetType() == typeof(ConstantBooleanIoElement) ||
+                                            currentBlockIoElement.GetType() == typeof(ConstantNumericIoElement))
+                                        {
+                                            currentBlockIoElement.DisplayMode =
+                                                IoDisplayMode.VisualOnlyNoEnumerationAndTooltip;
+                                        }
+                                        else if (currentBlockIoElement.GetType() == typeof(ParameterBooleanIoElement) ||
+                                                 currentBlockIoElement.GetType() == typeof(ParameterNumericIoElement))
+                                        {
+                                            currentBlockIoElement.DisplayMode = canAdjustInputs
+                                                                                    ? IoDisplayMode.WriteOnly
+                                                                                    : IoDisplayMode
+                                                                                        .VisualOnlyNoEnumerationAndTooltip;
+                                        }
+                                        else
+                                        {
+                                            currentBlockIoElement.DisplayMode = canAdjustInputs
+                                                                                    ? IoDisplayMode.ReadWrite
+                                                                                    : IoDisplayMode
+                                                                                        .VisualOnlyNoEnumerationAndTooltip;
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                    if (blockElement.OutputPlaceholder.IoElement as BaseBlockIoElement != null)
+                    {
+                        if (blockElement.OutputPlaceholder.IoElement is BaseBlockIoElement outputBlockIoElement)
+                        {
+                            outputBlockIoElement.DisplayMode = canAdjustInputs
+                                                                   ? IoDisplayMode.ReadWrite
+                                                                   : IoDisplayMode
+                                                                       .VisualOnlyNoEnumerationAndTooltip;
+                        }
+                    }
+                }
+            }
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using Dravevio.NextGenAP.App.Models;
+using Dravevio.NextGenAP.Controls.Io;
+using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
+using Dravevio.NextGenAP.Core.Messages.ProgramFile;
+using Dravevio.NextGenAP.Core.Models;
+using Dravevio.NextGenAP.Core.Models.Log;
+using Dravevio.NextGenAP.Core.Resources;
+using Dravevio.Tools.Common.Messaging;
+using Core.Lib.Interface;
+
+namespace Dravevio.NextGenAP.App.ViewModels
+{
+    public partial class MainViewModel : ProgressViewModel, IPrintable, IPrintableContentSelection, IPrintableUserParameters
+    {
+        #region Task Processing
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void handleProgramReading(ProgramFileReadMessage programReadMessage)
+        {
+            if (!IsCorrectDevice(programReadMessage.Channel, programReadMessage.DriveNode))
+            {
+                return;
+            }
+
+            if (programReadMessage.ErrorCode == 8)
+            {
+                clearProgram();
+                var accessMessage = Resources.MessageReading;
+                Logger.Instance.Log(accessMessage);
+                MessageBox.Show(accessMessage, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                Messager.Instance.Publish(new EngineStatusResultMessage(programReadMessage.Channel, programReadMessage.DriveNode, new List<ushort> { 0x10, 0 }));
+                return;
+            }
+
+            if (programReadMessage.ErrorCode != 0)
+            {
+                var error = Resources.MessageErrorInProgramReading;
+                Logger.Instance.Log(error);
+                MessageBox.Show(error, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+            else if (programReadMessage.Buffer == null || programReadMessage.Buffer.Length == 0)
+            {
+                var message = Resources.MessageNoAPFileFound;
+                Logger.Instance.Log(message);
+                MessageBox.Show(message, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+            }
+            else
+            {
+                importProgram(programReadMessage.Buffer);
+            }
+
+            Messager.Instance.Publish(new EngineStatusMessage(DriveSettings.Channel, DriveSettings.DriveId)); // Read current status.
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void handleEngineStatusResult(EngineStatusResultMessage message)
+        {
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
+            {
+                return;
+            }
+
+            if (message.Result == null || message.Result.Count == 0)
+            {
+                Logger.Instance.Log("erong 9034845732178459");
+                var clearText1 = Resources.MessageEngineStatusUnknown;
+                Logger.Instance.Log(clearText1);
+                MessageBox.Show(clearText1, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                WorkMode = ApWorkMode.Unknown;
+                updateWorkModeView();
+                return;
+            }
+
+            var value = BitConverter.GetBytes(message.Result[0]);
+            if (value.Length < 2)
+            {
+                return;
+            }
+
+            switch (value[0])
+            {
+                case 2:
+                    WorkMode = ApWorkMode.EditMode;
+                    break;
+                case 8:
+                    WorkMode = ApWorkMode.Running;
+                    onEngineRunning();
+                    break;
+                case 4:
+                    WorkMode = ApWorkMode.Stopped;
+                    break;
+                case 16:
+                    WorkMode = ApWorkMode.Locked;
+                    break;
+                default:
+                    WorkMode = ApWorkMode.Unknown;
+                    break;
+            }
+
+            updateWorkModeView();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void editButtonTask()
+        {
+            string message = Resources.MessageWillEdit;
+            if (ProjectManager.CurrentProject != null && ProjectManager.CurrentProject.IsModified)
+            {
+                message = Resources.MessageWillEditModified;
+            }
+
+            if (MessageBoxResult.Yes == MessageBox.Show(message, Resources.MessageTitle, MessageBoxButton.YesNo, MessageBoxImage.Question))
+            {
+                Messager.Instance.Publish(new RequestEditModeMessage(DriveSettings.Channel, DriveSettings.DriveId));
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void handleRequestEditModeResult(RequestEditModeResultMessage message)
+        {
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
+            {
+                return;
+            }
+
+            if (message.Result == null || message.Result.Count == 0)
+            {
+                MessageBox.Show(Resources.MessageErrorCodeUnknown, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
+            switch (message.Result[0])
+            {
+                case 0:
+                    WorkMode = ApWorkMode.EditMode;
+                    updateWorkModeView();
+                    if (tCSOrVZKkT)
+                    {
+                        runPendingEditTask();
+                    }
+
+                    break;
+                case 2:
+                    MessageBox.Show(Resources.MessageEditNotAllowed, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+                case 22:
+                    MessageBox.Show(Resources.MessageDriveDetected, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+                case 41:
+                    MessageBox.Show(Resources.MessageNoDrive, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+                case 40:
+                    MessageBox.Show(Resources.MessageErrorImportBaseState, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+                default:
+                    MessageBox.Show(Resources.MessageEditModeFailed, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    break;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void saveButtonTask()
+        {
+            BaseState.State.ApplyChanges();
+            if (SelectedSequenceState != null)
+            {
+                SelectedSequenceState.State.ApplyChanges();
+            }
+
+            if (ProjectManager.CurrentProject != null && ProjectManager.CurrentProject.IsModified)
+            {
+                if (MessageBox.Show(Resources.MessageDownloadData, Resources.MessageTitle, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
+                {
+                    return;
+                }
+            }
+
+            var c = new ProgramBinaryProvider.ProgramBinaryGenerator(1u, DriveSettings.DriveType, BxkO1fC4QA, DriveSettings.ApVersion);
+            byte[] data = c.Generate(SequenceHost);
+            if (c.Size > BxkO1fC4QA)
+            {
+                var args = new object[] { BxkO1fC4QA, c.Size };
+                var message = string.Format(Resources.MessageParameterSetTooBig, args);
+                MessageBox.Show(message, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+
+            Messager.Instance.Publish(new ProgramFileWritingRequestMessage(DriveSettings.Channel, DriveSettings.DriveId, DriveSettings.DriveId, DriveSettings.ApFileId, data));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void handleProgramFileWritten(ProgramFileWrittenMessage message)
+        {
+            if (IsCorrectDevice(message.Channel, message.DriveNode))
+            {
+                if (message.ErrorCode != 0)
+                {
+                    MessageBox.Show(Resources.MessageWriteProgramFailed, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return;
+                }
+
+                Messager.Instance.Publish(new EndEditModeMessage(DriveSettings.Channel, DriveSettings.DriveId));
+            }
+        }
+
+        #endregion
+    }
+}

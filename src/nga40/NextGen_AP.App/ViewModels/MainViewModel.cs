@@ -1,0 +1,255 @@
+using System.Linq;
+using Dravevio.NextGenAP.Controls;
+using Dravevio.NextGenAP.Controls.Abstract;
+using Dravevio.NextGenAP.Controls.BlockElements;
+using Dravevio.NextGenAP.Controls.Hosts;
+using Microsoft.Practices.Prism.Mvvm;
+using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements;
+using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.BooleanIoElements;
+using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.DoubleIoElements;
+using Dravevio.NextGenAP.Controls.IO.DataContainer;
+using Dravevio.NextGenAP.Core;
+using Dravevio.NextGenAP.Core.DataContainer.ApplicationData;
+using Dravevio.NextGenAP.App.Controllers;
+using Dravevio.NextGenAP.Core.DataContainer.StartupSettings;
+using Dravevio.NextGenAP.Core.Extensions;
+using Dravevio.NextGenAP.Core.Messages;
+using System.ComponentModel.Composition;
+using Dravevio.NextGenAP.Core.GuardLogic;
+using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
+using Dravevio.NextGenAP.Core.Messages.BlockConnections;
+using Dravevio.NextGenAP.Core.Models;
+using Dravevio.NextGenAP.Core.Models.IOData;
+using Dravevio.NextGenAP.Core.Models.IOData.Dsq;
+using Dravevio.NextGenAP.Core.Models.IOData.IRB;
+using Dravevio.NextGenAP.Core.Models.IOData.Iaa;
+using Dravevio.NextGenAP.Core.Models.IOData64.Base;
+using Dravevio.NextGenAP.Core.Models.ParameterModels;
+using Dravevio.NextGenAP.Core.Xml.DataContainer;
+using Dravevio.NextGenAP.Core.Xml.NGAP_50;
+using Dravevio.NextGenAP.Hal.Data.NGAP_50;
+using Dravevio.NextGenAP.Hal.Data.NGAP_50.Attributes;
+using Dravevio.NextGenAP.Hal.Data.NGAP_50.DataSets;
+using Dravevio.NextGenAP.Hal.Data.NGAP_50.SignalDefinitions;
+using Dravevio.NextGenAP.Hosts;
+using Dravevio.NextGenAP.LogicBlocks.Core;
+using Dravevio.NextGenAP.SystemModel.Core;
+using Dravevio.NextGenAP.SystemModel.Core.Generated;
+using Dravevio.Tools.Common.Messaging;
+using Microsoft.Practices.Prism.Events;
+using Core.Lib.Interface;
+
+using Dravevio.NextGenAP.Controls.IO.ProgramData;
+using Dravevio.NextGenAP.Controls.SequenceElements;
+using Dravevio.NextGenAP.Core.CustomizationData.DataContainer;
+using Dravevio.NextGenAP.Core.Messages.IO;
+using Dravevio.NextGenAP.Core.Models.LogicData;
+using Dravevio.NextGenAP.Core.Models.LogicData.Interfaces;
+using Dravevio.NextGenAP.Core.Models.SignalCreator;
+using Dravevio.NextGenAP.Core.Models.StorageModels;
+using Dravevio.NextGenAP.Core.XML.DataContainer;
+using Dravevio.Tools.Common.Localization;
+using Dravevio.Tools.Common.Utility;
+using Core;
+using Core.Lib;
+using Core.Lib.GuardLogic.Model.Instructions.Core.GuardLogic;
+using Dravevio.Tools.Common.Messages;
+using Dravevio.Tools.Common.Services.Common;
+using Dravevio.Tools.Common.Services.Core;
+using Ionic.Zip;
+
+namespace Dravevio.NextGenAP.App.ViewModels
+{
+    public partial class MainViewModel : ProgressViewModel, IPrintable, IPrintableContentSelection, IPrintableUserParameters
+    {
+        private void OnProgramOutputsUpdatedGuarded(BlockIoValueResultMessage c)
+        {
+            if (WorkMode != ApWorkMode.Operator)
+                return;
+
+            if (!IsCorrectDevice(c.Channel, c.DriveNode))
+                return;
+
+            if (c.Pins == null)
+                return;
+
+            // Collect block elements for the active sequence
+            var blockElements = ((DiagramHost)ActiveSequenceState.GetUiSequenceState()).GetBlockElements().ToList();
+            uint[] blockIdsForIndexes = c.BlockIds;
+
+            for (int index = 0; index < blockIdsForIndexes.Length; index++)
+            {
+                uint blockId = blockIdsForIndexes[index];
+
+                // help for lambda capturing
+                BlockElement blockElement = blockElements.FirstOrDefault(x => x.BlockId == blockId);
+                if (blockElement == null)
+                    return;
+
+                switch (c.PinType)
+                {
+                    case 0:
+                        UpdateInputBlockElement(c, blockElement);
+                        break;
+                    case 1:
+                        UpdateOutputBlockElement(c, blockElement);
+                        break;
+                    default:
+                        break;
+                }
+            }
+        }
+
+        private void OnActiveSequenceStateGuarded(ActiveSequenceStateResultMessage c)
+        {
+            if (WorkMode != ApWorkMode.Operator)
+                return;
+            if (!IsCorrectDevice(c.Channel, c.DriveNode))
+                return;
+
+            if (c.Result == null)
+                return;
+            if (!c.Result.Any())
+                return;
+            if (SequenceHost == null)
+                return;
+
+            ushort index = c.Result.FirstOrDefault();
+
+            // Collect all sequence state elements of the selected program
+            var sequenceStateElements = SequenceHost.GetSequenceStates().ToList();
+            var statusElement =
+                sequenceStateElements.FirstOrDefault(x => x.SequenceStateIndex == index);
+
+            if (statusElement != null)
+            {
+                // Set to false all sequence state elements
+                sequenceStateElements
+                    .ForEach(x => x.IsActiveSequence = false);
+
+                statusElement.IsActiveSequence = true;
+            }
+        }
+
+        private void UpdateInputBlockElement(BlockIoValueResultMessage c,
+                                             BlockElement blockElement)
+        {
+            if (c.Pins == null)
+                return;
+
+            if (!c.Pins.ContainsKey(blockElement.BlockId))
+                return;
+
+            var inputStructs = c.Pins[blockElement.BlockId];
+            if (inputStructs == null)
+                return;
+
+            var i = 0;
+            foreach (var ioElement in blockElement.InputPlaceholders)
+            {
+                var numericIo    = ioElement as NumericIoElement;
+                var booleanIo    = ioElement as BooleanIoElement;
+
+                if (numericIo != null && i < inputStructs.Count)
+                {
+                    double? doubleValue = inputStructs[i];
+                    if (doubleValue.HasValue)
+                        numericIo.Value = doubleValue.Value;
+                }
+                else if (booleanIo != null && i < inputStructs.Count)
+                {
+                    double? doubleValue = inputStructs[i];
+                    if (doubleValue.HasValue)
+                        booleanIo.Value = (int)doubleValue.Value == 1;
+                }
+
+                i++;
+            }
+        }
+
+        private void UpdateOutputBlockElement(BlockIoValueResultMessage c,
+                                              BlockElement              e)
+        {
+            if (c.Pins == null)
+                return;
+
+            if (c.Pins.Count == 0)
+                return;
+
+            if (!c.Pins.ContainsKey(e.BlockId))
+                return;
+
+            var dataElement = e.BlockIoPlaceholder as BaseBlockIoElement;
+
+
+            var value = c.Pins[e.BlockId];
+            if (value == null)
+                return;
+
+            if (value.Count == 0)
+                return;
+
+            var firstValue = value[0];
+
+            if (dataElement is NumericIoElement numericIo && firstValue.HasValue)
+            {
+                numericIo.Value = value[0].Value;
+            }
+            else if (dataElement is BooleanIoElement booleanIo && firstValue.HasValue)
+            {
+                booleanIo.Value = value[0].Value == 1;
+            }
+        }
+
+        /// <summary>
+        /// Updates the constant blocks on the diagram where the user can change values manually.
+        /// </summary>
+        private void UpdateConstantBlockValues()
+        {
+            // Collect block elements of the entire active sequence
+            var blockElements = ((DiagramHost)ActiveSequenceState.GetUiSequenceState()).GetBlockElements();
+            var numericConstants = blockElements
+                .SelectMany(x => x.InputPlaceholders)
+                .Where(x => x.GetType() == typeof(ConstantNumericIoElement))
+                .Select(x => (BaseIoElement)x)
+                .OfType<ConstantNumericIoElement>()
+                .ToList();
+            var boolConstants = blockElements
+                .SelectMany(x => x.InputPlaceholders)
+                .Where(x => x.GetType() == typeof(ConstantBooleanIoElement))
+                .Select(x => (BaseIoElement)x)
+                .OfType<ConstantBooleanIoElement>()
+                .ToList();
+
+            numericConstants.ForEach(c => c.SetUserValue());
+            boolConstants.ForEach(c => c.SetUserValue());
+        }
+
+        /// <summary>
+        /// This is the final step for updating the constant blocks on the diagram when AP is in operator mode.
+        /// All user modified values will be transfered to the IOs on the data layer.
+        /// </summary>
+        private void UpdateConstantBlockValues_RunWorkerCompleted(object                            sender,
+                                                                  System.ComponentModel.RunWorkerCompletedEventArgs e)
+        {
+            // Collect block elements of the entire active sequence
+            var blockElements = ((DiagramHost)ActiveSequenceState.GetUiSequenceState()).GetBlockElements();
+            var numericConstants = blockElements
+                .SelectMany(x => x.InputPlaceholders)
+                .Where(x => x.GetType() == typeof(ConstantNumericIoElement))
+                .Select(x => (BaseIoElement)x)
+                .OfType<ConstantNumericIoElement>()
+                .ToList();
+            var boolConstants = blockElements
+                .SelectMany(x => x.InputPlaceholders)
+                .Where(x => x.GetType() == typeof(ConstantBooleanIoElement))
+                .Select(x => (BaseIoElement)x)
+                .OfType<ConstantBooleanIoElement>()
+                .ToList();
+
+
+            numericConstants.ForEach(c => c.SendToDataLayer());
+            boolConstants.ForEach(c => c.SendToDataLayer());
+        }
+    }
+}

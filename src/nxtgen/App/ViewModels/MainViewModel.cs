@@ -1,0 +1,338 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel.Composition;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Input;
+using Dravevio.NextGenAP.App.Messages;
+using Dravevio.NextGenAP.App.Models;
+using Dravevio.NextGenAP.Controls;
+using Dravevio.NextGenAP.Controls.Abstract;
+using Dravevio.NextGenAP.Controls.Enums;
+using Dravevio.NextGenAP.Controls.Io;
+using Dravevio.NextGenAP.Controls.Io.ElementFactories;
+using Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider;
+using Dravevio.NextGenAP.Controls.Io.SourceCodeProvider;
+using Dravevio.NextGenAP.Controls.Models;
+using Dravevio.NextGenAP.Controls.SequenceElements;
+using Dravevio.NextGenAP.Core;
+using Dravevio.NextGenAP.Core.BaseClasses;
+using Dravevio.NextGenAP.Core.Enums;
+using Dravevio.NextGenAP.Core.Interfaces;
+using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
+using Dravevio.NextGenAP.Core.Models;
+using Dravevio.Tools.Common.Localization.Extensions;
+using Dravevio.Tools.Common.Messaging;
+using Core.Lib.Interface;
+using Ionic.Zip;
+using Microsoft.Practices.Prism;
+
+namespace Dravevio.NextGenAP.App.ViewModels
+{
+    public partial class MainViewModel : ProgressViewModel, IPrintable, IPrintableContentSelection, IPrintableUserParameters
+    {
+        private void LoadOutputElements(IEnumerable<BaseDiagramOutputElement> outputs)
+        {
+            if (AvailableOutputs == null) AvailableOutputs = new ObservableCollection<GroupedElementViewModel<BaseDiagramOutputElement>>();
+            AvailableOutputs.Clear();
+            if (outputs != null && outputs.Any())
+            {
+                AvailableOutputs.AddRange(outputs.Select(item => new DiagramOutputElementViewModel(item)));
+
+                //Expand the output group with the smallest GroupOrder (#673)
+                int smallestGroupOrder = outputs.Where(o => o.Visibility == IoElementVisibility.Visible).Min(o => o.GroupOrder);
+                BaseDiagramOutputElement firstVisibleOutputElement = outputs.FirstOrDefault(o => o.Visibility == IoElementVisibility.Visible && o.GroupOrder == smallestGroupOrder);
+                if (firstVisibleOutputElement != null && smallestGroupOrder > 0)
+                {
+                    Messager.Instance.Publish(new ExpandOutputExpanderMessage(DriveSettings.Channel, DriveSettings.DriveNode, firstVisibleOutputElement.GroupName));
+                }
+            }
+        }
+
+        private void LoadInputElements(IEnumerable<BaseBlockIoElement> inputs)
+        {
+            if (AvailableInputs == null) AvailableInputs = new ObservableCollection<GroupedElementViewModel<BaseBlockIoElement>>();
+            AvailableInputs.Clear();
+            if (inputs != null && inputs.Any())
+            {
+                AvailableInputs.AddRange(inputs.Select(item => new BlockInputElementViewModel(item)));
+
+                //Expand the input group with the smallest GroupOrder (#673)
+                int smallestGroupOrder = inputs.Where(i => i.Visibility == IoElementVisibility.Visible).Min(i => i.GroupOrder);
+                BaseBlockIoElement firstVisibleInputElement = inputs.FirstOrDefault(i => i.Visibility == IoElementVisibility.Visible && i.GroupOrder == smallestGroupOrder);
+                if (firstVisibleInputElement != null && smallestGroupOrder > 0)
+                {
+                    Messager.Instance.Publish(new ExpandInputExpanderMessage(DriveSettings.Channel, DriveSettings.DriveNode, firstVisibleInputElement.GroupName));
+                }
+            }
+        }
+
+        private void LoadStateElements(IEnumerable<SequenceStateElement> states)
+        {
+            if (AvailableStates == null) AvailableStates = new ObservableCollection<GroupedElementViewModel<SequenceStateElement>>();
+            AvailableStates.Clear();
+            if (states != null && states.Any())
+            {
+                AvailableStates.AddRange(states.Select(item => new StateElementViewModel(item)));
+            }
+        }
+
+        void ControlsToBlockAndProgramFileImportCompleted(object sender, BlockFileAndProgramFileImportResult e)
+        {
+            DisplayTestDialog(false);
+            Mouse.OverrideCursor = Cursors.Wait;
+
+            if (e == null)
+            {
+                Mouse.OverrideCursor = null;
+                return;
+            }
+
+            if (!e.IsDriveTypeSupported)
+            {
+                StopAllWaits();
+                MessageBox.Show(Translate("#ProgramDownload_HeliosPlusAPENotSupported"), Translate("#ProgramDownload_Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                Mouse.OverrideCursor = null;
+                return;
+            }
+
+            var currentApEngineVersion = DriveSettings.ApEngineVersion;
+            var pgzApEngineVersion = e.NeededApEngineVersion;
+            if ((byte)currentApEngineVersion != (byte)pgzApEngineVersion)
+            {
+                StopAllWaits();
+                MessageBox.Show(Translate("#ProgramDownload_VersionsNotEqual"), Translate("#ProgramDownload_Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                Mouse.OverrideCursor = null;
+                return;
+            }
+
+            if (DriveSettings.StandaloneApp)
+            {
+                AvailableBlocks.Clear();
+                AvailableBlocks.AddRange(e.Blocks.Select(item => new BlockElementViewModel(item)));
+                LoadInputElements(e.SystemInputs);
+                LoadOutputElements(e.SystemOutputs);
+                LoadStateElements(e.States);
+                SequenceProgrammingSupported = e.SequenceProgrammingSupported;
+            }
+
+            UpdateProgramBinaryInformation(e.ProgramBinaryParser);
+            Mouse.OverrideCursor = null;
+        }
+
+        void BlocksToUiImportCompleted(object sender, BlockFileImportResult e)
+        {
+            DisplayTestDialog(false);
+            if (StandaloneApp)
+            {
+                StopAllWaits();
+            }
+
+            if (e == null)
+            {
+                Mouse.OverrideCursor = null;
+                return;
+            }
+
+            Mouse.OverrideCursor = Cursors.Wait;
+            AvailableBlocks.Clear();
+            AvailableBlocks.AddRange(e.Blocks.Select(item => new BlockElementViewModel(item)));
+            LoadInputElements(e.SystemInputs);
+            LoadOutputElements(e.SystemOutputs);
+            LoadStateElements(e.States);
+            RefreshViewState();
+            Messager.Instance.Publish(new UnlockPasswordMessage(DriveSettings.Channel, DriveSettings.DriveNode, null));
+            SequenceProgrammingSupported = e.SequenceProgrammingSupported;
+            Mouse.OverrideCursor = null;
+        }
+
+        private void HandleUnlockPasswordRequest(object sender, CommandCancelationToken e)
+        {
+            try
+            {
+                DisableUserInputs(this, Translate("#TryingToUnlockAp"));
+                DisplayTestDialog(true);
+                ProgressViewModel.EnableCancelationProcess(this);
+                Mouse.OverrideCursor = Cursors.Wait;
+            }
+            catch (Exception ex)
+            {
+                var msg = Translate("#UnlockApHasFailed");
+                Logger.Instance.Error(ex.ToString(), msg);
+            }
+        }
+
+        private BlockFileImportResult ImportBlockDefinitionFile(string fileName)
+        {
+            var factory = new BlockDefinitionFileBlockFactory();
+            factory.OpenControlGroupId = 0x02000000;
+
+            try
+            {
+                jd4OX9Apxw = factory.ReadSourceCodeFromFile(fileName);
+                NZTOomCIUf = factory.ProgramSourceLineCounter;
+            }
+            catch (Exception ex)
+            {
+                StopAllWaits();
+
+                var msg = Translate("#FailedToReadSourceCode");
+                Logger.Instance.Error(ex.ToString(), msg);
+                MessageBox.Show(msg, Translate("#ProgramDownload_Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                return null;
+            }
+
+            return CreateBlocksFromFactory(factory);
+        }
+
+        private BlockFileAndProgramFileImportResult ImportBlockDefinitionAndProgramFile(string fileName)
+        {
+            eZ3OlFacZm = null;
+
+            try
+            {
+                using (var zip = ZipFile.Read(fileName))
+                {
+                    var programDirectory = zip.Entries.FirstOrDefault(e => e.FileName.StartsWith($"{Constants.ProgramDirName}/")); // e.g. Programs/
+                    var programFile = zip.Entries.FirstOrDefault(e => e.FileName.StartsWith($"{Constants.ProgramDirName}/") && e.FileName.EndsWith(Constants.ProgramFileExtension)); // e.g. Programs/*.nrg
+                    var programMetadataFile = zip.Entries.FirstOrDefault(e => e.FileName.StartsWith($"{Constants.ProgramDirName}/") && e.FileName.EndsWith(Constants.ProgramMetadataFileExtension)); // e.g. Programs/*.json
+
+                    bool pgzIsNewerVersion = false;
+                    if (programMetadataFile != null)
+                    {
+                        ProgramMetadata programMetadata = new ProgramMetadata();
+                        // Load meta data file
+                        using (MemoryStream memStream = new MemoryStream())
+                        {
+                            programMetadataFile.Extract(memStream);
+                            memStream.Seek(0, SeekOrigin.Begin);
+                            using (StreamReader reader = new StreamReader(memStream))
+                            {
+                                programMetadata = (ProgramMetadata)ProgramMetadata.Load(reader.ReadToEnd());
+                            }
+                        }
+
+                        if (!DriveSettings.StandaloneApp)
+                        {
+                            if (!string.IsNullOrEmpty(pAYOVQi1kB.PGZVersionInformation.VersionDeprecationDate)) // new pgz version information
+                            {
+                                if (!IsSameOrNewerDeprecationDate(pAYOVQi1kB.PGZVersionInformation.VersionDeprecationDate, programMetadata.PGZVersionInformation.VersionDeprecationDate))
+                                {
+                                    pgzIsNewerVersion = true;
+                                }
+                            }
+                            else // use the old pgz version information in case of non existing new information
+                            {
+                                if (pAYOVQi1kB.PGZVersionInformation.AssemblyBuildDate < programMetadata.PGZVersionInformation.AssemblyBuildDate)
+                                {
+                                    pgzIsNewerVersion = true;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            eZ3OlFacZm = programMetadata;
+                        }
+                    }
+
+                    using (MemoryStream memStreamBlocks = new MemoryStream())
+                    using (MemoryStream memStreamSource = new MemoryStream())
+                    {
+                        programDirectory.Extract(memStreamBlocks);
+                        memStreamBlocks.Position = 0;
+                        programFile.Extract(memStreamSource);
+                        memStreamSource.Position = 0;
+
+                        var factory = new BlockDefinitionFileBlockFactory();
+                        factory.OpenControlGroupId = DriveSettings.ControlGroup;
+
+                        var result = new BlockFileAndProgramFileImportResult();
+
+                        var programBinaryParser = new ProgramBinaryParser();
+
+                        // Analyze the program versions for ExProg detection in CreateBlocksFromFactory()
+                        try
+                        {
+                            using (MemoryStream memStreamVersions = new MemoryStream(memStreamSource.ToArray()))
+                            {
+                                programBinaryParser.InitializeFromPgzFile(memStreamVersions);
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            StopAllWaits();
+                            
+                            var msg = Translate("#FailedToReadBinaryCode");
+                            Logger.Instance.Error(ex.ToString(), msg);
+                            MessageBox.Show(msg, Translate("#ProgramDownload_Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
+
+                            return null;
+                        }
+
+                        // check supported AP Engine version
+                        if (!BinaryHelper.IsVersionSupported(Constants.SupportedApEngineVersions, programBinaryParser.NeededApEngineVersion))
+                        {
+                            StopAllWaits();
+                            
+                            var major = (byte)programBinaryParser.NeededApEngineVersion;
+                            var minor = (byte)(programBinaryParser.NeededApEngineVersion >> 8);
+                            
+                            MessageBox.Show(string.Format(Translate("#Test_VersionNotSupported"), major, minor), Translate("#ProgramDownload_Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                            
+                            return null;
+                        }
+
+                        if (!DriveSettings.StandaloneApp)
+                        {
+                            factory.InitializeFromPgzFile(memStreamBlocks.ToArray());
+                            NZTOomCIUf = factory.ProgramSourceLineCounter;
+                        }
+                        else
+                        {
+                            BlockFileImportResult simulatorResult;
+
+                            try
+                            {
+                                factory.OpenControlGroupId = programBinaryParser.NeededApEngineVersion;
+                                jd4OX9Apxw = factory.ReadProgramSourceCode(memStreamBlocks.ToArray());
+                                NZTOomCIUf = factory.ProgramSourceLineCounter;
+                            }
+                            catch (Exception ex)
+                            {
+                                StopAllWaits();
+
+                                var msg = Translate("#FailedToReadSourceCode");
+                                Logger.Instance.Error(ex.ToString(), msg);
+                                MessageBox.Show(msg, Translate("#ProgramDownload_Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                                
+                                return null;
+                            }
+
+                            simulatorResult = CreateBlocksFromFactory(factory);
+                            result.Blocks = simulatorResult.Blocks;
+                            result.SystemInputs = simulatorResult.SystemInputs;
+                            result.SystemOutputs = simulatorResult.SystemOutputs;
+                            result.States = simulatorResult.States;
+                        }
+
+
+                        result.ProgramBinaryParser = programBinaryParser;
+                        result.ProgramSourceLineCounter = factory.ProgramSourceLineCounter;
+                        result.UseDataDictionaryWithoutFile = factory.UseDataDictionaryWithoutFile;
+                        result.IsVersionDeprecated = !pgzIsNewerVersion;
+
+                        return result;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                var msg = Translate("#UnlockApHasFailed");
+                Logger.Instance.Error(ex.ToString(), msg);
+                return null;
+            }
+        }
+    }
+}
