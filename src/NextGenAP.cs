@@ -14,6 +14,14 @@ namespace Dravevio.NextGenAP.App.Controls
 {
 	internal partial class GroupBarLabelAdorner : Adorner
 	{
+		private readonly object f1EYjMqQNs;
+		public GroupBarLabelAdorner(UIElement adornedElement) : base(adornedElement)
+		{
+			f1EYjMqQNs = adornedElement;
+			IsHitTestVisible = false;
+			adornedElement.IsVisibleChanged += OnAdornedElementIsVisibleChanged;
+			((GroupedScrollViewer)adornedElement).HorizontalBarGroupDescriptions.CollectionChanged += OnGroupDescriptionsCollectionChanged;
+		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnAdornedElementIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) => InvalidateVisual();
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -154,6 +162,10 @@ namespace Dravevio.NextGenAP.App.Messages
 {
     public class ExpandOutputExpanderMessage : BaseDriveConnectionMessage
     {
+        public ExpandOutputExpanderMessage(int channel, int driveNode, string outputGroupName) : base(channel, driveNode)
+        {
+            OutputGroupName = outputGroupName;
+        }
         public string OutputGroupName
         {
 	        [MethodImpl(MethodImplOptions.NoInlining)]
@@ -164,6 +176,10 @@ namespace Dravevio.NextGenAP.App.Messages
     }
     public class ExpandInputExpanderMessage : BaseDriveConnectionMessage
     {
+        public ExpandInputExpanderMessage(int channel, int driveNode, string inputGroupName) : base(channel, driveNode)
+        {
+            InputGroupName = inputGroupName;
+        }
         public string InputGroupName
         {
 	        [MethodImpl(MethodImplOptions.NoInlining)]
@@ -177,17 +193,30 @@ namespace Dravevio.NextGenAP.App.Messages
 {
     public class DisableUserInterfaceMessage : BaseDriveConnectionMessage
 	{
+        public DisableUserInterfaceMessage(int channel, int driveNode) : base(channel, driveNode)
+        {
+        }
 	}
 
     public class EnableUserInterfaceMessage : BaseDriveConnectionMessage
     {
+        public EnableUserInterfaceMessage(int channel, int driveNode) : base(channel, driveNode)
+        {
+        }
     }
 
     public class SaveToFileMessage : BaseDriveConnectionMessage
     {
+        public SaveToFileMessage(int channel, int driveNode) : base(channel, driveNode)
+        {
+        }
     }
     public class UpdateUserInterfaceMessage : BaseDriveConnectionMessage
     {
+        public UpdateUserInterfaceMessage(int channel, int driveNode, bool isEditOrDemoMode) : base(channel, driveNode)
+        {
+            IsEditOrDemoMode = isEditOrDemoMode;
+        }
         public bool IsEditOrDemoMode
         {
 	        [MethodImpl(MethodImplOptions.NoInlining)]

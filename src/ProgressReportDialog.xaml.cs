@@ -18,13 +18,18 @@ namespace Dravevio.NextGenAP.App.Dialogs
         public ProgressReportDialog()
         {
             InitializeComponent();
+            ((System.Windows.Controls.Button)FindName("CancelButton")).Click += Cancel_Click;
+            MouseDown += Window_MouseDown;
+            Closing += Window_Closing;
         }
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
+            Close();
         }
 
         private void Window_MouseDown(object sender, RoutedEventArgs e)
         {
+            DragMove();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
@@ -78,6 +83,7 @@ namespace Dravevio.NextGenAP.App.Dialogs
 
         void Core.Interfaces.IDialogWindow.Close()
         {
+            Closing -= Window_Closing;
             Close();
         }
     }

@@ -1,12 +1,6 @@
 using Dravevio.NextGenAP.App.Models;
-using Dravevio.NextGenAP.App.Services.Interfaces;
-using Dravevio.NextGenAP.App.ViewModels.BlockViewModels;
-using Dravevio.NextGenAP.Common.Services.Interfaces;
 using Dravevio.NextGenAP.Controls.Abstract;
 using Dravevio.NextGenAP.Controls.BlockElements;
-using Dravevio.NextGenAP.Controls.BlockElements.BlocksInSequenceState;
-using Dravevio.NextGenAP.Controls.Commands;
-using Dravevio.NextGenAP.Controls.DiagramElements;
 using Dravevio.NextGenAP.Controls.Enums;
 using Dravevio.NextGenAP.Controls.Helpers;
 using Dravevio.NextGenAP.Controls.Hosts;
@@ -14,25 +8,19 @@ using Dravevio.NextGenAP.Controls.IOElements.DiagramOutputs.BooleanDiagramOutput
 using Dravevio.NextGenAP.Controls.Messages.AppMessages;
 using Dravevio.NextGenAP.Controls.SequenceElements;
 using Dravevio.NextGenAP.Core;
-using Dravevio.NextGenAP.Core.Messages.UserInterface;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.NextGenAP.Core.Models.CourtesyShift;
-using Dravevio.NextGenAP.Core.Services.Interfaces;
-using Dravevio.NextGenAP.Core.ViewModels;
-using Dravevio.Tools.Common.Dialog.Base;
+using Dravevio.Tools.Common.Localization;
 using Dravevio.Tools.Common.Messaging;
 using Core.Lib;
 using Core.Lib.Interface;
 using Microsoft.Practices.Prism;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.Mvvm;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using Dravevio.NextGenAP.App.ViewModels.BlockViewModels.BlocksInSequenceState;
 using ProgramMetadata = Dravevio.NextGenAP.App.Models.ProgramMetadata;
 using DriveAccessibility = Core.Lib.BaseClass.DriveAccessibility;
 
@@ -55,13 +43,12 @@ namespace Dravevio.NextGenAP.App.ViewModels
             dZXOFtnFHR = string.Empty;
             gXMOeYo9LA = true;
 
-            pfLO4Y0deV = "Blockcount Exceeded";
-            dfGOcCT0NJ = "Blockcount Not Exceeded";
-            lnaOJIh1Gm = "Error During Blockcount Calculation";
+            pfLO4Y0deV = Constants.ProgramDirName + "/Blocks.bdf";
+            dfGOcCT0NJ = Constants.ProgramDirName + "/Program" + Constants.ProgramFileExtension;
+            lnaOJIh1Gm = Constants.ProgramDirName + "/Program" + Constants.ProgramMetadataFileExtension;
 
-            N9MO9u1Ld8 = DriveAccessHelper.GetDriveAccessibility();
+            N9MO9u1Ld8 = DriveAccessibility.Unlocked;
 
-            ViewModelRegistry.Register(this);
             ResourceRegistry.RegisterAssembly(typeof(MainViewModel).Assembly);
 
             InitializeCommands();
@@ -77,25 +64,25 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             pAYOVQi1kB = new ProgramMetadata();
 
-            UpdateAvailableBlockIoElements(Enumerable.Empty<BaseBlockIoElement>());
-            UpdateAvailableDiagramOutputs(Enumerable.Empty<BaseDiagramOutputElement>());
-            UpdateAvailableSequenceStates(Enumerable.Empty<SequenceStateElement>());
+            LoadInputElements(Enumerable.Empty<BaseBlockIoElement>());
+            LoadOutputElements(Enumerable.Empty<BaseDiagramOutputElement>());
+            LoadStateElements(Enumerable.Empty<SequenceStateElement>());
 
             AvailableStateTransitionOutputs = new ObservableCollection<GroupedElementViewModel<BaseDiagramOutputElement>>() { };
 
             Paragraph paragraph = new Paragraph();
-            string noteText = LocalizationService.Instance.GetTranslation(this, "NoteDocumentText");
+            string noteText = LocalizationProvider.GetString("NoteDocumentText");
             paragraph.Inlines.Add(noteText);
-            YeNO88Csyx = new FlowDocument(paragraph);
+            SelectedElementDocument = new FlowDocument(paragraph);
 
-            Messager.Instance.Subscribe<SelectedElementDocumentChangedMessage>(SelectedElementDocumentChangedMessageAction);
-            Messager.Instance.Subscribe<FetchDraggedElementMessage>(FetchDraggedElementMessageAction);
-            Messager.Instance.Subscribe<FetchDiagramOutputFromShelfMessage>(FetchDiagramOutputFromShelfMessageAction);
+            Messager.Instance.Subscribe<SelectedElementDocumentChangedMessage>(UpdateSelectedElementDocumentEventHandler);
+            Messager.Instance.Subscribe<FetchDraggedElementMessage>(HandleFetchDraggedElementMessage);
+            Messager.Instance.Subscribe<FetchDiagramOutputFromShelfMessage>(HandleFetchBlockViewModelFromShelfMessage);
             Messager.Instance.Subscribe<UpdateBlockCountIndicatorMessage>(UpdateBlockCountMessageAction);
             Messager.Instance.Subscribe<SequenceStatesChangedMessage>(SequenceStatesChangedMessageAction);
-            Messager.Instance.Subscribe<IsMaximizedChangedMessage>(IsMaximizedChangedMessageAction);
-            Messager.Instance.Subscribe<DeleteSequenceStateRequestMessage>(DeleteSequenceStateRequestMessageAction);
-            Messager.Instance.Subscribe<ValueUpdatesMessage>(ValueUpdatesMessageAction);
+            Messager.Instance.Subscribe<IsMaximizedChangedMessage>(SetIsMaximizedOnUpdateMessage);
+            Messager.Instance.Subscribe<DeleteSequenceStateRequestMessage>(DeleteSequenceStateRequest);
+            Messager.Instance.Subscribe<ValueUpdatesMessage>(OnValueUpdates);
             Messager.Instance.Subscribe<DiagramLoadFinishedMessage>(DiagramLoadFinishedMessageAction);
 
             InitializeSettings();
@@ -106,8 +93,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             HFpOPKjy0x = new BackgroundWorker();
 
-            HFpOPKjy0x.DoWork += BackgroundWorkerBlockCountUpdate_DoWork;
-            HFpOPKjy0x.RunWorkerCompleted += BackgroundWorkerBlockCountUpdate_RunWorkerCompleted;
+            HFpOPKjy0x.DoWork += OnValueUpdatesDoWork;
+            HFpOPKjy0x.RunWorkerCompleted += UpdateConstantBlockValues_RunWorkerCompleted;
             HFpOPKjy0x.WorkerSupportsCancellation = true;
 
             UpdateBlockCountVisibilityAndColor();
@@ -119,8 +106,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
         {
             if (HFpOPKjy0x != null)
             {
-                HFpOPKjy0x.DoWork -= BackgroundWorkerBlockCountUpdate_DoWork;
-                HFpOPKjy0x.RunWorkerCompleted -= BackgroundWorkerBlockCountUpdate_RunWorkerCompleted;
+                HFpOPKjy0x.DoWork -= OnValueUpdatesDoWork;
+                HFpOPKjy0x.RunWorkerCompleted -= UpdateConstantBlockValues_RunWorkerCompleted;
                 HFpOPKjy0x.CancelAsync();
             }
             HFpOPKjy0x = null;
@@ -130,16 +117,17 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         public void UnsubscribeMessages()
         {
-            Messager.Instance.Unsubscribe<SelectedElementDocumentChangedMessage>(SelectedElementDocumentChangedMessageAction);
-            Messager.Instance.Unsubscribe<FetchDraggedElementMessage>(FetchDraggedElementMessageAction);
-            Messager.Instance.Unsubscribe<FetchDiagramOutputFromShelfMessage>(FetchDiagramOutputFromShelfMessageAction);
+            Messager.Instance.Unsubscribe<SelectedElementDocumentChangedMessage>(UpdateSelectedElementDocumentEventHandler);
+            Messager.Instance.Unsubscribe<FetchDraggedElementMessage>(HandleFetchDraggedElementMessage);
+            Messager.Instance.Unsubscribe<FetchDiagramOutputFromShelfMessage>(HandleFetchBlockViewModelFromShelfMessage);
             Messager.Instance.Unsubscribe<UpdateBlockCountIndicatorMessage>(UpdateBlockCountMessageAction);
             Messager.Instance.Unsubscribe<SequenceStatesChangedMessage>(SequenceStatesChangedMessageAction);
-            Messager.Instance.Unsubscribe<IsMaximizedChangedMessage>(IsMaximizedChangedMessageAction);
-            Messager.Instance.Unsubscribe<DeleteSequenceStateRequestMessage>(DeleteSequenceStateRequestMessageAction);
-            Messager.Instance.Unsubscribe<ValueUpdatesMessage>(ValueUpdatesMessageAction);
+            Messager.Instance.Unsubscribe<IsMaximizedChangedMessage>(SetIsMaximizedOnUpdateMessage);
+            Messager.Instance.Unsubscribe<DeleteSequenceStateRequestMessage>(DeleteSequenceStateRequest);
+            Messager.Instance.Unsubscribe<ValueUpdatesMessage>(OnValueUpdates);
             Messager.Instance.Unsubscribe<DiagramLoadFinishedMessage>(DiagramLoadFinishedMessageAction);
-            Messager.Instance.Unsubscribe<SequenceHostContextChangedMessage>(SequenceHostContextChangedMessageAction);
+            Messager.Instance.Unsubscribe<SequenceHostContextChangedMessage>(OnSequenceHostContextChanged);
+            Unsubscribe();
         }
 
         #region Private Methods
@@ -203,7 +191,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 return;
             }
 
-            newBrush = App.Current.FindResource("SolidColorBrush.LangFrom") as Brush;
+            newBrush = System.Windows.Application.Current.FindResource("SolidColorBrush.LangFrom") as Brush;
             BlockCountIndicatorVisibility = Visibility.Visible;
 
             var sequenceHost = (SequenceHost)HostLocator.Instance.GetActiveHost();

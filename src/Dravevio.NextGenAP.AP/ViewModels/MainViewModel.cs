@@ -1,6 +1,3 @@
-using Dravevio.NextGenAP.Apis.StaticApi;
-using Dravevio.NextGenAP.App.DriveApi;
-using Dravevio.NextGenAP.App.Infrastructures.Models;
 using Dravevio.NextGenAP.App.Messages;
 using Dravevio.NextGenAP.App.Models;
 using Dravevio.NextGenAP.Controls.Hosts;
@@ -12,21 +9,11 @@ using Dravevio.NextGenAP.Core.Messages;
 using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
 using Dravevio.NextGenAP.Core.Messages.BlockConnections;
 using Dravevio.NextGenAP.Core.Messages.BlockDefinitionFile;
-using Dravevio.NextGenAP.Core.Messages.DiagnosticSession;
 using Dravevio.NextGenAP.Core.Messages.DriveConnection;
 using Dravevio.NextGenAP.Core.Messages.Parameters;
 using Dravevio.NextGenAP.Core.Messages.ProgramFile;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.NextGenAP.Core.Sttic;
-using Dravevio.NextGenAP.Core.Workers;
-using Core.Lib.Data;
-using Core.Lib.DataModel;
-using Core.Lib.Helper;
 using Core.Lib.Interface;
-using Core.Lib.Models;
-using Core.Lib.Printing.ContentBase;
-using Core.Lib.Resource;
-using Core.Lib.Resource.Manager;
 using Ionic.Zip;
 using Microsoft.Practices.Prism.Commands;
 using System;
@@ -46,21 +33,21 @@ namespace Dravevio.NextGenAP.App.ViewModels
             Messager.Unsubscribe<DriveConnectedMessage>(OnDriveConnectedMessage);
             Messager.Unsubscribe<DriveDisconnectedMessage>(OnDriveDisconnectedMessage);
             Messager.Unsubscribe<UnsupportedDriveMessage>(OnUnsupportedDriveMessage);
-            Messager.Unsubscribe<ProgramFileReadMessage>(OnProgramFileReadMessage);
-            Messager.Unsubscribe<ProgramFileWrittenMessage>(OnProgramFileWrittenMessage);
+            Messager.Unsubscribe<ProgramFileReadMessage>(handleProgramReading);
+            Messager.Unsubscribe<ProgramFileWrittenMessage>(handleProgramFileWritten);
             Messager.Unsubscribe<BlockDefinitionFileReadMessage>(OnBlockDefinitionFileReadMessage);
             Messager.Unsubscribe<UnlockPasswordResultMessage>(OnUnlockPasswordResultMessage);
-            Messager.Unsubscribe<EngineStatusResultMessage>(OnEngineStatusResultMessage);
-            Messager.Unsubscribe<RequestEditModeResultMessage>(OnRequestEditModeResultMessage);
-            Messager.Unsubscribe<EndEditModeResultMessage>(OnEndEditModeResultMessage);
-            Messager.Unsubscribe<RequestRunningModeResultMessage>(OnRequestRunningModeResultMessage);
-            Messager.Unsubscribe<EraseProgramResultMessage>(OnEraseProgramResultMessage);
-            Messager.Unsubscribe<BlockIoValueResultMessage>(OnBlockIoValueResultMessage);
-            Messager.Unsubscribe<ActiveSequenceStateResultMessage>(OnActiveSequenceStateResultMessage);
-            Messager.Unsubscribe<ParameterSelectionRequestMessage>(OnParameterSelectionRequestMessage);
-            Messager.Unsubscribe<DriveParameterSelectedMessage>(OnDriveParameterSelectedMessage);
-            Messager.Unsubscribe<ApProgramProtectionChangedMessage>(OnApProgramProtectionChangedMessage);
-            Messager.Unsubscribe<DriveWritingLockMessage>(OnDriveWritingLockMessage);
+            Messager.Unsubscribe<EngineStatusResultMessage>(handleEngineStatusResult);
+            Messager.Unsubscribe<RequestEditModeResultMessage>(handleRequestEditModeResult);
+            Messager.Unsubscribe<EndEditModeResultMessage>(OnEndEditModeResult);
+            Messager.Unsubscribe<RequestRunningModeResultMessage>(OnRequestRunningModeResult);
+            Messager.Unsubscribe<EraseProgramResultMessage>(OnEraseProgramResult);
+            Messager.Unsubscribe<BlockIoValueResultMessage>(OnProgramOutputsUpdatedGuarded);
+            Messager.Unsubscribe<ActiveSequenceStateResultMessage>(OnActiveSequenceStateGuarded);
+            Messager.Unsubscribe<ParameterSelectionRequestMessage>(OpenSelectionWindow);
+            Messager.Unsubscribe<DriveParameterSelectedMessage>(HandleSelectedParameter);
+            Messager.Unsubscribe<ApProgramProtectionChangedMessage>(ApProgramProtectionChanged);
+            Messager.Unsubscribe<DriveWritingLockMessage>(DriveWritingLock);
         }
 
         private void OnDriveConnectedMessage(DriveConnectedMessage c)
@@ -107,7 +94,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 Messager.Publish(new BlockDefinitionFileReadingRequestMessage(DriveSettings.Channel,DriveSettings.DriveNode, this.DriveSettings.DriveId, this.DriveSettings.ApBlockFileId));
             }
 
-            RefreshCommandStates();
+            RefreshUserInterface();
         }
 
         private void ClearAllActiveBlocks()
@@ -139,12 +126,12 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 WorkMode = ApWorkMode.Disconnected;
             }
 
-            RefreshCommandStates();
+            RefreshUserInterface();
 
             if (WorkMode == ApWorkMode.EditorDisconnected)
             {
-                MessageBoxResult result = MessageBox.Show(DriveDetailsService.LocalizationProvider.GetLocalizedString(this, "ap_drive_connection_lost"),
-                        DriveDetailsService.LocalizationProvider.GetLocalizedString(this, "alert"), MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                MessageBoxResult result = MessageBox.Show(LocalizationProvider.GetString("ap_drive_connection_lost"),
+                        LocalizationProvider.GetString("alert"), MessageBoxButton.YesNo, MessageBoxImage.Warning);
                 if (result == MessageBoxResult.Yes)
                 {
                     Messager.Publish(new SaveToFileMessage(this.DriveSettings.Channel, this.DriveSettings.DriveNode));
@@ -173,7 +160,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             if (c.Result == null || c.Result.Count() == 0)
             {
                 SetErrorState();
-                MessageBox.Show(DriveDetailsService.LocalizationProvider.GetLocalizedString(this, ""), DriveDetailsService.LocalizationProvider.GetLocalizedString(this, "alert"), MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(LocalizationProvider.GetString(""), LocalizationProvider.GetString("alert"), MessageBoxButton.OK, MessageBoxImage.Error);
                 Messager.Publish(new UnsupportedDriveMessage(c.Channel, c.DriveNode));
 
                 return;
@@ -188,13 +175,13 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             if (c.Result[0] == 2)
             {
-                MessageBox.Show(DriveDetailsService.LocalizationProvider.GetLocalizedString(this, "ap_offline_Protected_message"), DriveDetailsService.LocalizationProvider.GetLocalizedString(this, "alert"), MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(LocalizationProvider.GetString("ap_offline_Protected_message"), LocalizationProvider.GetString("alert"), MessageBoxButton.OK, MessageBoxImage.Error);
                 Messager.Publish(new ProgramFileReadingRequestMessage(this.DriveSettings.Channel,
                     this.DriveSettings.DriveNode, this.DriveSettings.DriveId, this.DriveSettings.ApFileId));
             }
             else
             {
-                MessageBox.Show(DriveDetailsService.LocalizationProvider.GetLocalizedString(this, "ap_offline_ReadOnly_message"), DriveDetailsService.LocalizationProvider.GetLocalizedString(this, "alert"), MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(LocalizationProvider.GetString("ap_offline_ReadOnly_message"), LocalizationProvider.GetString("alert"), MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
         }

@@ -6,19 +6,19 @@ using System.Collections.Generic;
 
 namespace Dravevio.NextGenAP.App.Models
 {
-	public class BlockFileAndProgramFileImportResult
+	public class BlockFileAndProgramFileImportResult : BlockFileImportResult
 	{
 		#region Properties
 
-		public IEnumerable<BlockElement> Blocks { get; set; }
-		public IEnumerable<BaseBlockIoElement> SystemInputs { get; set; }
-		public IEnumerable<BaseDiagramOutputElement> SystemOutputs { get; set; }
-		public IEnumerable<SequenceStateElement> States { get; set; }
-		public IEnumerable<BaseDiagramOutputElement> StateTransitionOutputs { get; set; }
 		public bool MetadataMatched { get; set; } = true;
 		public ProgramBinaryParser ProgramFileParser { get; set; }
 		public uint BlockFileVersion { get; set; }
-		public bool SequenceProgrammingSupported { get; set; }
+		public bool IsDriveTypeSupported { get; set; } = true;
+		public uint NeededApEngineVersion => ProgramFileParser?.NeededApEngineVersion ?? 0;
+		public ProgramBinaryParser ProgramBinaryParser { get => ProgramFileParser; set => ProgramFileParser = value; }
+		public uint ProgramSourceLineCounter { get; set; }
+		public bool UseDataDictionaryWithoutFile { get; set; }
+		public bool IsVersionDeprecated { get; set; }
 
 		#endregion
 	}

@@ -11,6 +11,7 @@ namespace Dravevio.NextGenAP.App.Models
 		public ProgramMetadata()
 		{
 			DriveProperties = new DriveProperties();
+			PGZVersionInformation = new PGZVersionInformation();
 		}
 
 		public string Version { get; set; }
@@ -19,6 +20,17 @@ namespace Dravevio.NextGenAP.App.Models
 		public bool IsDemoMode { get; set; }
 
 		public DriveProperties DriveProperties { get; set; }
+		public PGZVersionInformation PGZVersionInformation { get; set; }
+		public string SerialNumber { get; set; }
+		public string FirmwareVersion { get; set; }
+		public string BlockLibVersion { get; set; }
+		public string FileVersion { get; set; }
+		public string DriveName { get; set; }
+
+		public static ProgramMetadata Load(string xmlString)
+		{
+			return FromXml(xmlString);
+		}
 
 		public string ToXmlString()
 		{
@@ -59,5 +71,15 @@ namespace Dravevio.NextGenAP.App.Models
 		{
 			return ToXmlString().GetHashCode();
 		}
+	}
+
+	/// <summary>
+	/// Dates that tell whether a saved program is newer than the application that opens it.
+	/// </summary>
+	[Serializable]
+	public class PGZVersionInformation
+	{
+		public string VersionDeprecationDate { get; set; }
+		public DateTime AssemblyBuildDate { get; set; }
 	}
 }

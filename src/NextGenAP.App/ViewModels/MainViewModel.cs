@@ -1,45 +1,19 @@
-using Dravevio.NextGenAP.Contracts.BlockConfigurations;
-using Dravevio.NextGenAP.Contracts.DtDataTypes;
-using Dravevio.NextGenAP.Contracts.InstructionSetSupport;
-using Dravevio.NextGenAP.Contracts.ProgramConstruction;
-using Dravevio.NextGenAP.Contracts.SequenceProgramming;
-using Dravevio.NextGenAP.Contracts.SequenceProgramming.SequenceValidation;
-using Dravevio.NextGenAP.Contracts.SupportedSerialCommunication;
-using Dravevio.NextGenAP.Contracts.SystemConfigurations;
-using Dravevio.NextGenAP.Contracts.SystemParameters;
 using Dravevio.NextGenAP.Controls.Abstract;
 using Dravevio.NextGenAP.Controls.BlockElements;
-using Dravevio.NextGenAP.Controls.Commands;
-using Dravevio.NextGenAP.Controls.EditorElements;
 using Dravevio.NextGenAP.Controls.Hosts;
 using Dravevio.NextGenAP.Controls.IOElements;
 using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements;
 using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.BooleanIoElements;
 using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.DoubleIoElements;
-using Dravevio.NextGenAP.Controls.Local.ProgramFile;
 using Dravevio.NextGenAP.Controls.Messages.AppMessages;
-using Dravevio.NextGenAP.Controls.Misc;
-using Dravevio.NextGenAP.Controls.PopupElements;
-using Dravevio.NextGenAP.Controls.Utils;
-using Dravevio.NextGenAP.ControlsIo.ModbusMaster.Scanner;
-using Dravevio.NextGenAP.Core.Enums.Local.ModbusSlave.State;
-using Dravevio.NextGenAP.Core.Helpers;
-using Dravevio.NextGenAP.Core.IPC.ConnectionState;
 using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
 using Dravevio.NextGenAP.Core.Messages.BlockConnections;
-using Dravevio.NextGenAP.Core.Messages.LocalAppMessages;
-using Dravevio.NextGenAP.Core.Messages.ModbusRobotState;
 using Dravevio.NextGenAP.Core.Messages.ProgramFile;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.NextGenAP.Core.Models.Device;
-using Dravevio.NextGenAP.Core.Services.ModbusSlave.State;
-using Dravevio.NextGenAP.Core.ViewModels;
 using Dravevio.Tools.Common;
 using Dravevio.Tools.Common.Localization;
 using Dravevio.Tools.Common.Messaging;
-using Common.Lib.Constants.ProgramComponentPlaceHolder;
 using Core.Lib.Interface;
-using Microsoft.Practices.Prism.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -55,22 +29,10 @@ namespace Dravevio.NextGenAP.App.ViewModels
 {
     using System.ComponentModel.Composition;
 
-    using Dravevio.NextGenAP.Contracts.ModbusServer;
-    using Dravevio.NextGenAP.Core.Documents.AbPr.Converter;
-    using Dravevio.NextGenAP.Core.Documents.InstructionSetState;
     using Dravevio.NextGenAP.Core.Interfaces;
-    using Dravevio.NextGenAP.Core.Messages.Alarming;
-    using Dravevio.NextGenAP.Core.Misc;
-    using Dravevio.NextGenAP.Core.Models.InstructionSetState;
-    using Dravevio.NextGenAP.Core.Services.InstructionSetHandling;
-    using Dravevio.NextGenAP.Core.Services.SerialCommunicationResource.Interfaces;
 
-    using Common.Lib.Constants;
 
-    using CommunicationAdapter.ADSAdapter.Contracts;
-    using CommunicationAdapter.ADSAdapter.Contracts.Interfaces;
 
-    using Core.Lib.Interface;
 
     public partial class MainViewModel : ProgressViewModel, IPrintable, IPrintableContentSelection,
                                          IPrintableUserParameters
@@ -100,8 +62,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
             if (message.Result[0] == 0)
             {
                 WorkMode = ApWorkMode.Stopped;
-                qA5NB3s75Y();
-                INANPkrZfD();
+                RefreshUserInterface();
+                UpdateAllBlockElements();
             }
             else if (message.Result[0] == 1)
             {
@@ -156,7 +118,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             {
                 case 0:
                     WorkMode = ApWorkMode.Running;
-                    qA5NB3s75Y();
+                    RefreshUserInterface();
                     StartValueUpdates();
                     break;
                 case 1:
@@ -281,7 +243,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             if (ActiveSequenceState.Steps.Any())
             {
-                ApDho37wGx();
+                UpdateConstantBlockValues();
                 HFpOPKjy0x.RunWorkerAsync();
                 SequenceHost.StartValueUpdatesWhenActiveStateLoaded = false;
             }
@@ -311,7 +273,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnValueUpdatesDoWork(object sender, DoWorkEventArgs e)
         {
-            Application.Current.Dispatcher.Invoke(new Action(NRbhIB7Z9E));
+            Application.Current.Dispatcher.Invoke(new Action(OnActiveHostChanged));
 
             while (WorkMode == ApWorkMode.Running)
             {
@@ -370,7 +332,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             if (WorkMode == ApWorkMode.Editing)
             {
-                Application.Current.Dispatcher.Invoke(new Action(E0MhUyQHmE));
+                Application.Current.Dispatcher.Invoke(new Action(UnMaximizeSequenceOutputAreaFromHost));
             }
         }
 

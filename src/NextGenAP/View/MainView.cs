@@ -6,7 +6,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
     using Dravevio.NextGenAP.Controls.Messages;
     using Dravevio.NextGenAP.Controls.Messages.AppMessages;
     using Dravevio.NextGenAP.Controls.SequenceElements;
-    using Dravevio.NextGenAP.Core.Commands;
     using Dravevio.NextGenAP.Core.Messages;
     using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
     using Dravevio.NextGenAP.Core.Messages.BlockConnections;
@@ -35,14 +34,14 @@ namespace Dravevio.NextGenAP.App.ViewModels
             private set { KDROSNY1o5 = value; }
         }
 
-        private void InitializeCommands()
+        private void InitializeEditCommands()
         {
             UndoCommand = new DelegateCommand(Undo, CanUndo);
             RedoCommand = new DelegateCommand(Redo, CanRedo);
-            UndoRedoManager.Instance.UndoStackChanged += OnUndoStackChanged;
-            UndoRedoManager.Instance.RedoStackChanged += OnRedoStackChanged;
-            UndoRedoManager.Instance.HistoryCleared += OnHistoryCleared;
-            Messager.Subscribe<SequenceHostContextChangedMessage>(SequenceHostContextChanged);
+            UndoRedoManager.Instance.UndoStackChanged += UndoOnChanged;
+            UndoRedoManager.Instance.RedoStackChanged += RedoOnChanged;
+            UndoRedoManager.Instance.HistoryCleared += HandleSequenceHostContextChanged;
+            Messager.Subscribe<SequenceHostContextChangedMessage>(OnSequenceHostContextChanged);
         }
 
         private void Redo()
@@ -94,24 +93,24 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         private void InitializeNotifications()
         {
-            Messager.Subscribe<DriveParameterSelectedMessage>(DriveParameterSelected);
-            Messager.Subscribe<ProgramFileReadMessage>(ProgramFileRead);
-            Messager.Subscribe<EngineStatusResultMessage>(EngineStatus);
-            Messager.Subscribe<ParameterSelectionRequestMessage>(OpenParameterSelectionMessage);
-            Messager.Subscribe<RequestRunningModeResultMessage>(RequestRunningModeResult);
-            Messager.Subscribe<ProgramFileWrittenMessage>(ProgramFileWritten);
+            Messager.Subscribe<DriveParameterSelectedMessage>(HandleSelectedParameter);
+            Messager.Subscribe<ProgramFileReadMessage>(handleProgramReading);
+            Messager.Subscribe<EngineStatusResultMessage>(handleEngineStatusResult);
+            Messager.Subscribe<ParameterSelectionRequestMessage>(OpenSelectionWindow);
+            Messager.Subscribe<RequestRunningModeResultMessage>(OnRequestRunningModeResult);
+            Messager.Subscribe<ProgramFileWrittenMessage>(handleProgramFileWritten);
             Messager.Subscribe<ApProgramProtectionChangedMessage>(ApProgramProtectionChanged);
-            Messager.Subscribe<UnlockPasswordResultMessage>(UnlockPasswordResult);
-            Messager.Subscribe<BlockIoValueResultMessage>(BlockIoValueResult);
+            Messager.Subscribe<UnlockPasswordResultMessage>(OnUnlockPasswordResultMessage);
+            Messager.Subscribe<BlockIoValueResultMessage>(OnProgramOutputsUpdatedGuarded);
             Messager.Subscribe<Core.Messages.DriveConnection.DriveWritingLockMessage>(DriveWritingLock);
-            Messager.Subscribe<Core.Messages.APEngineStatus.RequestEditModeResultMessage>(RequestEditModeResult);
-            Messager.Subscribe<UnsupportedDriveMessage>(UnsupportedDrive);
-            Messager.Subscribe<DriveConnectedMessage>(DriveConnected);
-            Messager.Subscribe<Core.Messages.APEngineStatus.EndEditModeResultMessage>(EndEditModeResult);
-            Messager.Subscribe<EraseProgramResultMessage>(EraseProgramResult);
-            Messager.Subscribe<DriveDisconnectedMessage>(DriveDisconnected);
-            Messager.Subscribe<BlockDefinitionFileReadMessage>(BlockDefinitionFileRead);
-            Messager.Subscribe<ActiveSequenceStateResultMessage>(ActiveSequenceStateResultCheck);
+            Messager.Subscribe<Core.Messages.APEngineStatus.RequestEditModeResultMessage>(handleRequestEditModeResult);
+            Messager.Subscribe<UnsupportedDriveMessage>(OnUnsupportedDriveMessage);
+            Messager.Subscribe<DriveConnectedMessage>(OnDriveConnectedMessage);
+            Messager.Subscribe<Core.Messages.APEngineStatus.EndEditModeResultMessage>(OnEndEditModeResult);
+            Messager.Subscribe<EraseProgramResultMessage>(OnEraseProgramResult);
+            Messager.Subscribe<DriveDisconnectedMessage>(OnDriveDisconnectedMessage);
+            Messager.Subscribe<BlockDefinitionFileReadMessage>(OnBlockDefinitionFileReadMessage);
+            Messager.Subscribe<ActiveSequenceStateResultMessage>(OnActiveSequenceStateGuarded);
         }
 
         private void DriveWritingLock(Core.Messages.DriveConnection.DriveWritingLockMessage message)

@@ -12,5 +12,10 @@ namespace Dravevio.NextGenAP.App.Views.Printing
         {
             InitializeComponent();
         }
+
+        private void OnScaleButtonClick(object sender, System.Windows.RoutedEventArgs e)
+        {
+            ((Dravevio.NextGenAP.App.ViewModels.Printing.PrintSettingsViewModel)DataContext).SelectedScale = (Dravevio.NextGenAP.App.ViewModels.Printing.PrintingScale)((System.Windows.FrameworkElement)sender).Tag;
+        }
     }
 }

@@ -166,5 +166,26 @@ namespace Dravevio.NextGenAP.App.ViewModels.Printing
         }
 
         #endregion constructor
+
+        #region methods
+
+        /// <summary>
+        /// Runs the action that selects the button of the current scale once the settings control is loaded.
+        /// </summary>
+        /// <param name="selectAction">The action that invokes the scale button.</param>
+        public void SelectFirstButton(Action selectAction)
+        {
+            Application.Current.Dispatcher.BeginInvoke(selectAction, System.Windows.Threading.DispatcherPriority.Loaded);
+        }
+
+        /// <summary>
+        /// Gets the selected printing scale.
+        /// </summary>
+        public PrintingScale GetPrintingScale()
+        {
+            return SelectedScale;
+        }
+
+        #endregion methods
     }
 }

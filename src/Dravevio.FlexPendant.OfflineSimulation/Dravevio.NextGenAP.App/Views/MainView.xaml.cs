@@ -183,31 +183,31 @@ namespace Dravevio.NextGenAP.App.Views
 
             if (InputsItemsControl.Items.GroupDescriptions != null)
             {
-                InputsItemsControl.Items.GroupDescriptions.Add(new PropertyGroupDescription("CategoryName"));
+                InputsItemsControl.Items.GroupDescriptions.Add(new PropertyGroupDescription("Group"));
             }
             InputsItemsControl.Items.SortDescriptions.Add(new SortDescription("DisplayName", ListSortDirection.Ascending));
-            InputsItemsControl.Items.SortDescriptions.Add(new SortDescription("Key", ListSortDirection.Ascending));
+            InputsItemsControl.Items.SortDescriptions.Add(new SortDescription("OrderInGroup", ListSortDirection.Ascending));
 
             if (OutputItemsControl.Items.GroupDescriptions != null)
             {
-                OutputItemsControl.Items.GroupDescriptions.Add(new PropertyGroupDescription("CategoryName"));
+                OutputItemsControl.Items.GroupDescriptions.Add(new PropertyGroupDescription("Group"));
             }
             OutputItemsControl.Items.SortDescriptions.Add(new SortDescription("DisplayName", ListSortDirection.Ascending));
-            OutputItemsControl.Items.SortDescriptions.Add(new SortDescription("Key", ListSortDirection.Ascending));
+            OutputItemsControl.Items.SortDescriptions.Add(new SortDescription("OrderInGroup", ListSortDirection.Ascending));
 
             if (BlockItemsControl.Items.GroupDescriptions != null)
             {
-                BlockItemsControl.Items.GroupDescriptions.Add(new PropertyGroupDescription("CategoryName"));
+                BlockItemsControl.Items.GroupDescriptions.Add(new PropertyGroupDescription("Group"));
             }
             BlockItemsControl.Items.SortDescriptions.Add(new SortDescription("DisplayName", ListSortDirection.Ascending));
-            BlockItemsControl.Items.SortDescriptions.Add(new SortDescription("Key", ListSortDirection.Ascending));
+            BlockItemsControl.Items.SortDescriptions.Add(new SortDescription("OrderInGroup", ListSortDirection.Ascending));
 
             if (StateTransitionOutputItemsControl.Items.GroupDescriptions != null)
             {
-                StateTransitionOutputItemsControl.Items.GroupDescriptions.Add(new PropertyGroupDescription("CategoryName"));
+                StateTransitionOutputItemsControl.Items.GroupDescriptions.Add(new PropertyGroupDescription("Group"));
             }
             StateTransitionOutputItemsControl.Items.SortDescriptions.Add(new SortDescription("DisplayName", ListSortDirection.Ascending));
-            StateTransitionOutputItemsControl.Items.SortDescriptions.Add(new SortDescription("Key", ListSortDirection.Ascending));
+            StateTransitionOutputItemsControl.Items.SortDescriptions.Add(new SortDescription("OrderInGroup", ListSortDirection.Ascending));
 
             FillOutputData();
 

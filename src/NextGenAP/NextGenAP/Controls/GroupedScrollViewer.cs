@@ -59,6 +59,16 @@ namespace Dravevio.NextGenAP.App.Controls
 			}
 		}
 
+		private void OnSourcePropertyChanged()
+		{
+			Loaded -= OnScrollViewerLoaded;
+			GroupBarLabelAdorner.Attach(this);
+			if (HorizontalBarGroupDescriptionsSource == null)
+				return;
+			HorizontalBarGroupDescriptions.Clear();
+			HorizontalBarGroupDescriptions.AddRange(new AvailableBlocksToGroupDescriptionsConverter().Convert(HorizontalBarGroupDescriptionsSource));
+		}
+
 		private void OnScrollViewerLoaded(object sender, RoutedEventArgs e)
 		{
 			OnSourcePropertyChanged();

@@ -6,48 +6,21 @@ using System.Security.Cryptography;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
-using Dravevio.NextGenAP.App.Events;
 using Dravevio.NextGenAP.App.Messages;
 using Dravevio.NextGenAP.App.Models;
-using Dravevio.NextGenAP.App.ProgramModel.IoModel;
-using Dravevio.NextGenAP.App.ProgramModel.SequenceModel;
-using Dravevio.NextGenAP.App.Services;
-using Dravevio.NextGenAP.App.Utils;
 using Dravevio.NextGenAP.App.ViewModels.Printing;
 using Dravevio.NextGenAP.App.Views.Printing;
 using Dravevio.NextGenAP.Controls.Abstract;
-using Dravevio.NextGenAP.Controls.Events;
 using Dravevio.NextGenAP.Controls.Hosts;
-using Dravevio.NextGenAP.Controls.Io.Comm;
-using Dravevio.NextGenAP.Controls.Io.Rmmi;
-using Dravevio.NextGenAP.Controls.Io.Rocos;
-using Dravevio.NextGenAP.Controls.Io.Rosi;
-using Dravevio.NextGenAP.Controls.Io.Ton9602p;
-using Dravevio.NextGenAP.Controls.Io.Ton9622p;
-using Dravevio.NextGenAP.Controls.Io.Ton9822p;
 using Dravevio.NextGenAP.Controls.SequenceElements;
-using Dravevio.NextGenAP.Controls.Utils;
 using Dravevio.NextGenAP.Core.Factories;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.NextGenAP.Core.Models.EventArgs;
-using Dravevio.NextGenAP.Core.Models.Interfaces;
-using Dravevio.NextGenAP.Core.Models.ReplyMessages;
-using Dravevio.NextGenAP.Core.Models.RequestMessages;
-using Dravevio.NextGenAP.Core.Models.SettingDataModels;
-using Dravevio.NextGenAP.Core.Models.TaskProgressEventModels;
-using Dravevio.NextGenAP.Core.ResourceAccess;
-using Dravevio.NextGenAP.Core.Services.ProtocolOrchestrators;
-using Dravevio.NextGenAP.Core.Utils.Logging;
-using Dravevio.NextGenAP.Core.XmlModels;
 using Dravevio.Tools.Common.Localization;
 using Dravevio.Tools.Common.Messaging;
 using Core.Lib.BaseClass;
 using Core.Lib.Interface;
-using Core.Lib.Module.Ap;
-using Core.Lib.Module.Auth;
 using Ionic.Zip;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Prism.Mvvm;
 
 namespace Dravevio.NextGenAP.App.ViewModels
 {
@@ -91,7 +64,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         private BaseIoElement selectedIoElement;
         private DriveAccessibility driveAccessibility;
 
-        public bool StandaloneApp { get; set; }
+        public bool StandaloneApp { get => DriveSettings.StandaloneApp; set => DriveSettings.StandaloneApp = value; }
 
         public ObservableCollection<GroupedElementViewModel> AvailableBlocks { get; set; }
 
@@ -219,12 +192,12 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 case ApWorkMode.Upload:
                 case ApWorkMode.Download:
                     {
-                        Messager.Instance.Publish(new DisableUserInterfaceMessage((int)DriveSettings, DriveSettings.IpType));
+                        Messager.Instance.Publish(new DisableUserInterfaceMessage(DriveSettings.Channel, DriveSettings.DriveNode));
                         break;
                     }
                 default:
                     {
-                        Messager.Instance.Publish(new EnableUserInterfaceMessage((int)DriveSettings, DriveSettings.IpType));
+                        Messager.Instance.Publish(new EnableUserInterfaceMessage(DriveSettings.Channel, DriveSettings.DriveNode));
                         break;
                     }
             }

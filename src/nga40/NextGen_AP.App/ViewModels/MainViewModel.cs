@@ -3,59 +3,22 @@ using Dravevio.NextGenAP.Controls;
 using Dravevio.NextGenAP.Controls.Abstract;
 using Dravevio.NextGenAP.Controls.BlockElements;
 using Dravevio.NextGenAP.Controls.Hosts;
-using Microsoft.Practices.Prism.Mvvm;
 using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements;
 using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.BooleanIoElements;
 using Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.DoubleIoElements;
-using Dravevio.NextGenAP.Controls.IO.DataContainer;
 using Dravevio.NextGenAP.Core;
-using Dravevio.NextGenAP.Core.DataContainer.ApplicationData;
-using Dravevio.NextGenAP.App.Controllers;
-using Dravevio.NextGenAP.Core.DataContainer.StartupSettings;
-using Dravevio.NextGenAP.Core.Extensions;
 using Dravevio.NextGenAP.Core.Messages;
 using System.ComponentModel.Composition;
-using Dravevio.NextGenAP.Core.GuardLogic;
 using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
 using Dravevio.NextGenAP.Core.Messages.BlockConnections;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.NextGenAP.Core.Models.IOData;
-using Dravevio.NextGenAP.Core.Models.IOData.Dsq;
-using Dravevio.NextGenAP.Core.Models.IOData.IRB;
-using Dravevio.NextGenAP.Core.Models.IOData.Iaa;
-using Dravevio.NextGenAP.Core.Models.IOData64.Base;
-using Dravevio.NextGenAP.Core.Models.ParameterModels;
-using Dravevio.NextGenAP.Core.Xml.DataContainer;
-using Dravevio.NextGenAP.Core.Xml.NGAP_50;
-using Dravevio.NextGenAP.Hal.Data.NGAP_50;
-using Dravevio.NextGenAP.Hal.Data.NGAP_50.Attributes;
-using Dravevio.NextGenAP.Hal.Data.NGAP_50.DataSets;
-using Dravevio.NextGenAP.Hal.Data.NGAP_50.SignalDefinitions;
-using Dravevio.NextGenAP.Hosts;
-using Dravevio.NextGenAP.LogicBlocks.Core;
-using Dravevio.NextGenAP.SystemModel.Core;
-using Dravevio.NextGenAP.SystemModel.Core.Generated;
 using Dravevio.Tools.Common.Messaging;
-using Microsoft.Practices.Prism.Events;
 using Core.Lib.Interface;
 
-using Dravevio.NextGenAP.Controls.IO.ProgramData;
 using Dravevio.NextGenAP.Controls.SequenceElements;
-using Dravevio.NextGenAP.Core.CustomizationData.DataContainer;
-using Dravevio.NextGenAP.Core.Messages.IO;
-using Dravevio.NextGenAP.Core.Models.LogicData;
-using Dravevio.NextGenAP.Core.Models.LogicData.Interfaces;
-using Dravevio.NextGenAP.Core.Models.SignalCreator;
-using Dravevio.NextGenAP.Core.Models.StorageModels;
-using Dravevio.NextGenAP.Core.XML.DataContainer;
 using Dravevio.Tools.Common.Localization;
-using Dravevio.Tools.Common.Utility;
 using Core;
 using Core.Lib;
-using Core.Lib.GuardLogic.Model.Instructions.Core.GuardLogic;
-using Dravevio.Tools.Common.Messages;
-using Dravevio.Tools.Common.Services.Common;
-using Dravevio.Tools.Common.Services.Core;
 using Ionic.Zip;
 
 namespace Dravevio.NextGenAP.App.ViewModels
@@ -64,7 +27,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
     {
         private void OnProgramOutputsUpdatedGuarded(BlockIoValueResultMessage c)
         {
-            if (WorkMode != ApWorkMode.Operator)
+            if (WorkMode != ApWorkMode.Running)
                 return;
 
             if (!IsCorrectDevice(c.Channel, c.DriveNode))
@@ -102,7 +65,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         private void OnActiveSequenceStateGuarded(ActiveSequenceStateResultMessage c)
         {
-            if (WorkMode != ApWorkMode.Operator)
+            if (WorkMode != ApWorkMode.Running)
                 return;
             if (!IsCorrectDevice(c.Channel, c.DriveNode))
                 return;

@@ -14,16 +14,12 @@ using Dravevio.NextGenAP.Controls.Enums;
 using Dravevio.NextGenAP.Controls.Io;
 using Dravevio.NextGenAP.Controls.Io.ElementFactories;
 using Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider;
-using Dravevio.NextGenAP.Controls.Io.SourceCodeProvider;
 using Dravevio.NextGenAP.Controls.Models;
 using Dravevio.NextGenAP.Controls.SequenceElements;
 using Dravevio.NextGenAP.Core;
-using Dravevio.NextGenAP.Core.BaseClasses;
-using Dravevio.NextGenAP.Core.Enums;
 using Dravevio.NextGenAP.Core.Interfaces;
 using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.Tools.Common.Localization.Extensions;
 using Dravevio.Tools.Common.Messaging;
 using Core.Lib.Interface;
 using Ionic.Zip;
@@ -118,7 +114,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 SequenceProgrammingSupported = e.SequenceProgrammingSupported;
             }
 
-            UpdateProgramBinaryInformation(e.ProgramBinaryParser);
+            OpenBinaryFileStreamInDiagram(e.ProgramBinaryParser);
             Mouse.OverrideCursor = null;
         }
 
@@ -142,7 +138,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             LoadInputElements(e.SystemInputs);
             LoadOutputElements(e.SystemOutputs);
             LoadStateElements(e.States);
-            RefreshViewState();
+            RefreshUserInterface();
             Messager.Instance.Publish(new UnlockPasswordMessage(DriveSettings.Channel, DriveSettings.DriveNode, null));
             SequenceProgrammingSupported = e.SequenceProgrammingSupported;
             Mouse.OverrideCursor = null;
@@ -184,7 +180,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 return null;
             }
 
-            return CreateBlocksFromFactory(factory);
+            return ParseParsedProgram(factory);
         }
 
         private BlockFileAndProgramFileImportResult ImportBlockDefinitionAndProgramFile(string fileName)
@@ -310,7 +306,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                                 return null;
                             }
 
-                            simulatorResult = CreateBlocksFromFactory(factory);
+                            simulatorResult = ParseParsedProgram(factory);
                             result.Blocks = simulatorResult.Blocks;
                             result.SystemInputs = simulatorResult.SystemInputs;
                             result.SystemOutputs = simulatorResult.SystemOutputs;

@@ -3,7 +3,6 @@ using Dravevio.NextGenAP.Controls.BlockElements;
 using Dravevio.NextGenAP.Controls.Hosts;
 using Dravevio.NextGenAP.Core.Models;
 using Dravevio.NextGenAP.Controls.SequenceElements;
-using Dravevio.NextGenAP.Core.BaseClasses;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -109,6 +108,14 @@ namespace Dravevio.NextGenAP.App.ViewModels
         }
 
         #endregion
+
+        /// <summary>
+        /// Gets the element the view model stands for.
+        /// </summary>
+        public BaseElement Get()
+        {
+            return _element;
+        }
 
         #region Ctor
 

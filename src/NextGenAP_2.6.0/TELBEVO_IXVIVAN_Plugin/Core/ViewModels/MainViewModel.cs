@@ -3,11 +3,12 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using Dravevio.NextGenAP.App.Models;
+using Dravevio.NextGenAP.Controls;
 using Dravevio.NextGenAP.Controls.Io;
+using ProgramBinaryProvider = Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider;
 using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
 using Dravevio.NextGenAP.Core.Messages.ProgramFile;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.NextGenAP.Core.Models.Log;
 using Dravevio.NextGenAP.Core.Resources;
 using Dravevio.Tools.Common.Messaging;
 using Core.Lib.Interface;
@@ -50,7 +51,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
             else
             {
-                importProgram(programReadMessage.Buffer);
+                InitializeAndOpenBinaryFileStream(programReadMessage.Buffer);
             }
 
             Messager.Instance.Publish(new EngineStatusMessage(DriveSettings.Channel, DriveSettings.DriveId)); // Read current status.
@@ -71,7 +72,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 Logger.Instance.Log(clearText1);
                 MessageBox.Show(clearText1, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                 WorkMode = ApWorkMode.Unknown;
-                updateWorkModeView();
+                RefreshUserInterface();
                 return;
             }
 
@@ -88,7 +89,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                     break;
                 case 8:
                     WorkMode = ApWorkMode.Running;
-                    onEngineRunning();
+                    StartValueUpdates();
                     break;
                 case 4:
                     WorkMode = ApWorkMode.Stopped;
@@ -101,14 +102,14 @@ namespace Dravevio.NextGenAP.App.ViewModels
                     break;
             }
 
-            updateWorkModeView();
+            RefreshUserInterface();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void editButtonTask()
         {
             string message = Resources.MessageWillEdit;
-            if (ProjectManager.CurrentProject != null && ProjectManager.CurrentProject.IsModified)
+            if (UndoRedoManager.Instance.CanUndo)
             {
                 message = Resources.MessageWillEditModified;
             }
@@ -137,10 +138,10 @@ namespace Dravevio.NextGenAP.App.ViewModels
             {
                 case 0:
                     WorkMode = ApWorkMode.EditMode;
-                    updateWorkModeView();
+                    RefreshUserInterface();
                     if (tCSOrVZKkT)
                     {
-                        runPendingEditTask();
+                        MaximizeSequenceOutputAreaFromHost();
                     }
 
                     break;
@@ -171,7 +172,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 SelectedSequenceState.State.ApplyChanges();
             }
 
-            if (ProjectManager.CurrentProject != null && ProjectManager.CurrentProject.IsModified)
+            if (UndoRedoManager.Instance.CanUndo)
             {
                 if (MessageBox.Show(Resources.MessageDownloadData, Resources.MessageTitle, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
                 {

@@ -5,36 +5,21 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using Dravevio.NextGenAP.App.BaseClasses;
 using Dravevio.NextGenAP.App.Messages;
 using Dravevio.NextGenAP.App.Models;
-using Dravevio.NextGenAP.App.Services;
-using Dravevio.NextGenAP.App.ViewModels.Collections;
 using Dravevio.NextGenAP.App.Views;
-using Dravevio.NextGenAP.App.Views.Infos;
-using Dravevio.NextGenAP.App.Views.Popups;
 using Dravevio.NextGenAP.Controls;
 using Dravevio.NextGenAP.Controls.Abstract;
 using Dravevio.NextGenAP.Controls.BlockElements;
-using Dravevio.NextGenAP.Controls.Extensions;
-using Dravevio.NextGenAP.Controls.Helper;
 using Dravevio.NextGenAP.Controls.Hosts;
 using Dravevio.NextGenAP.Controls.Io;
 using Dravevio.NextGenAP.Controls.Io.ElementFactories;
 using Dravevio.NextGenAP.Controls.IOElements.DiagramOutputs.BooleanDiagramOutputs;
 using Dravevio.NextGenAP.Controls.Messages.AppMessages;
-using Dravevio.NextGenAP.Controls.Messages.ElementDroppedMessages;
 using Dravevio.NextGenAP.Controls.SequenceElements;
-using Dravevio.NextGenAP.Controls.Utils;
 using Dravevio.NextGenAP.Core;
-using Dravevio.NextGenAP.Core.BaseClasses;
 using Dravevio.NextGenAP.Core.Interfaces;
-using Dravevio.NextGenAP.Core.Messages.Bindings;
-using Dravevio.NextGenAP.Core.Messages.UserInterface;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.NextGenAP.Core.Models.DriveDownload;
-using Dravevio.NextGenAP.Core.Services.Types;
-using Dravevio.NextGenAP.Core.Utils;
 using Dravevio.Tools.Common.Localization;
 using Dravevio.Tools.Common.Messaging;
 using Microsoft.Practices.Prism.Commands;
@@ -76,9 +61,9 @@ namespace Dravevio.NextGenAP.App.ViewModels
             catch (Exception ex)
             {
                 this.HideProgress();
-                var title = MultiLanguage.GetString(CoreLocalization.Error, this);
-                MessageLog.Fatal(ex.ExceptionToLogString(), title);
-                MessagePopup.Show(title, MultiLanguage.GetString("SC_OpenZip_PopupMessage_Error", this), MessageBoxButton.OK, MessageBoxImage.Hand);
+                var title = LocalizationManager.Instance.GetString(this, "Error");
+                Logger.Instance.Error(ex.ToString(), title);
+                MessageBox.Show(LocalizationManager.Instance.GetString(this, "SC_OpenZip_PopupMessage_Error"), title, MessageBoxButton.OK, MessageBoxImage.Hand);
 
                 return null;
             }
@@ -104,8 +89,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
             var outputs = bdFactory.GetOutputs(Application.Current.Dispatcher);
             var states = bdFactory.GetStates(Application.Current.Dispatcher);
             var transitionOutputs = bdFactory.GetStateTransitions(Application.Current.Dispatcher);
-            this.BxkO1fC4QA = bdFactory.PageHeight;
-            this.HQNONiNsVj = bdFactory.PageWidth;
+            this.BxkO1fC4QA = bdFactory.AvailableDriveMemorySize;
+            this.HQNONiNsVj = bdFactory.BlockLimit;
 
             var bdFactoryParsedProgram = new BlockFileImportResult
             {
@@ -120,17 +105,17 @@ namespace Dravevio.NextGenAP.App.ViewModels
             return bdFactoryParsedProgram;
         }
 
-        private void InitializeCommands()
+        private void InitializeViewCommands()
         {
-            this.StartEditingCommand = new DelegateCommand(this.StartEditingCommand_Execute, this.StartEditingCommand_CanExecute);
-            this.DownloadToDriveCommand = new DelegateCommand(this.StartDownloadCommand, this.StartDownloadCommand_CanExecute);
-            this.StartProgramCommand = new DelegateCommand(this.StartProgramCommand_Execute, this.StartProgramCommand_CanExecute);
-            this.EraseProgramCommand = new DelegateCommand(this.ErasePrgCommand, this.BtnEraseProgramCanExecute);
+            this.StartEditingCommand = new DelegateCommand(this.editButtonTask, this.StartEditingCommand_CanExecute);
+            this.DownloadToDriveCommand = new DelegateCommand(this.saveButtonTask, this.StartDownloadCommand_CanExecute);
+            this.StartProgramCommand = new DelegateCommand(this.RequestRunningMode, this.StartProgramCommand_CanExecute);
+            this.EraseProgramCommand = new DelegateCommand(this.EraseProgram, this.BtnEraseProgramCanExecute);
         }
 
         private bool CanWriteToDrive()
         {
-            return MainBuildingBlockApSettings.CanOperateAsValidDriveToWrite(this.DriveSettings) && MainBuildingBlockApSettings.CanOperateRobotSupportWrite(this.DriveSettings) && this.WorkMode != ApWorkMode.Diagnostic;
+            return this.DriveSettings.IsConnected && this.WorkMode != ApWorkMode.Diagnostic;
         }
 
         private bool IsDriveWorkModeActive()
@@ -149,11 +134,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             if (this.WorkMode == ApWorkMode.Offline || this.WorkMode == ApWorkMode.Online)
             {
-                this.Messager.Publish(new UpdateUserInterfaceMessage(this.DriveSettings.GetDeviceInformation(), this.DriveSettings.GetSoftwareTaskIndex(), true));
+                this.Messager.Publish(new UpdateUserInterfaceMessage(this.DriveSettings.Channel, this.DriveSettings.DriveNode, true));
             }
             else
             {
-                this.Messager.Publish(new UpdateUserInterfaceMessage(this.DriveSettings.GetDeviceInformation(), this.DriveSettings.GetSoftwareTaskIndex(), false));
+                this.Messager.Publish(new UpdateUserInterfaceMessage(this.DriveSettings.Channel, this.DriveSettings.DriveNode, false));
             }
         }
 

@@ -3,62 +3,17 @@ using System.ComponentModel.Composition;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using Dravevio.NextGenAP.App.Core;
-using Dravevio.NextGenAP.App.Core.Helpers;
 using Dravevio.NextGenAP.App.Models;
 using Dravevio.NextGenAP.App.Views;
-using Dravevio.NextGenAP.Controls.Core.Models.Binary.RobotProgram;
-using Dravevio.NextGenAP.Controls.Core.Models.Binary.RobotProgram.Constants;
-using Dravevio.NextGenAP.Controls.Core.Models.Binary.RobotProgram.Constants.Common;
-using Dravevio.NextGenAP.Controls.Core.Models.Binary.RobotProgram.DiagramParts;
-using Dravevio.NextGenAP.Controls.Core.Models.Binary.RobotProgram.Generic;
-using Dravevio.NextGenAP.Controls.Io.Compression;
 using Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider;
-using Dravevio.NextGenAP.Core.Controls.Extensions;
-using Dravevio.NextGenAP.Core.Controls.Helper;
-using Dravevio.NextGenAP.Core.Controls.Infrastructure.Repositories;
-using Dravevio.NextGenAP.Core.Controls.Models;
-using Dravevio.NextGenAP.Core.Controls.Models.Events;
-using Dravevio.NextGenAP.Core.Controls.Undo;
-using Dravevio.NextGenAP.Core.Controls.ViewModels;
-using Dravevio.NextGenAP.Core.Extensions;
 using Dravevio.NextGenAP.Core.Factories;
-using Dravevio.NextGenAP.Core.Helper;
 using Dravevio.NextGenAP.Core.Interfaces;
-using Dravevio.NextGenAP.Core.Interfaces.UI;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.NextGenAP.Core.Models.Event;
-using Dravevio.NextGenAP.Core.Models.Workspace;
-using Dravevio.NextGenAP.Core.Views;
 using Dravevio.Tools.Common.Localization;
 using Dravevio.Tools.Common.Messaging;
 using Core.Lib.BaseClass;
-using Core.Lib.Constants;
-using Core.Lib.Constants.EventTopics;
-using Core.Lib.Constants.ExceptionCodes;
-using Core.Lib.Exceptions;
-using Core.Lib.Exceptions.ImportBlockCoreException;
 using Core.Lib.Extensions;
-using Core.Lib.Extensions.EventAggregator;
-using Core.Lib.Extensions.File;
-using Core.Lib.ExternalServices.IUserInteractiveCallsService;
-using Core.Lib.Helpers;
 using Core.Lib.Interface;
-using Core.Lib.Interface.Managers;
-using Core.Lib.Io;
-using Core.Lib.Managers.UnhandledException;
-using Core.Lib.Model;
-using Core.Lib.Model.BackupRestore;
-using Core.Lib.Model.Error;
-using Core.Lib.Model.Event;
-using Core.Lib.Model.Export;
-using Core.Lib.Model.ProgramList;
-using Core.Lib.Model.Servicing;
-using Core.Lib.Naming;
-using Core.Lib.Persistence.EntityFramework;
-using Core.Lib.Service;
-using Core.Lib.Serviceability.Logging;
-using Core.Lib.ViewModels;
 using Ionic.Zip;
 using Microsoft.Practices.Prism.Commands;
 
@@ -88,24 +43,25 @@ namespace Dravevio.NextGenAP.App.ViewModels
       InitializeEditCommands();
 
       ImportBlocksCommand =
-        new AsyncCommandWithParameterAndResult<string, BlockFileImportResult>(ImportBlocksCommandExecute);
-      ImportBlocksCommand.Preview = PreventBlockingImportIfDiagramLocked;
-      ImportBlocksCommand.Completed = ImportBlocksCommandReportExecutionResult;
+        new AsyncCommandWithParameterAndResult<string, BlockFileImportResult>(ImportBlockDefinitionFile);
+      ImportBlocksCommand.Preview = HandleUnlockPasswordRequest;
+      ImportBlocksCommand.Completed = BlocksToUiImportCompleted;
 
       ImportBlocksAndProgramFromZipCommand =
-        new AsyncCommandWithParameterAndResult<string, BlockFileAndProgramFileImportResult>(ImportBlocksAndProgramFromZipCommandExecute);
-      ImportBlocksAndProgramFromZipCommand.Preview = PreventBlockingImportIfDiagramLocked;
-      ImportBlocksAndProgramFromZipCommand.Completed = ImportBlocksAndProgramFromZipCommandReportExecutionResult;
+        new AsyncCommandWithParameterAndResult<string, BlockFileAndProgramFileImportResult>(ImportBlockDefinitionAndProgramFile);
+      ImportBlocksAndProgramFromZipCommand.Preview = HandleUnlockPasswordRequest;
+      ImportBlocksAndProgramFromZipCommand.Completed = ControlsToBlockAndProgramFileImportCompleted;
 
       ImportBlocksFromDriveCommand =
-        new AsyncCommandWithParameterAndResult<byte[], BlockFileImportResult>(ImportBlocksFromDriveCommandExecute);
-      ImportBlocksFromDriveCommand.Preview = PreventBlockingImportIfDiagramLocked;
-      ImportBlocksFromDriveCommand.Completed = ImportBlocksCommandReportExecutionResult;
+        new AsyncCommandWithParameterAndResult<byte[], BlockFileImportResult>(ImportBlocks);
+      ImportBlocksFromDriveCommand.Preview = HandleUnlockPasswordRequest;
+      ImportBlocksFromDriveCommand.Completed = BlocksToUiImportCompleted;
 
-      SaveToZipCommand = new DelegateCommand<string>(SaveBlocksAndProgramToZip, CanSaveToZip);
+      SaveToZipCommand = new DelegateCommand<string>(SaveProgram, CanSaveToZipExecute);
       OpenDiagramBinaryCommand = new DelegateCommand<string>(OpenBlockAndProgramAssociatedDiagram, CanOpenDiagramBinary);
 
       InitializeViewCommands();
+      PrintCommand = new DelegateCommand(Print, () => AvailableBlocks != null && AvailableBlocks.Any());
     }
 
     private void OpenBlockAndProgramAssociatedDiagram(string filename)
@@ -162,7 +118,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
           binaryParser.InitializeProgramBinary(msFile);
         }
 
-        if (!BinaryCanBeOpened(binaryParser))
+        if (!LoadProgram(binaryParser))
         {
           return;
         }
@@ -194,7 +150,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
       try
       {
-        if (!BinaryCanBeOpened(binaryParser))
+        if (!LoadProgram(binaryParser))
         {
           return;
         }

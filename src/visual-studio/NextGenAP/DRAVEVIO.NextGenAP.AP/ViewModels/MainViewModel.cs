@@ -8,7 +8,6 @@ using Dravevio.NextGenAP.Controls.Io.ElementFactories;
 using Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider;
 using Dravevio.NextGenAP.Controls.Messages.AppMessages;
 using Dravevio.NextGenAP.Controls.SequenceElements;
-using Dravevio.NextGenAP.Core.BaseClasses;
 using Dravevio.NextGenAP.Core.Messages.DriveConnection;
 using Dravevio.NextGenAP.Core.Models;
 using Core.Lib.BaseClass;

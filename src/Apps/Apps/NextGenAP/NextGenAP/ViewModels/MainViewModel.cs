@@ -14,17 +14,12 @@ using Dravevio.NextGenAP.Controls.SequenceElements;
 using Dravevio.NextGenAP.Controls.Messages.AppMessages;
 using Dravevio.NextGenAP.Controls.Hosts;
 using Dravevio.NextGenAP.Core.Models;
-using Dravevio.NextGenAP.Core.Messages.Forces;
 using Microsoft.Practices.Prism.Commands;
 using System.ComponentModel.Composition;
 using Dravevio.NextGenAP.Core.Messages.Parameters;
-using Dravevio.NextGenAP.Core.Messages.ToolStrip;
 using Ionic.Zip;
 using Dravevio.NextGenAP.Core.Models.FileHandling.Zip;
-using Dravevio.NextGenAP.Core.Messages.Dialogs;
 using Dravevio.NextGenAP.Core.Messages;
-using Dravevio.NextGenAP.Core.Messages.PrintService;
-using Dravevio.NextGenAP.Core.Messages.BlockLibrary;
 using Core.Lib.Interface;
 using Core.Lib.BaseClass;
 using System.ComponentModel.Design;
@@ -47,7 +42,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         {
             if (DriveSettings.IsOffline)
             {
-                MessageBox.Show(Localizer.Instance.GetString(this, "TXTMsg_NoDoCountAvailable"), Localizer.Instance.GetString(this, "TxtMessageBox"), MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(LocalizationManager.Instance.GetString(this, "TXTMsg_NoDoCountAvailable"), LocalizationManager.Instance.GetString(this, "TxtMessageBox"), MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
 
@@ -480,7 +475,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             if (BaseState != null && BaseState.DiagramHost != null)
             {
                 IEnumerable<BlockElement> baseBlocks = BaseState.DiagramHost.GetBlockElements();
-                UpdateBlockElements(false, baseBlocks);
+                SetElementsAdjustability(false, baseBlocks);
             }
 
             foreach (SequenceStateElement state in SequenceHost.GetSequenceStates())
@@ -491,7 +486,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 }
 
                 IEnumerable<BlockElement> blocks = state.DiagramHost.GetBlockElements();
-                UpdateBlockElements(false, blocks);
+                SetElementsAdjustability(false, blocks);
             }
         }
 

@@ -17,7 +17,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
     using Dravevio.NextGenAP.Controls.SequenceElements;
     using Dravevio.NextGenAP.Core.Converters;
     using Dravevio.NextGenAP.Core.Models;
-    using Dravevio.NextGenAP.Core.Resources.Strings;
     using Dravevio.Tools.Common.Messaging;
 
     using global::Core.Lib.Interface;
@@ -138,7 +137,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                     }
 
                     this.AvailableStateTransitionOutputs.AddRange(
-                        stateTransitionOutputs.Select(this.CreateStateTransitionOutputViewModel));
+                        stateTransitionOutputs.Select(this.ToLastTransitionViewModel));
 
                     Messager.Publish(new DiagramOutputListChangedMessage());
 
