@@ -50,7 +50,7 @@ namespace Dravevio.NextGenAP.App.Models
 		public static ProgramMetadata FromXml(string xmlString)
 		{
 			var ser = new XmlSerializer(typeof(ProgramMetadata));
-			using (MemoryStream stream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(xmlString)))
+			using (MemoryStream stream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(xmlString)))
 			{
 				return ser.Deserialize(stream) as ProgramMetadata;
 			}
@@ -69,7 +69,7 @@ namespace Dravevio.NextGenAP.App.Models
 
 		public override int GetHashCode()
 		{
-			return ToXmlString().GetHashCode();
+			return (Version ?? string.Empty).GetHashCode();
 		}
 	}
 
