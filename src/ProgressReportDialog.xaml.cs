@@ -19,7 +19,7 @@ namespace Dravevio.NextGenAP.App.Dialogs
         {
             InitializeComponent();
             ((System.Windows.Controls.Button)FindName("CancelButton")).Click += Cancel_Click;
-            MouseDown += Window_MouseDown;
+            MouseLeftButtonDown += Window_MouseDown;
             Closing += Window_Closing;
         }
         private void Cancel_Click(object sender, RoutedEventArgs e)

@@ -221,14 +221,14 @@ namespace Dravevio.Stubs.Drive
             Reply(new EraseProgramResultMessage(m.Channel, m.DriveNode, new[] { code }));
         }
 
-        /// <summary>The held values of every requested block; a block with none gets one 0.0.</summary>
+        /// <summary>The held values of every requested block; a block with none gets no input values and an output of 0.0.</summary>
         private void OnBlockIoValueRequest(BlockIoValueRequestMessage m)
         {
             var pins = new Dictionary<uint, List<double?>>();
             Values.TryGetValue(m.PinType, out var held);
             foreach (uint id in m.BlockIds)
             {
-                pins[id] = held != null && held.TryGetValue(id, out var list) ? new List<double?>(list) : new List<double?> { 0.0 };
+                pins[id] = held != null && held.TryGetValue(id, out var list) ? new List<double?>(list) : new List<double?>(m.PinType == 0 ? new double?[0] : new double?[] { 0.0 });
             }
 
             Reply(new BlockIoValueResultMessage(m.Channel, m.DriveNode, m.PinType, m.BlockIds, pins));

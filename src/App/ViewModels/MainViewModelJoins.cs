@@ -248,6 +248,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         private void UpdateBlockCountDescription()
         {
             BlockCountDescription = LocalizationProvider.GetString(HQNONiNsVj == 0 ? "BlockCountCalculationError" : f8FOMd8oQ5 ? "BlockCountExceeded" : "BlockCountNotExceeded");
+            DownloadToDriveCommand?.RaiseCanExecuteChanged();
         }
 
         private void RaiseBlockCountPropertiesChanged()

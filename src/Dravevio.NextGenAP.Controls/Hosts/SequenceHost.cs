@@ -39,6 +39,7 @@ namespace Dravevio.NextGenAP.Controls.Hosts
             panel.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
             ItemsPanel = new ItemsPanelTemplate(panel);
             ItemsSource = Elements;
+            MinHeight = 60;
             Elements.CollectionChanged += OnElementsChanged;
             BaseProgramSequenceState = new SequenceStateElement("BaseState");
             DataContext = new SequenceHostViewModel(this);

@@ -100,6 +100,12 @@ namespace Dravevio.NextGenAP.Core.Models
         /// </summary>
         public void HideProgress()
         {
+            if (progressDialog is System.Windows.Threading.DispatcherObject dialog && !dialog.CheckAccess())
+            {
+                dialog.Dispatcher.Invoke(HideProgress);
+                return;
+            }
+
             progressDialog?.Close();
             progressDialog = null;
         }

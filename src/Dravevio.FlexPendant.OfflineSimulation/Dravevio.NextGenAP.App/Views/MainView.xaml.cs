@@ -176,10 +176,10 @@ namespace Dravevio.NextGenAP.App.Views
 
             InitializeComponent();
 
-            UpdateControl();
-
             _mainViewModel = new MainViewModel(SequenceHost);
             DataContext = _mainViewModel;
+
+            UpdateControl();
 
             if (InputsItemsControl.Items.GroupDescriptions != null)
             {

@@ -76,7 +76,7 @@ namespace Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.BooleanIoElemen
 
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            if (e.ClickCount == 2 && Block != null && IsEditable)
+            if (e.ClickCount == 2 && Block != null)
             {
                 UserValue = !UserValue;
                 SetUserValue();

@@ -82,7 +82,7 @@ namespace Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.DoubleIoElement
 
         protected override void OnTextInput(TextCompositionEventArgs e)
         {
-            if (Block != null && IsEditable && e.Text.Length > 0 && "0123456789.-+eE".IndexOf(e.Text[0]) >= 0)
+            if (Block != null && e.Text.Length > 0 && "0123456789.-+eE".IndexOf(e.Text[0]) >= 0)
             {
                 editText += e.Text;
                 InvalidateVisual();

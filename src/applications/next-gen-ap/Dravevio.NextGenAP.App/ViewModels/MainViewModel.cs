@@ -132,7 +132,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             this.UndoCommand.RaiseCanExecuteChanged();
             this.RedoCommand.RaiseCanExecuteChanged();
 
-            if (this.WorkMode == ApWorkMode.Offline || this.WorkMode == ApWorkMode.Online)
+            if (this.WorkMode == ApWorkMode.Offline || this.WorkMode == ApWorkMode.Online || this.WorkMode == ApWorkMode.EditMode)
             {
                 this.Messager.Publish(new UpdateUserInterfaceMessage(this.DriveSettings.Channel, this.DriveSettings.DriveNode, true));
             }
