@@ -63,6 +63,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             this.DriveSettings.DriveName = c.DriveName;
             this.DriveSettings.FirmwareVersion = c.FirmwareVersion;
             this.DriveSettings.BlockLibVersion = c.BlockLibVersion.GetValueOrDefault();
+            this.DriveSettings.ApEngineVersion = c.ApEngineVersion;
 
             SequenceHost.Channel = c.Channel;
             SequenceHost.DriveNode = c.DriveNode;

@@ -2,7 +2,7 @@ using Dravevio.NextGenAP.Core.Models;
 
 namespace Dravevio.NextGenAP.Controls.Models.Converters
 {
-    /// <summary>Tells which tab the work mode allows: editing (edit, demo, offline, engineering...) or running (the drive runs the program).</summary>
+    /// <summary>Tells which tab the work mode allows: editing (edit, demo, offline, engineering...) or running (the drive holds the program: stopped, running, locked...).</summary>
     public static class WorkModeConverterHelper
     {
         /// <summary>Tells whether the edit tab can be used in the bound ApWorkMode.</summary>
@@ -22,7 +22,7 @@ namespace Dravevio.NextGenAP.Controls.Models.Converters
                 case ApWorkMode.Commissioning:
                     return true;
                 default:
-                    return mode.ToString() == "Operator";
+                    return false;
             }
         }
     }
