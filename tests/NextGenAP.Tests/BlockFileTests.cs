@@ -21,7 +21,7 @@ namespace NextGenAP.Tests
 
             Assert.Equal(File.ReadAllBytes(TestFiles.BlockLibraryPath), source);
             Assert.False(factory.UseDataDictionaryWithoutFile);
-            Assert.Equal((16384u, 64u, 0x0201u), (factory.AvailableDriveMemorySize, factory.BlockLimit, factory.BlockLibraryVersion));
+            Assert.Equal((65536u, 64u, 0x0201u), (factory.AvailableDriveMemorySize, factory.BlockLimit, factory.BlockLibraryVersion));
             Assert.True(factory.SequenceProgrammingSupported);
 
             var info = factory.Info;

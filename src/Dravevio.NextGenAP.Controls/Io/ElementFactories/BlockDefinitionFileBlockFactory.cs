@@ -25,7 +25,7 @@ namespace Dravevio.NextGenAP.Controls.Io.ElementFactories
     {
         private byte[] source;
 
-        private uint deviceProfile;
+        private uint deviceProfile = uint.MaxValue;
 
         #region Properties
 

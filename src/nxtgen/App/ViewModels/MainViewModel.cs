@@ -311,6 +311,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                             result.SystemInputs = simulatorResult.SystemInputs;
                             result.SystemOutputs = simulatorResult.SystemOutputs;
                             result.States = simulatorResult.States;
+                            result.SequenceProgrammingSupported = simulatorResult.SequenceProgrammingSupported;
                         }
 
 

@@ -183,8 +183,15 @@ namespace Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider.ProgramEntities.P
                         Constant = AddConstant(input.Element, constants),
                         Parameter = AddParameter(input.Element, parameters)
                     }).ToList(),
-                Links = host.Connections.Where(c => c.Source == block).Select(c => ToLink(c, parameters)).ToList()
+                Links = host.Connections.Where(c => c.Source == block && !IsTransitionToRemovedState(c, state)).Select(c => ToLink(c, parameters)).ToList()
             }).ToList();
+        }
+
+        /// <summary>A transition whose target state was deleted from the sequence is not written.</summary>
+        private static bool IsTransitionToRemovedState(Connection connection, SequenceStateElement state)
+        {
+            return connection.Target is StateTransitionDiagramOutput transition && state.SequenceHost != null
+                && !state.SequenceHost.GetSequenceStates().Contains(transition.TargetState);
         }
 
         private static LinkContainer ToLink(Connection connection, ParameterSection parameters)
@@ -208,8 +215,8 @@ namespace Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider.ProgramEntities.P
         private static int AddConstant(BaseIoElement element, ConstantSection constants)
         {
             var value = element is ConstantBooleanIoElement booleanConstant
-                ? (booleanConstant.ConstantValue ? 1 : 0)
-                : (element as ConstantNumericIoElement)?.ConstantValue;
+                ? (booleanConstant.UserValue ? 1 : 0)
+                : (element as ConstantNumericIoElement)?.UserValue;
             if (value == null)
             {
                 return -1;
