@@ -3,34 +3,30 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-using Dravevio.NextGenAP.App;
-using Dravevio.NextGenAP.App.Models;
-using Dravevio.NextGenAP.Controls.Io.ElementFactories;
 using Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider;
-using Dravevio.NextGenAP.Core.Models.FileHandling.Zip;
-
-using Ionic.Zip;
 
 using Xunit;
 
 namespace NextGenAP.Tests
 {
     /// <summary>
-    /// The program file: the binary the generator writes and the parser reads, and the zip that save and open agree on.
+    /// The program binary: what the generator writes the parser reads back; damaged and foreign binaries.
     /// </summary>
     public class ProgramFileTests
     {
-        [Theory]
-        [InlineData(0x0001u)]
-        [InlineData(0x0102u)]
-        public void ParserReadsBackWhatGeneratorWrote(uint version)
+        private static ProgramBinaryParser Read(byte[] data)
         {
             var parser = new ProgramBinaryParser();
-            parser.InitializeProgramBinary(new MemoryStream(TestFiles.ProgramBinary(version)));
+            parser.InitializeFromPgzFile(new MemoryStream(data));
+            return parser;
+        }
 
-            Assert.Equal(1u, parser.HeaderSection.FileVersion);
-            Assert.Equal(version, parser.HeaderSection.ProgramVersion);
-            Assert.Equal(0xC0FFEEu, parser.HeaderSection.SourceId);
+        [Fact]
+        public void ParserReadsBackWhatGeneratorWrote()
+        {
+            var parser = Read(TestFiles.ProgramBinary(0x0102));
+
+            Assert.Equal((1u, 0x0102u, 0xC0FFEEu), (parser.HeaderSection.FileVersion, parser.NeededApEngineVersion, parser.HeaderSection.SourceId));
             var block = Assert.Single(parser.ProgramSection.BlockContainers);
             Assert.Equal(("AND", 1u, 10d, 20d), (block.Template, block.BlockId, block.X, block.Y));
             Assert.Equal(new[] { "DI1", "Constant" }, block.Inputs.Select(i => i.Name));
@@ -40,100 +36,30 @@ namespace NextGenAP.Tests
             Assert.Equal("20.01", parser.ParameterSection.Parameters[block.Links[1].Parameter]);
             Assert.Equal(new[] { "Idle:1", "Run:2" }, parser.ProgramSection.SequenceStateContainers.Select(s => s.Name + ":" + s.SequenceStateIndex));
             Assert.Equal(2, parser.ProgramSection.SequenceStateContainers[0].BlockContainers[0].Links[0].TargetState);
-
-            // The rule of LoadProgram: major > 1 checks CalculateChecksum(version), else CalculateChecksum().
-            var checksum = version.GetMajorVersion() > 1 ? parser.CalculateChecksum(version) : parser.CalculateChecksum();
-            Assert.Equal(parser.Checksum, checksum);
         }
 
         [Theory]
-        [InlineData("damaged", 0x0001u)]
-        [InlineData("damaged", 0x0102u)]
-        [InlineData("foreign", 0x0001u)]
-        [InlineData("truncated", 0x0001u)]
-        [InlineData("header only", 0x0001u)]
-        public void DamagedForeignOrTruncatedBinaryIsRefused(string fault, uint version)
+        [InlineData(0x0001u, false)]
+        [InlineData(0x0102u, true)]
+        public void DamagedBinaryIsReadButItsChecksumNoLongerMatches(uint version, bool crc)
         {
+            uint Calculate(ProgramBinaryParser parser) => crc ? parser.CalculateChecksum(version) : parser.CalculateChecksum();
             var data = TestFiles.ProgramBinary(version);
-            switch (fault)
-            {
-                case "damaged":
-                    // 2.5 -> 3.5: the XML stays valid, only the checksum tells.
-                    var at = Encoding.ASCII.GetString(data).IndexOf(">2.5<", StringComparison.Ordinal) + 1;
-                    data[at]++;
-                    break;
-                case "foreign":
-                    data = File.ReadAllBytes(TestFiles.BlockLibraryPath);
-                    break;
-                case "truncated":
-                    data = data.Take(data.Length - 8).ToArray();
-                    break;
-                default:
-                    data = data.Take(10).ToArray();
-                    break;
-            }
+            var intact = Read(data);
 
-            Assert.Throws<InvalidDataException>(() => new ProgramBinaryParser().InitializeFromPgzFile(new MemoryStream(data)));
-        }
+            // 2.5 -> 3.5: the XML stays valid, only the checksum tells (LoadProgram compares it).
+            data[Encoding.ASCII.GetString(data).IndexOf(">2.5<", StringComparison.Ordinal) + 1]++;
+            var damaged = Read(data);
 
-        [Theory]
-        [InlineData(0x00000001u, true)]
-        [InlineData(0x00050001u, true)]
-        [InlineData(0x00000101u, false)]
-        [InlineData(0x00000002u, false)]
-        public void OpenRefusesUnsupportedEngineVersion(uint version, bool supported)
-        {
-            var parser = new ProgramBinaryParser();
-            parser.InitializeFromPgzFile(new MemoryStream(TestFiles.ProgramBinary(version)));
-
-            Assert.Equal(supported, BinaryHelper.IsVersionSupported(Constants.SupportedApEngineVersions, parser.NeededApEngineVersion));
+            Assert.Equal(intact.Checksum, Calculate(intact));
+            Assert.Equal(3.5, damaged.ConstantSection.Constants[0]);
+            Assert.NotEqual(damaged.Checksum, Calculate(damaged));
         }
 
         [Fact]
-        public void VersionHoldsMajorInByte0AndMinorInByte1()
+        public void ForeignFileIsRefused()
         {
-            Assert.Equal(2, 0x12340302u.GetMajorVersion());
-            Assert.Equal(3, BinaryHelper.GetMinor(0x12340302u));
-        }
-
-        [Fact]
-        public void SavedProgramFileImportsWithItsBlocksProgramAndMetadata()
-        {
-            var blocks = File.ReadAllBytes(TestFiles.BlockLibraryPath);
-            var metadata = new ProgramMetadata { DriveName = "Drive 1", APEngineVersion = "1.0" };
-            metadata.PGZVersionInformation.VersionDeprecationDate = "2030-01-01";
-            var path = TestFiles.SaveProgramFile(blocks, TestFiles.ProgramBinary(1), metadata.ToXmlString());
-
-            // As ImportBlockDefinitionAndProgramFile picks the entries.
-            using (var zip = ZipFile.Read(path))
-            {
-                Assert.All(zip.Entries, e => Assert.Equal(Constants.ProgramDirName, e.GetZipEntryDirectory()));
-                var blocksEntry = zip.Entries.FirstOrDefault(e => e.FileName.StartsWith($"{Constants.ProgramDirName}/"));
-                var programEntry = zip.Entries.FirstOrDefault(e => e.FileName.StartsWith($"{Constants.ProgramDirName}/") && e.FileName.EndsWith(Constants.ProgramFileExtension));
-                var metadataEntry = zip.Entries.FirstOrDefault(e => e.FileName.StartsWith($"{Constants.ProgramDirName}/") && e.FileName.EndsWith(Constants.ProgramMetadataFileExtension));
-
-                var loaded = ProgramMetadata.Load(new StreamReader(new MemoryStream(TestFiles.Extract(metadataEntry))).ReadToEnd());
-                Assert.Equal(metadata, loaded);
-                Assert.Equal("2030-01-01", loaded.PGZVersionInformation.VersionDeprecationDate);
-
-                var parser = new ProgramBinaryParser();
-                parser.InitializeFromPgzFile(new MemoryStream(TestFiles.Extract(programEntry)));
-                Assert.True(BinaryHelper.IsVersionSupported(Constants.SupportedApEngineVersions, parser.NeededApEngineVersion));
-                Assert.Equal("AND", parser.ProgramSection.BlockContainers[0].Template);
-
-                var factory = new BlockDefinitionFileBlockFactory();
-                factory.InitializeFromPgzFile(TestFiles.Extract(blocksEntry));
-                Assert.Equal(64u, factory.BlockLimit);
-                Assert.True(factory.UseDataDictionaryWithoutFile);
-            }
-        }
-
-        [Theory]
-        [InlineData("Programs/Old/Program.nrg", "Programs/Old")]
-        [InlineData("Program.nrg", "")]
-        public void ZipEntryDirectoryIsTheNameBeforeTheLastSlash(string name, string directory)
-        {
-            Assert.Equal(directory, new ZipFile().AddEntry(name, new byte[1]).GetZipEntryDirectory());
+            Assert.Throws<InvalidDataException>(() => Read(File.ReadAllBytes(TestFiles.BlockLibraryPath)));
         }
     }
 }

@@ -166,7 +166,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 stateTransitions.Add(stateTransition);
             }
             
-            AvailableStateTransitionOutputs.AddRange(stateTransitions.Select(output => new DiagramOutputElementViewModel(output)));
+            AvailableStateTransitionOutputs.AddRange(stateTransitions.Select(output => ConvertToViewModel(output)));
         }
 
         private void UpdateBlockCountMessageAction(UpdateBlockCountIndicatorMessage obj)

@@ -12,7 +12,7 @@ namespace Dravevio.NextGenAP.App.Converters
         {
             return WorkModeConverterHelper.EditTabCanBeUsed(value)
                        ? (object) parameter
-                       : 215;
+                       : 215d;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter,

@@ -100,7 +100,8 @@ namespace Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider
         }
 
         /// <summary>
-        ///     Reads a program binary; throws <see cref="InvalidDataException" /> on a damaged or foreign file.
+        ///     Reads a program binary; throws <see cref="InvalidDataException" /> on a foreign or truncated file.
+        ///     The checksum is read, not compared: the caller compares it with <see cref="CalculateChecksum()" />.
         /// </summary>
         public void InitializeProgramBinary(Stream stream)
         {
@@ -121,10 +122,6 @@ namespace Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider
             };
             this.Checksum = BitConverter.ToUInt32(bytes, 20);
             this.payload = bytes.Skip(HeaderLength).ToArray();
-            if (this.Checksum != BinaryHelper.Checksum(this.HeaderSection.ProgramVersion, this.payload))
-            {
-                throw new InvalidDataException("Program checksum mismatch.");
-            }
 
             for (int position = HeaderLength; position < bytes.Length;)
             {

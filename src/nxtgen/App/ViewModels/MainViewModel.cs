@@ -35,7 +35,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             AvailableOutputs.Clear();
             if (outputs != null && outputs.Any())
             {
-                AvailableOutputs.AddRange(outputs.Select(item => new DiagramOutputElementViewModel(item)));
+                AvailableOutputs.AddRange(outputs.Select(item => ToViewModel(item)));
 
                 //Expand the output group with the smallest GroupOrder (#673)
                 int smallestGroupOrder = outputs.Where(o => o.Visibility == IoElementVisibility.Visible).Min(o => o.GroupOrder);
@@ -53,7 +53,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             AvailableInputs.Clear();
             if (inputs != null && inputs.Any())
             {
-                AvailableInputs.AddRange(inputs.Select(item => new BlockInputElementViewModel(item)));
+                AvailableInputs.AddRange(inputs.Select(item => ToViewModel(item)));
 
                 //Expand the input group with the smallest GroupOrder (#673)
                 int smallestGroupOrder = inputs.Where(i => i.Visibility == IoElementVisibility.Visible).Min(i => i.GroupOrder);
@@ -71,7 +71,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             AvailableStates.Clear();
             if (states != null && states.Any())
             {
-                AvailableStates.AddRange(states.Select(item => new StateElementViewModel(item)));
+                AvailableStates.AddRange(states.Select(item => ConvertToViewModel(item)));
             }
         }
 
@@ -107,7 +107,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             if (DriveSettings.StandaloneApp)
             {
                 AvailableBlocks.Clear();
-                AvailableBlocks.AddRange(e.Blocks.Select(item => new BlockElementViewModel(item)));
+                AvailableBlocks.AddRange(e.Blocks.Select(item => ToBlockElementViewModel(item)));
                 LoadInputElements(e.SystemInputs);
                 LoadOutputElements(e.SystemOutputs);
                 LoadStateElements(e.States);
@@ -134,7 +134,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             Mouse.OverrideCursor = Cursors.Wait;
             AvailableBlocks.Clear();
-            AvailableBlocks.AddRange(e.Blocks.Select(item => new BlockElementViewModel(item)));
+            AvailableBlocks.AddRange(e.Blocks.Select(item => ToBlockElementViewModel(item)));
             LoadInputElements(e.SystemInputs);
             LoadOutputElements(e.SystemOutputs);
             LoadStateElements(e.States);

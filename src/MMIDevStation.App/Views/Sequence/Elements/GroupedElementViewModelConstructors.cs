@@ -7,10 +7,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
 {
     public partial class StateElementViewModel
     {
-        public StateElementViewModel(SequenceStateElement element) : base(element)
-        {
-        }
-
         public StateElementViewModel(SequenceStateElement element, SequenceHost sequenceHost) : base(element, sequenceHost)
         {
         }
@@ -18,10 +14,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
     public partial class BlockElementViewModel
     {
-        public BlockElementViewModel(BlockElement element) : base(element)
-        {
-        }
-
         public BlockElementViewModel(BlockElement element, SequenceHost sequenceHost) : base(element, sequenceHost)
         {
         }
@@ -29,10 +21,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
     public partial class BlockInputElementViewModel
     {
-        public BlockInputElementViewModel(BaseBlockIoElement element) : base(element)
-        {
-        }
-
         public BlockInputElementViewModel(BaseBlockIoElement element, SequenceHost sequenceHost) : base(element, sequenceHost)
         {
         }
@@ -40,10 +28,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
     public partial class DiagramOutputElementViewModel
     {
-        public DiagramOutputElementViewModel(BaseDiagramOutputElement element) : base(element)
-        {
-        }
-
         public DiagramOutputElementViewModel(BaseDiagramOutputElement element, SequenceHost sequenceHost) : base(element, sequenceHost)
         {
         }
@@ -51,13 +35,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
     public abstract partial class GroupedElementViewModel<T>
     {
-        /// <summary>
-        /// Initializes a new instance for a palette element without diagram highlighting.
-        /// </summary>
-        protected GroupedElementViewModel(T element) : base(element)
-        {
-        }
-
         /// <summary>
         /// Initializes a new instance that highlights the placed copies of the element in the active diagram on hover.
         /// </summary>
