@@ -112,14 +112,6 @@ namespace Core.Lib.Localization
         {
             return LocalizationManager.Instance[key];
         }
-
-        /// <summary>
-        /// Tells the subscribers that the language changes.
-        /// </summary>
-        public void OnLanguageChanging()
-        {
-            LanguageChanging?.Invoke(this, new LanguageChangedEventArgs());
-        }
     }
 
     /// <summary>

@@ -58,11 +58,6 @@ namespace Microsoft.Practices.Prism.Commands
         {
         }
 
-        public bool CanExecute()
-        {
-            return CanExecute(null);
-        }
-
         public void Execute()
         {
             Execute(null);

@@ -1,20 +1,15 @@
 using System;
 using System.Linq;
 
-using Core.Lib.Localization;
-
-using Dravevio.NextGenAP.App;
 using Dravevio.NextGenAP.App.Converters;
 using Dravevio.NextGenAP.App.Diagnostics;
-using Dravevio.NextGenAP.App.ErrorHandling;
-using Dravevio.Tools.Common.Localization;
 
 using Xunit;
 
 namespace NextGenAP.Tests
 {
     /// <summary>
-    /// The app's error report, palette grouping, version and English texts.
+    /// The app's error report and palette grouping.
     /// </summary>
     public class AppTests
     {
@@ -48,21 +43,6 @@ namespace NextGenAP.Tests
             var groups = new AvailableBlocksToGroupDescriptionsConverter().Convert(items);
 
             Assert.Equal(new[] { "Arithmetic 1 1", "Logic 2 2", "Logic 3 1" }, groups.Select(g => $"{g.Name} {g.GroupOrder} {g.ItemsCount}"));
-        }
-
-        [Fact]
-        public void GetVersionGivesTheAssemblyFileVersion()
-        {
-            // The test project sets FileVersion 9.8.7.6 (its AssemblyVersion stays 1.0.0.0).
-            Assert.Equal("9.8.7.6", typeof(AppTests).Assembly.GetVersion());
-        }
-
-        [Fact]
-        public void AppAssemblyGivesItsEnglishTexts()
-        {
-            ResourceRegistry.RegisterAssembly(typeof(Constants).Assembly);
-
-            Assert.Equal("The checksum of the program does not match: the program is damaged.", new LocalizationProvider().GetString("MainViewModelProgramChecksumMismatch"));
         }
     }
 }

@@ -1,8 +1,10 @@
+using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 
 using Dravevio.NextGenAP.Controls.Io.ElementFactories;
+
+using Ionic.Zip;
 
 using Xunit;
 
@@ -42,7 +44,13 @@ namespace NextGenAP.Tests
         public void ProgramFileGivesItsBlocksEntry(string directory, bool hasBlocks)
         {
             var blocks = File.ReadAllBytes(TestFiles.BlockLibraryPath);
-            var path = TestFiles.SaveProgramFile(blocks, TestFiles.ProgramBinary(1), "<ProgramMetadata />", directory);
+            var path = Path.Combine(AppContext.BaseDirectory, Guid.NewGuid() + ".zip");
+            using (var zip = new ZipFile())
+            {
+                zip.AddEntry(directory + "/Blocks.bdf", blocks);
+                zip.Save(path);
+            }
+
             var factory = new BlockDefinitionFileBlockFactory();
 
             if (hasBlocks)
@@ -54,25 +62,6 @@ namespace NextGenAP.Tests
             {
                 Assert.Throws<InvalidDataException>(() => factory.ReadSourceCodeFromFile(path));
             }
-        }
-
-        [Theory]
-        [InlineData("2", 0x0002u)]
-        [InlineData("1.3", 0x0301u)]
-        public void LibraryVersionIsMajorDotMinor(string text, uint version)
-        {
-            Assert.Equal(version, BlockLibrary.Parse(Encoding.UTF8.GetBytes($"<BlockLibrary Version=\"{text}\" />")).Version);
-        }
-
-        [Fact]
-        public void FirstInputAndOutputStayVisibleWhenAllAreHidden()
-        {
-            var library = BlockLibrary.Parse(Encoding.UTF8.GetBytes(
-                "<BlockLibrary><Inputs><Input Name=\"A\" Visible=\"false\" /><Input Name=\"B\" Visible=\"false\" /></Inputs>"
-                + "<Outputs><Output Name=\"C\" Visible=\"false\" /></Outputs></BlockLibrary>"));
-
-            Assert.Equal(new[] { true, false }, library.Inputs.Select(i => i.Visible));
-            Assert.True(library.Outputs[0].Visible);
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -47,26 +46,6 @@ namespace NextGenAP.Tests
             Assert.Equal(42, Run(x => x * 2, context));
             Assert.Equal(1, context.Posts);
             Assert.Equal(0, Run(x => throw new InvalidOperationException(), null));
-        }
-
-        [Fact]
-        public void PreviewCancelsTheCommand()
-        {
-            var calls = new ConcurrentQueue<int>();
-            var cancel = true;
-            var completed = new TaskCompletionSource<int>();
-            var command = new AsyncCommandWithParameterAndResult<int, int>(x => { calls.Enqueue(x); return x; })
-            {
-                Preview = (s, token) => token.Cancel = cancel,
-                Completed = (s, r) => completed.TrySetResult(r)
-            };
-
-            command.Execute(1);
-            cancel = false;
-            command.Execute(2);
-
-            Assert.True(completed.Task.Wait(5000));
-            Assert.Equal(new[] { 2 }, calls);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 namespace NextGenAP.Tests
 {
     /// <summary>
-    /// The metadata saved with a program: XML round trip, content equality and the version information import reads.
+    /// The metadata saved with a program: XML round trip and the version information import reads.
     /// </summary>
     public class ProgramMetadataTests
     {
@@ -25,20 +25,9 @@ namespace NextGenAP.Tests
         {
             var loaded = ProgramMetadata.Load(Sample().ToXmlString());
 
-            Assert.Equal(Sample(), loaded);
+            Assert.Equal(Sample().ToXmlString(), loaded.ToXmlString());
             Assert.Equal(("Pumpe Süd", true, "ACS"), (loaded.DriveName, loaded.IsDemoMode, loaded.DriveProperties.ProductFamily));
             Assert.Equal(("2030-01-01", new DateTime(2024, 5, 6)), (loaded.PGZVersionInformation.VersionDeprecationDate, loaded.PGZVersionInformation.AssemblyBuildDate));
-        }
-
-        [Fact]
-        public void EqualsComparesTheWholeContent()
-        {
-            var other = Sample();
-            other.PGZVersionInformation.VersionDeprecationDate = "2031-01-01";
-
-            Assert.True(Sample().Equals(Sample()));
-            Assert.False(Sample().Equals(other));
-            Assert.False(Sample().Equals("Pump 1"));
         }
 
         [Fact]

@@ -3,16 +3,13 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
 
-using Dravevio.NextGenAP.App;
 using Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider;
 using Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider.ProgramEntities.ProgramSection;
-
-using Ionic.Zip;
 
 namespace NextGenAP.Tests
 {
     /// <summary>
-    /// Test data: the drive's sample block library, a small program and program files saved as SaveProgram saves them.
+    /// Test data: the drive's sample block library and a small program.
     /// </summary>
     internal static class TestFiles
     {
@@ -56,35 +53,6 @@ namespace NextGenAP.Tests
             var constants = new ConstantSection { Constants = { 2.5, 1 } };
             var parameters = new ParameterSection { Parameters = { "20.01" } };
             return new ProgramBinaryGenerator(1, 0xC0FFEE, 16384, programVersion).Write(program, constants, parameters);
-        }
-
-        /// <summary>
-        /// Saves a program file with the entries and names of SaveProgram; returns its path.
-        /// </summary>
-        public static string SaveProgramFile(byte[] blocks, byte[] program, string metadata, string dir = Constants.ProgramDirName)
-        {
-            var path = Path.Combine(AppContext.BaseDirectory, Guid.NewGuid() + ".zip");
-            using (var zip = new ZipFile())
-            {
-                zip.UpdateEntry(dir + "/Blocks.bdf", blocks);
-                zip.UpdateEntry(dir + "/Program" + Constants.ProgramFileExtension, program);
-                zip.UpdateEntry(dir + "/Program" + Constants.ProgramMetadataFileExtension, metadata);
-                zip.Save(path);
-            }
-
-            return path;
-        }
-
-        /// <summary>
-        /// The bytes of a zip entry.
-        /// </summary>
-        public static byte[] Extract(ZipEntry entry)
-        {
-            using (var stream = new MemoryStream())
-            {
-                entry.Extract(stream);
-                return stream.ToArray();
-            }
         }
     }
 }

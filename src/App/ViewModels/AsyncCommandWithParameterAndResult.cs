@@ -5,11 +5,10 @@ using System.Threading.Tasks;
 namespace Dravevio.NextGenAP.App.ViewModels
 {
     /// <summary>
-    /// Lets the preview of an <see cref="AsyncCommandWithParameterAndResult{TParam, TResult}"/> cancel the execution.
+    /// The event arguments of the preview of an <see cref="AsyncCommandWithParameterAndResult{TParam, TResult}"/>.
     /// </summary>
     public class CommandCancelationToken : EventArgs
     {
-        public bool Cancel { get; set; }
     }
 
     /// <summary>
@@ -27,7 +26,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         }
 
         /// <summary>
-        /// Called before the execution; it may cancel it.
+        /// Called before the execution.
         /// </summary>
         public EventHandler<CommandCancelationToken> Preview { get; set; }
 
@@ -38,12 +37,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         public void Execute(TParam parameter)
         {
-            var token = new CommandCancelationToken();
-            Preview?.Invoke(this, token);
-            if (token.Cancel)
-            {
-                return;
-            }
+            Preview?.Invoke(this, new CommandCancelationToken());
 
             SynchronizationContext context = SynchronizationContext.Current;
             Task.Run(() => execute(parameter)).ContinueWith(task =>

@@ -33,11 +33,6 @@ namespace Dravevio.NextGenAP.Controls.Hosts
 
         #endregion
 
-        public DiagramHost()
-            : this(null)
-        {
-        }
-
         public DiagramHost(SequenceStateElement state)
         {
             State = state;

@@ -5,10 +5,6 @@ namespace Dravevio.NextGenAP.Core.Messages
     /// </summary>
     public class BaseDriveConnectionMessage
     {
-        public BaseDriveConnectionMessage()
-        {
-        }
-
         public BaseDriveConnectionMessage(int channel, int driveNode)
         {
             Channel = channel;

@@ -107,17 +107,11 @@ namespace Dravevio.NextGenAP.Controls.Io.ElementFactories
         public List<IoDefinition> States { get; set; } = new List<IoDefinition>();
 
         /// <summary>
-        ///     Parses a block definition file; at least one input and one output stay visible.
+        ///     Parses a block definition file.
         /// </summary>
         public static BlockLibrary Parse(byte[] data)
         {
-            var library = (BlockLibrary)new XmlSerializer(typeof(BlockLibrary)).Deserialize(new MemoryStream(data));
-            foreach (var list in new[] { library.Inputs, library.Outputs }.Where(l => l.Any() && !l.Any(i => i.Visible)))
-            {
-                list[0].Visible = true;
-            }
-
-            return library;
+            return (BlockLibrary)new XmlSerializer(typeof(BlockLibrary)).Deserialize(new MemoryStream(data));
         }
 
         /// <summary>

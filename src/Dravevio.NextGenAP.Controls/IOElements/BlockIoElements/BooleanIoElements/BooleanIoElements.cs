@@ -11,15 +11,6 @@ namespace Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.BooleanIoElemen
 
         private bool hasValue;
 
-        public BooleanIoElement()
-        {
-        }
-
-        public BooleanIoElement(string name)
-        {
-            DisplayName = name;
-        }
-
         public override Type DataType => typeof(bool);
 
         /// <summary>Gets or sets the value (live from the drive, or the constant's value).</summary>

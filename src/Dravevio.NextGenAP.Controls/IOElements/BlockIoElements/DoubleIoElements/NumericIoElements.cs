@@ -12,15 +12,6 @@ namespace Dravevio.NextGenAP.Controls.IOElements.BlockIoElements.DoubleIoElement
 
         private bool hasValue;
 
-        public NumericIoElement()
-        {
-        }
-
-        public NumericIoElement(string name)
-        {
-            DisplayName = name;
-        }
-
         public override Type DataType => typeof(double);
 
         /// <summary>Gets or sets the value (live from the drive, or the constant's value).</summary>
