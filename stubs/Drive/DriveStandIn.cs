@@ -1,15 +1,20 @@
 // Stand-in for the drive (and the shell's drive connection): it answers the drive requests on the messenger
-// with the result codes the app's handlers read, keeps an engine state and a stored program, and ships a block library.
+// with the result codes the app's handlers read, keeps an engine state, a stored program, its protection, writing lock
+// and parameters, computes a running program's values, and ships a block library.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Core.Lib.BaseClass;
 using Dravevio.NextGenAP.Controls.Io.ElementFactories;
+using Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider;
+using Dravevio.NextGenAP.Controls.Io.ProgramBinaryProvider.ProgramEntities.ProgramSection;
 using Dravevio.NextGenAP.Core.Messages.APEngineStatus;
 using Dravevio.NextGenAP.Core.Messages.BlockConnections;
 using Dravevio.NextGenAP.Core.Messages.BlockDefinitionFile;
 using Dravevio.NextGenAP.Core.Messages.DriveConnection;
+using Dravevio.NextGenAP.Core.Messages.Parameters;
 using Dravevio.NextGenAP.Core.Messages.ProgramFile;
 using Dravevio.Tools.Common.Messaging;
 
@@ -31,7 +36,19 @@ namespace Dravevio.Stubs.Drive
 
         private readonly Messager messager = Messager.Instance;
 
+        private readonly BlockLibrary library;
+
         private SynchronizationContext context;
+
+        /// <summary>The stored program as it was when running started.</summary>
+        private ProgramBinaryParser running;
+
+        /// <summary>The index of the active sequence state.</summary>
+        private ushort activeState;
+
+        private bool isProtected;
+
+        private DriveAccessibility accessibility = DriveAccessibility.Unlocked;
 
         #endregion
 
@@ -45,6 +62,8 @@ namespace Dravevio.Stubs.Drive
                 stream.CopyTo(copy);
                 BlockFile = copy.ToArray();
             }
+
+            library = BlockLibrary.Parse(BlockFile);
         }
 
         #endregion
@@ -55,7 +74,7 @@ namespace Dravevio.Stubs.Drive
 
         public int DriveNode { get; } = 1;
 
-        /// <summary>The engine state (2 edit, 4 stopped, 8 running, 16 access denied).</summary>
+        /// <summary>The engine state (2 edit, 4 stopped, 8 running); the engine status answers 16 (access denied) while protected.</summary>
         public ushort EngineState { get; private set; } = StateStopped;
 
         /// <summary>The stored program file (empty at first).</summary>
@@ -64,17 +83,38 @@ namespace Dravevio.Stubs.Drive
         /// <summary>The block definition file the drive ships (BlockLibrary.xml).</summary>
         public byte[] BlockFile { get; }
 
-        /// <summary>When set, UnlockPassword answers 2 (protected).</summary>
-        public bool IsProtected { get; set; }
-
-        /// <summary>The index of the active sequence state.</summary>
-        public ushort ActiveSequenceState { get; set; }
-
-        /// <summary>The values the drive holds, per pin type (0 inputs, 1 outputs) and block id.</summary>
-        public Dictionary<uint, Dictionary<uint, List<double?>>> Values { get; } = new Dictionary<uint, Dictionary<uint, List<double?>>>
+        /// <summary>
+        /// The protection of the AP program, announced with ApProgramProtectionChangedMessage; while set, unlock answers 2,
+        /// the program read error 8 and the engine status 16.
+        /// </summary>
+        public bool IsProtected
         {
-            [0] = new Dictionary<uint, List<double?>>(),
-            [1] = new Dictionary<uint, List<double?>>()
+            get { return isProtected; }
+            set
+            {
+                isProtected = value;
+                Reply(new ApProgramProtectionChangedMessage(Channel, DriveNode, value ? ApProgramProtectionStatus.Protected : ApProgramProtectionStatus.Unprotected));
+            }
+        }
+
+        /// <summary>The access the drive grants for writing, announced with DriveWritingLockMessage.</summary>
+        public DriveAccessibility Accessibility
+        {
+            get { return accessibility; }
+            set
+            {
+                accessibility = value;
+                Reply(new DriveWritingLockMessage(Channel, DriveNode, value));
+            }
+        }
+
+        /// <summary>The drive parameters (boolean or numeric) with their values.</summary>
+        public Dictionary<DriveParameter, double> Parameters { get; } = new Dictionary<DriveParameter, double>
+        {
+            [new DriveParameter { Name = "Start enable", ParameterType = typeof(bool), BindingName = "20.01" }] = 1,
+            [new DriveParameter { Name = "Brake open", ParameterType = typeof(bool), BindingName = "20.02" }] = 0,
+            [new DriveParameter { Name = "Speed limit", ParameterType = typeof(double), BindingName = "30.01" }] = 1500,
+            [new DriveParameter { Name = "Torque limit", ParameterType = typeof(double), BindingName = "30.02" }] = 80
         };
 
         #endregion
@@ -99,7 +139,7 @@ namespace Dravevio.Stubs.Drive
             messager.Subscribe<BlockIoValueRequestMessage>(OnBlockIoValueRequest);
             messager.Subscribe<ActiveSequenceStateRequestMessage>(OnActiveSequenceStateRequest);
             var properties = new DriveProperties { LoadingPackageVersion = "1.0", ProductFamily = "Stand-in" };
-            Reply(new DriveConnectedMessage(Channel, DriveNode, 1, "Drive stand-in", 100, BlockLibrary.Parse(BlockFile).Version,
+            Reply(new DriveConnectedMessage(Channel, DriveNode, 1, "Drive stand-in", 100, library.Version,
                 "SN-0001", false, 1, properties));
         }
 
@@ -151,26 +191,22 @@ namespace Dravevio.Stubs.Drive
             Reply(new UnlockPasswordResultMessage(m.Channel, m.DriveNode, new List<ushort> { (ushort)(IsProtected ? 2 : 0) }));
         }
 
+        /// <summary>The stored program; error 8 and none while protected.</summary>
         private void OnProgramRead(ProgramFileReadingRequestMessage m)
         {
-            Reply(new ProgramFileReadMessage(m.Channel, m.DriveNode, 0, Program));
+            Reply(new ProgramFileReadMessage(m.Channel, m.DriveNode, IsProtected ? 8 : 0, IsProtected ? null : Program));
         }
 
         private void OnEngineStatus(EngineStatusMessage m)
         {
-            Reply(new EngineStatusResultMessage(m.Channel, m.DriveNode, new List<ushort> { EngineState, 0 }));
+            Reply(new EngineStatusResultMessage(m.Channel, m.DriveNode, new List<ushort> { IsProtected ? StateAccessDenied : EngineState, 0 }));
         }
 
-        /// <summary>0 and edit mode; 2 (edit not allowed) while running.</summary>
+        /// <summary>0 and edit mode; a running program stops.</summary>
         private void OnRequestEditMode(RequestEditModeMessage m)
         {
-            ushort code = (ushort)(EngineState == StateRunning ? 2 : 0);
-            if (code == 0)
-            {
-                EngineState = StateEdit;
-            }
-
-            Reply(new RequestEditModeResultMessage(m.Channel, m.DriveNode, new List<ushort> { code }));
+            EngineState = StateEdit;
+            Reply(new RequestEditModeResultMessage(m.Channel, m.DriveNode, new List<ushort> { 0 }));
         }
 
         /// <summary>0 and the data stored; 1 when not in edit mode.</summary>
@@ -197,13 +233,16 @@ namespace Dravevio.Stubs.Drive
             Reply(new EndEditModeResultMessage(m.Channel, m.DriveNode, new[] { code }));
         }
 
-        /// <summary>0 and running; 3 (file not found) with no program stored.</summary>
+        /// <summary>0 and running from the program's first sequence state; 3 (file not found) with no program stored.</summary>
         private void OnRequestRunningMode(RequestRunningModeMessage m)
         {
             byte code = (byte)(Program.Length == 0 ? 3 : 0);
             if (code == 0)
             {
                 EngineState = StateRunning;
+                running = new ProgramBinaryParser();
+                running.InitializeProgramBinary(new MemoryStream(Program));
+                activeState = running.ProgramSection.SequenceStateContainers.FirstOrDefault()?.SequenceStateIndex ?? 0;
             }
 
             Reply(new RequestRunningModeResultMessage(m.Channel, m.DriveNode, new[] { code }));
@@ -221,22 +260,80 @@ namespace Dravevio.Stubs.Drive
             Reply(new EraseProgramResultMessage(m.Channel, m.DriveNode, new[] { code }));
         }
 
-        /// <summary>The held values of every requested block; a block with none gets no input values and an output of 0.0.</summary>
+        /// <summary>While running, the input values (pin type 0) or the output (pin type 1) of each requested block of the program.</summary>
         private void OnBlockIoValueRequest(BlockIoValueRequestMessage m)
         {
             var pins = new Dictionary<uint, List<double?>>();
-            Values.TryGetValue(m.PinType, out var held);
-            foreach (uint id in m.BlockIds)
+            foreach (var block in EngineState == StateRunning ? Blocks.Where(b => m.BlockIds.Contains(b.BlockId)) : new BlockContainer[0])
             {
-                pins[id] = held != null && held.TryGetValue(id, out var list) ? new List<double?>(list) : new List<double?>(m.PinType == 0 ? new double?[0] : new double?[] { 0.0 });
+                pins[block.BlockId] = m.PinType == 0 ? InputValues(block, new HashSet<uint>()) : new List<double?> { OutputValue(block, new HashSet<uint>()) };
             }
 
             Reply(new BlockIoValueResultMessage(m.Channel, m.DriveNode, m.PinType, m.BlockIds, pins));
         }
 
+        /// <summary>
+        /// The active state; while running, it then moves to the target of a transition of the active state whose linked
+        /// block output is true (the next request sees it).
+        /// </summary>
         private void OnActiveSequenceStateRequest(ActiveSequenceStateRequestMessage m)
         {
-            Reply(new ActiveSequenceStateResultMessage(m.Channel, m.DriveNode, new List<ushort> { ActiveSequenceState }));
+            Reply(new ActiveSequenceStateResultMessage(m.Channel, m.DriveNode, new List<ushort> { activeState }));
+            if (EngineState == StateRunning)
+            {
+                var state = running.ProgramSection.SequenceStateContainers.FirstOrDefault(s => s.SequenceStateIndex == activeState);
+                var transition = state?.BlockContainers.SelectMany(b => b.Links.Where(l => l.TargetState != 0 && OutputValue(b, new HashSet<uint>()) != 0)).FirstOrDefault();
+                activeState = transition?.TargetState ?? activeState;
+            }
+        }
+
+        #endregion
+
+        #region Running program
+
+        /// <summary>The blocks of the running program: the base blocks and those of every sequence state.</summary>
+        private IEnumerable<BlockContainer> Blocks => running.ProgramSection.BlockContainers.Concat(running.ProgramSection.SequenceStateContainers.SelectMany(s => s.BlockContainers));
+
+        /// <summary>
+        /// What feeds each input pin of the block (none for a block not in BlockLibrary.xml): the output of the block linked
+        /// to it, a constant, a parameter's value, else 0 (a system input).
+        /// </summary>
+        private List<double?> InputValues(BlockContainer block, ISet<uint> path)
+        {
+            var pins = library.Blocks.FirstOrDefault(b => b.Name == block.Template)?.Inputs ?? new List<IoDefinition>();
+            return pins.Select((definition, pin) =>
+            {
+                var source = Blocks.FirstOrDefault(b => b.Links.Any(l => l.Output == null && l.TargetState == 0 && l.TargetBlockId == block.BlockId && l.TargetPin == pin));
+                var input = block.Inputs.FirstOrDefault(i => i.Pin == pin);
+                return (double?)(source != null ? OutputValue(source, path)
+                    : input?.Constant >= 0 ? running.ConstantSection.Constants[input.Constant]
+                    : input?.Parameter >= 0 ? Parameters.FirstOrDefault(p => p.Key.Name == running.ParameterSection.Parameters[input.Parameter]).Value : 0);
+            }).ToList();
+        }
+
+        /// <summary>The output of the blocks of BlockLibrary.xml (booleans as 1/0); a block met again on its own feedback path gives 0.</summary>
+        private double OutputValue(BlockContainer block, ISet<uint> path)
+        {
+            if (!path.Add(block.BlockId))
+            {
+                return 0;
+            }
+
+            var values = InputValues(block, path).Select(v => v.Value).ToList();
+            path.Remove(block.BlockId);
+            switch (block.Template)
+            {
+                case "AND":
+                    return values.All(v => v != 0) ? 1 : 0;
+                case "NOT":
+                    return values[0] == 0 ? 1 : 0;
+                case "ADD":
+                    return values.Sum();
+                case "GT":
+                    return values[0] > values[1] ? 1 : 0;
+                default:
+                    return 0;
+            }
         }
 
         #endregion
