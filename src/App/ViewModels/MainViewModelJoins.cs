@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using System.Windows;
-using System.Windows.Controls;
 using Dravevio.NextGenAP.App.Models;
 using Dravevio.NextGenAP.App.ViewModels.Printing;
 using Dravevio.NextGenAP.App.Views.Printing;
@@ -275,24 +273,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         private bool IsSameOrNewerDeprecationDate(string applicationDate, string programDate)
         {
             return string.IsNullOrEmpty(programDate) || DateTime.Parse(applicationDate, CultureInfo.InvariantCulture) >= DateTime.Parse(programDate, CultureInfo.InvariantCulture);
-        }
-
-        #endregion
-
-        #region Printing
-
-        private void Print()
-        {
-            var printDialog = new PrintDialog();
-            if (printDialog.ShowDialog() != true)
-            {
-                return;
-            }
-
-            var content = (UIElement)GetMultiPagePrintingContent();
-            content.Measure(new Size(printDialog.PrintableAreaWidth, printDialog.PrintableAreaHeight));
-            content.Arrange(new Rect(content.DesiredSize));
-            printDialog.PrintVisual(content, LocalizationProvider.GetString(Dravevio.NextGenAP.App.Localization.Resources.MODULE_NAME));
         }
 
         #endregion

@@ -61,7 +61,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
       OpenDiagramBinaryCommand = new DelegateCommand<string>(OpenBlockAndProgramAssociatedDiagram, CanOpenDiagramBinary);
 
       InitializeViewCommands();
-      PrintCommand = new DelegateCommand(Print, () => AvailableBlocks != null && AvailableBlocks.Any());
     }
 
     private void OpenBlockAndProgramAssociatedDiagram(string filename)
