@@ -127,14 +127,9 @@ namespace NextGenAP.Example
 
             var area = new Size(printDialog.PrintableAreaWidth, printDialog.PrintableAreaHeight);
             var pages = viewModel.GetVisuals(area, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PageTemplate), "");
-
-            // The pages learn TotalPages once all are made: let their bindings run, then bind and lay them out anew.
-            Dispatcher.Invoke(() => { }, DispatcherPriority.ContextIdle);
             foreach (Control page in pages)
             {
-                var data = page.DataContext;
-                page.DataContext = null;
-                page.DataContext = data;
+                // Lays out the page count that GetVisuals set once all pages were made.
                 page.UpdateLayout();
                 printDialog.PrintVisual(page, AppName);
             }

@@ -2,6 +2,7 @@
 // its event args, localization provider, drive access description, drive properties, print page data and helpers.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -175,10 +176,14 @@ namespace Core.Lib.BaseClass
     }
 
     /// <summary>
-    /// The data a print page template binds to.
+    /// The data a print page template binds to; TotalPages, set once all pages are made, tells its bindings.
     /// </summary>
-    public class PrintablePageData
+    public class PrintablePageData : INotifyPropertyChanged
     {
+        private int totalPages;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
         public string CustomInfo { get; set; }
 
         public string ReportName { get; set; }
@@ -189,7 +194,15 @@ namespace Core.Lib.BaseClass
 
         public int PageNumber { get; set; }
 
-        public int TotalPages { get; set; }
+        public int TotalPages
+        {
+            get { return totalPages; }
+            set
+            {
+                totalPages = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TotalPages)));
+            }
+        }
 
         public bool IsFirstPage { get; set; }
     }
