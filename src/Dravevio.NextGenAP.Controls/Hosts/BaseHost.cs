@@ -218,10 +218,7 @@ namespace Dravevio.NextGenAP.Controls.Hosts
                 return;
             }
 
-            Vector distance = e.GetPosition(this) - pressedPoint;
-
-            if (Math.Abs(distance.X) < SystemParameters.MinimumHorizontalDragDistance &&
-                Math.Abs(distance.Y) < SystemParameters.MinimumVerticalDragDistance)
+            if (IsBelowDragDistance(e.GetPosition(this) - pressedPoint))
             {
                 return;
             }
@@ -230,6 +227,13 @@ namespace Dravevio.NextGenAP.Controls.Hosts
             Vector offset = dragged == pressedElement ? pressedOffset : new Vector();
             pressedElement = null;
             DragDrop.DoDragDrop(this, CreateDataObject(dragged, offset), DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link);
+        }
+
+        /// <summary>Tells whether the mouse moved less than the system's drag distance in both directions.</summary>
+        private static bool IsBelowDragDistance(Vector distance)
+        {
+            return Math.Abs(distance.X) < SystemParameters.MinimumHorizontalDragDistance &&
+                   Math.Abs(distance.Y) < SystemParameters.MinimumVerticalDragDistance;
         }
 
         private static DataObject CreateDataObject(BaseElement element, Vector offset)
@@ -265,10 +269,7 @@ namespace Dravevio.NextGenAP.Controls.Hosts
                 return;
             }
 
-            Vector distance = e.GetPosition(paletteDragSource) - paletteDragStart;
-
-            if (Math.Abs(distance.X) < SystemParameters.MinimumHorizontalDragDistance &&
-                Math.Abs(distance.Y) < SystemParameters.MinimumVerticalDragDistance)
+            if (IsBelowDragDistance(e.GetPosition(paletteDragSource) - paletteDragStart))
             {
                 return;
             }
