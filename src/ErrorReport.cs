@@ -19,14 +19,14 @@ namespace Dravevio.NextGenAP.App.Diagnostics
         public ErrorReport(string title, Exception exception, string applicationName, string applicationVersion)
         {
             Title = title;
+            ApplicationName = applicationName;
+            ApplicationVersion = applicationVersion;
             if (exception == null)
             {
                 return;
             }
             Message = GetExceptionMessage(exception);
             StackTrace = exception.StackTrace;
-            ApplicationName = applicationName;
-            ApplicationVersion = applicationVersion;
         }
 
         public string OSVersion

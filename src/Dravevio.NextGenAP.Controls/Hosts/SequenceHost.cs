@@ -237,6 +237,11 @@ namespace Dravevio.NextGenAP.Controls.Hosts
                     restoring = false;
                 }
 
+                if (ActiveSequenceState != null && ActiveSequenceState != BaseProgramSequenceState && !Elements.Contains(ActiveSequenceState))
+                {
+                    ActiveSequenceState = BaseProgramSequenceState;
+                }
+
                 restoreDiagram?.Invoke();
                 PublishChanges();
             };

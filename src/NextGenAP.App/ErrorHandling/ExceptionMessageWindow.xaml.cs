@@ -20,7 +20,8 @@ namespace Dravevio.NextGenAP.App.ErrorHandling
 
 		protected override void OnClosed(EventArgs e)
 		{
-			Application.Current.MainWindow.Close();
+			base.OnClosed(e);
+			Application.Current.MainWindow?.Close();
 		}
 	}
 }

@@ -49,24 +49,29 @@ namespace Dravevio.NextGenAP.App.Controls
 		private static void OnSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var scrollViewer = (GroupedScrollViewer)d;
+			if (e.OldValue is INotifyCollectionChanged)
+			{
+				(e.OldValue as INotifyCollectionChanged).CollectionChanged -= scrollViewer.OnSourceCollectionChanged;
+			}
 			if (e.NewValue is INotifyCollectionChanged)
 			{
-				(e.NewValue as INotifyCollectionChanged).CollectionChanged += (sender, args) =>
-				{
-					scrollViewer.HorizontalBarGroupDescriptions.Clear();
-					scrollViewer.HorizontalBarGroupDescriptions.AddRange(new AvailableBlocksToGroupDescriptionsConverter().Convert(scrollViewer.HorizontalBarGroupDescriptionsSource));
-				};
+				(e.NewValue as INotifyCollectionChanged).CollectionChanged += scrollViewer.OnSourceCollectionChanged;
 			}
+			scrollViewer.OnSourceCollectionChanged(d, null);
+		}
+
+		private void OnSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs args)
+		{
+			HorizontalBarGroupDescriptions.Clear();
+			if (HorizontalBarGroupDescriptionsSource != null)
+				HorizontalBarGroupDescriptions.AddRange(new AvailableBlocksToGroupDescriptionsConverter().Convert(HorizontalBarGroupDescriptionsSource));
 		}
 
 		private void OnSourcePropertyChanged()
 		{
 			Loaded -= OnScrollViewerLoaded;
 			GroupBarLabelAdorner.Attach(this);
-			if (HorizontalBarGroupDescriptionsSource == null)
-				return;
-			HorizontalBarGroupDescriptions.Clear();
-			HorizontalBarGroupDescriptions.AddRange(new AvailableBlocksToGroupDescriptionsConverter().Convert(HorizontalBarGroupDescriptionsSource));
+			OnSourceCollectionChanged(this, null);
 		}
 
 		private void OnScrollViewerLoaded(object sender, RoutedEventArgs e)

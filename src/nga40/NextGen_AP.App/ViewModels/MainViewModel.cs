@@ -47,7 +47,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 // help for lambda capturing
                 BlockElement blockElement = blockElements.FirstOrDefault(x => x.BlockId == blockId);
                 if (blockElement == null)
-                    return;
+                    continue;
 
                 switch (c.PinType)
                 {

@@ -38,7 +38,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 AvailableOutputs.AddRange(outputs.Select(item => ToViewModel(item)));
 
                 //Expand the output group with the smallest GroupOrder (#673)
-                int smallestGroupOrder = outputs.Where(o => o.Visibility == IoElementVisibility.Visible).Min(o => o.GroupOrder);
+                int smallestGroupOrder = outputs.Where(o => o.Visibility == IoElementVisibility.Visible).Min(o => (int?)o.GroupOrder) ?? 0;
                 BaseDiagramOutputElement firstVisibleOutputElement = outputs.FirstOrDefault(o => o.Visibility == IoElementVisibility.Visible && o.GroupOrder == smallestGroupOrder);
                 if (firstVisibleOutputElement != null && smallestGroupOrder > 0)
                 {
@@ -56,7 +56,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 AvailableInputs.AddRange(inputs.Select(item => ToViewModel(item)));
 
                 //Expand the input group with the smallest GroupOrder (#673)
-                int smallestGroupOrder = inputs.Where(i => i.Visibility == IoElementVisibility.Visible).Min(i => i.GroupOrder);
+                int smallestGroupOrder = inputs.Where(i => i.Visibility == IoElementVisibility.Visible).Min(i => (int?)i.GroupOrder) ?? 0;
                 BaseBlockIoElement firstVisibleInputElement = inputs.FirstOrDefault(i => i.Visibility == IoElementVisibility.Visible && i.GroupOrder == smallestGroupOrder);
                 if (firstVisibleInputElement != null && smallestGroupOrder > 0)
                 {
@@ -326,8 +326,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
             catch (Exception ex)
             {
-                var msg = Translate("#UnlockApHasFailed");
+                StopAllWaits();
+
+                var msg = Translate("#FileOpenFailErrorMessage");
                 Logger.Instance.Error(ex.ToString(), msg);
+                MessageBox.Show(msg, Translate("#ProgramDownload_Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return null;
             }
         }

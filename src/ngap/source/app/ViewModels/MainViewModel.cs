@@ -70,7 +70,21 @@ namespace Dravevio.NextGenAP.App.ViewModels
         return;
       }
 
-      ZipFile zipFile = ZipFile.Read(filename);
+      ZipFile zipFile;
+      try
+      {
+        zipFile = ZipFile.Read(filename);
+      }
+      catch (Exception)
+      {
+        MessageBox.Show(
+          Translator.Translate(Tokens.FileNotValidMessage),
+          Translator.Translate(Tokens.FileOpenErrorDialogHeader),
+          MessageBoxButton.OK,
+          MessageBoxImage.Error);
+        return;
+      }
+
       try
       {
         if (zipFile.Entries.All(IsUnsupportedEntry))

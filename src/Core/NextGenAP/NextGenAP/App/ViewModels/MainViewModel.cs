@@ -207,6 +207,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                     LocalizationProvider.GetString("Error"),
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
+                zipFile.Dispose();
                 return;
             }
 
@@ -230,6 +231,10 @@ namespace Dravevio.NextGenAP.App.ViewModels
                     LocalizationProvider.GetString("Error"),
                     MessageBoxButton.OK,
                     MessageBoxImage.Error);
+            }
+            finally
+            {
+                zipFile.Dispose();
             }
         }
         #endregion
