@@ -40,14 +40,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
         public MainViewModel(SequenceHost sequenceHost)
             : base()
         {
-            dZXOFtnFHR = string.Empty;
-            gXMOeYo9LA = true;
+            blockFileName = Constants.ProgramDirName + "/Blocks.bdf";
+            programFileName = Constants.ProgramDirName + "/Program" + Constants.ProgramFileExtension;
+            metadataFileName = Constants.ProgramDirName + "/Program" + Constants.ProgramMetadataFileExtension;
 
-            pfLO4Y0deV = Constants.ProgramDirName + "/Blocks.bdf";
-            dfGOcCT0NJ = Constants.ProgramDirName + "/Program" + Constants.ProgramFileExtension;
-            lnaOJIh1Gm = Constants.ProgramDirName + "/Program" + Constants.ProgramMetadataFileExtension;
-
-            N9MO9u1Ld8 = DriveAccessibility.Unlocked;
+            driveAccessibility = DriveAccessibility.Unlocked;
 
             ResourceRegistry.RegisterAssembly(typeof(MainViewModel).Assembly);
 
@@ -62,7 +59,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             this.DriveSettings = new DriveSettings();
             this.DriveSettings.IsDefault = true;
 
-            pAYOVQi1kB = new ProgramMetadata();
+            driveProgramMetadata = new ProgramMetadata();
 
             LoadInputElements(Enumerable.Empty<BaseBlockIoElement>());
             LoadOutputElements(Enumerable.Empty<BaseDiagramOutputElement>());
@@ -91,11 +88,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             UpdateBlockCountDescription();
 
-            HFpOPKjy0x = new BackgroundWorker();
+            backgroundWorker = new BackgroundWorker();
 
-            HFpOPKjy0x.DoWork += OnValueUpdatesDoWork;
-            HFpOPKjy0x.RunWorkerCompleted += UpdateConstantBlockValues_RunWorkerCompleted;
-            HFpOPKjy0x.WorkerSupportsCancellation = true;
+            backgroundWorker.DoWork += OnValueUpdatesDoWork;
+            backgroundWorker.RunWorkerCompleted += UpdateConstantBlockValues_RunWorkerCompleted;
+            backgroundWorker.WorkerSupportsCancellation = true;
 
             UpdateBlockCountVisibilityAndColor();
         }
@@ -104,13 +101,13 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         public override void Dispose()
         {
-            if (HFpOPKjy0x != null)
+            if (backgroundWorker != null)
             {
-                HFpOPKjy0x.DoWork -= OnValueUpdatesDoWork;
-                HFpOPKjy0x.RunWorkerCompleted -= UpdateConstantBlockValues_RunWorkerCompleted;
-                HFpOPKjy0x.CancelAsync();
+                backgroundWorker.DoWork -= OnValueUpdatesDoWork;
+                backgroundWorker.RunWorkerCompleted -= UpdateConstantBlockValues_RunWorkerCompleted;
+                backgroundWorker.CancelAsync();
             }
-            HFpOPKjy0x = null;
+            backgroundWorker = null;
 
             base.Dispose();
         }
@@ -183,10 +180,10 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             Brush newBrush;
 
-            f8FOMd8oQ5 = false;
+            isBlockCountExceeded = false;
             BlockCountIndicatorVisibility = Visibility.Hidden;
 
-            if (HQNONiNsVj <= 0)
+            if (blockLimit <= 0)
             {
                 return;
             }
@@ -218,12 +215,12 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
 
             CurrentBlockCount = blockCount;
-            MaxBlockCount = (int)HQNONiNsVj;
+            MaxBlockCount = (int)blockLimit;
 
-            if (CurrentBlockCount > (int)HQNONiNsVj)
+            if (CurrentBlockCount > (int)blockLimit)
             {
                 newBrush = new SolidColorBrush(BlockCountColorLogic.GetTextColorLightCore());
-                f8FOMd8oQ5 = true;
+                isBlockCountExceeded = true;
             }
 
             RaiseBlockCountPropertiesChanged();

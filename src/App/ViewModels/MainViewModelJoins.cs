@@ -1,10 +1,6 @@
 using System;
-using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using Dravevio.NextGenAP.App.Models;
-using Dravevio.NextGenAP.App.ViewModels.Printing;
-using Dravevio.NextGenAP.App.Views.Printing;
 using Dravevio.NextGenAP.Controls;
 using Dravevio.NextGenAP.Controls.Abstract;
 using Dravevio.NextGenAP.Controls.Hosts;
@@ -24,32 +20,16 @@ namespace Dravevio.NextGenAP.App.ViewModels
     {
         #region Fields
 
-        private DriveSettings KDROSNY1o5;
-        private BackgroundWorker HFpOPKjy0x;
-        private SequenceHost cF8OQ383rT;
-        private PrintSettingsViewModel VQ1OfgpkRa;
-        private PrintSettingsControl CroOuYDrko;
-        private PrintingScale HqSOwd5Uor;
-        private SequenceStateElement qsXOTw9cHW;
-        private SequenceStateElement JRdOLXiwFM;
-        private DelegateCommand VO7Od4kN4V;
-        private DelegateCommand KMIOBQ8iNd;
-        private BaseIoElement IDtOtkyocu;
-        private DriveAccessibility N9MO9u1Ld8;
-        private bool f8FOMd8oQ5;
-        private uint HQNONiNsVj;
-        private uint BxkO1fC4QA;
-        private uint NZTOomCIUf;
-        private uint qYoOYRyry9;
-        private byte[] jd4OX9Apxw;
-        private ProgramMetadata pAYOVQi1kB;
-        private ProgramMetadata eZ3OlFacZm;
-        private string pfLO4Y0deV;
-        private string dfGOcCT0NJ;
-        private string lnaOJIh1Gm;
-        private bool tCSOrVZKkT;
-        private string dZXOFtnFHR;
-        private bool gXMOeYo9LA;
+        private SequenceStateElement activeState;
+        private DelegateCommand undoCommand;
+        private DelegateCommand redoCommand;
+        private bool isBlockCountExceeded;
+        private uint blockLimit;
+        private uint availableDriveMemorySize;
+        private uint blockSourceId;
+        private byte[] blockFileContent;
+        private readonly string metadataFileName;
+        private bool upperAreaWasMaximized;
         private string blockCountDescription;
 
         #endregion
@@ -76,7 +56,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         {
             set
             {
-                N9MO9u1Ld8 = value;
+                driveAccessibility = value;
                 DriveAccessibilityChanged();
                 RefreshUserInterface();
             }
@@ -158,12 +138,12 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         private bool StartEditingCommand_CanExecute()
         {
-            return IsDriveWorkModeActive() && CanWriteToDrive() && N9MO9u1Ld8.IsWritable() && IsWorkModeValid() && WorkMode != ApWorkMode.EditMode;
+            return IsDriveWorkModeActive() && CanWriteToDrive() && driveAccessibility.IsWritable() && IsWorkModeValid() && WorkMode != ApWorkMode.EditMode;
         }
 
         private bool StartDownloadCommand_CanExecute()
         {
-            return IsDriveWorkModeActive() && CanWriteToDrive() && N9MO9u1Ld8.IsWritable() && !f8FOMd8oQ5 && WorkMode == ApWorkMode.EditMode;
+            return IsDriveWorkModeActive() && CanWriteToDrive() && driveAccessibility.IsWritable() && !isBlockCountExceeded && WorkMode == ApWorkMode.EditMode;
         }
 
         private bool StartProgramCommand_CanExecute()
@@ -173,7 +153,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         private bool BtnEraseProgramCanExecute()
         {
-            return IsDriveWorkModeActive() && CanWriteToDrive() && N9MO9u1Ld8.IsWritable() && (WorkMode == ApWorkMode.Stopped || WorkMode == ApWorkMode.EditMode);
+            return IsDriveWorkModeActive() && CanWriteToDrive() && driveAccessibility.IsWritable() && (WorkMode == ApWorkMode.Stopped || WorkMode == ApWorkMode.EditMode);
         }
 
         private bool IsSequenceLoaded()
@@ -245,7 +225,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         private void UpdateBlockCountDescription()
         {
-            BlockCountDescription = LocalizationProvider.GetString(HQNONiNsVj == 0 ? "BlockCountCalculationError" : f8FOMd8oQ5 ? "BlockCountExceeded" : "BlockCountNotExceeded");
+            BlockCountDescription = LocalizationProvider.GetString(blockLimit == 0 ? "BlockCountCalculationError" : isBlockCountExceeded ? "BlockCountExceeded" : "BlockCountNotExceeded");
             DownloadToDriveCommand?.RaiseCanExecuteChanged();
         }
 

@@ -68,11 +68,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
             SequenceHost.Channel = c.Channel;
             SequenceHost.DriveNode = c.DriveNode;
 
-            pAYOVQi1kB.SerialNumber = c.SerialNumber;
-            pAYOVQi1kB.FirmwareVersion = c.FirmwareVersion.ToString("");
-            pAYOVQi1kB.BlockLibVersion = c.BlockLibVersion.GetValueOrDefault().ToString("");
-            pAYOVQi1kB.FileVersion = 1.ToString("");
-            pAYOVQi1kB.DriveName = c.DriveName;
+            driveProgramMetadata.SerialNumber = c.SerialNumber;
+            driveProgramMetadata.FirmwareVersion = c.FirmwareVersion.ToString("");
+            driveProgramMetadata.BlockLibVersion = c.BlockLibVersion.GetValueOrDefault().ToString("");
+            driveProgramMetadata.FileVersion = 1.ToString("");
+            driveProgramMetadata.DriveName = c.DriveName;
 
             if (DriveSettings.IsVirtualDrive)
             {

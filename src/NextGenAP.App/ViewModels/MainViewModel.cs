@@ -236,7 +236,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 return;
             }
 
-            if (HFpOPKjy0x.IsBusy)
+            if (backgroundWorker.IsBusy)
             {
                 return;
             }
@@ -244,7 +244,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             if (ActiveSequenceState.Steps.Any())
             {
                 UpdateConstantBlockValues();
-                HFpOPKjy0x.RunWorkerAsync();
+                backgroundWorker.RunWorkerAsync();
                 SequenceHost.StartValueUpdatesWhenActiveStateLoaded = false;
             }
             else
@@ -259,9 +259,9 @@ namespace Dravevio.NextGenAP.App.ViewModels
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void StopBackgroundWorkerForValueUpdates()
         {
-            if (HFpOPKjy0x.IsBusy)
+            if (backgroundWorker.IsBusy)
             {
-                HFpOPKjy0x.CancelAsync();
+                backgroundWorker.CancelAsync();
             }
         }
 
@@ -279,7 +279,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             {
                 uint[] blockIds = new uint[0];
 
-                if (HFpOPKjy0x.CancellationPending)
+                if (backgroundWorker.CancellationPending)
                 {
                     e.Cancel = true;
                     break;

@@ -30,8 +30,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
     {
         public DriveSettings DriveSettings
         {
-            get { return KDROSNY1o5; }
-            private set { KDROSNY1o5 = value; }
+            get { return driveSettings; }
+            private set { driveSettings = value; }
         }
 
         private void InitializeEditCommands()

@@ -46,8 +46,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </summary>
         public PrintSettingsViewModel PrintSettings
         {
-            get { return VQ1OfgpkRa; }
-            set { VQ1OfgpkRa = value; }
+            get { return printSettingsViewModel; }
+            set { printSettingsViewModel = value; }
         }
 
         /// <summary>
@@ -79,10 +79,10 @@ namespace Dravevio.NextGenAP.App.ViewModels
             PrintSettings = new PrintSettingsViewModel();
             PrintSettings.SelectFirstButton(new Action(CallPrintSelectFirstButtonAutomationPeerMethods));
             PrintSettings.ScaleChangedAction = new Action<PrintingScale>(OnPrintSettingsScaleChanged);
-            CroOuYDrko = new PrintSettingsControl();
-            CroOuYDrko.DataContext = PrintSettings;
-            HqSOwd5Uor = PrintSettings.GetPrintingScale();
-            return CroOuYDrko;
+            printSettingsControl = new PrintSettingsControl();
+            printSettingsControl.DataContext = PrintSettings;
+            printingScale = PrintSettings.GetPrintingScale();
+            return printSettingsControl;
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </summary>
         private void CallPrintSelectFirstButtonAutomationPeerMethods()
         {
-            Grid parent = CroOuYDrko.GetParent<Grid>();
+            Grid parent = printSettingsControl.GetParent<Grid>();
             Button printScale = parent
                 .GetAllVisualChildrenOfType<Button>()
                 .FirstOrDefault(x => (x.Name == PrintSettings.GetPrintingScale().ToString()));
@@ -108,7 +108,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <param name="obj"></param>
         private void OnPrintSettingsScaleChanged(PrintingScale obj)
         {
-            HqSOwd5Uor = obj;
+            printingScale = obj;
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                         printPresentation.RenderTransform = group;
 
                         double scaleValue = 0.0;
-                        switch (HqSOwd5Uor)
+                        switch (printingScale)
                         {
                             case PrintingScale._25:
                                 scaleValue = 0.25;
@@ -243,7 +243,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                         int xCount = 0;
                         int yCount = 0;
 
-                        if (HqSOwd5Uor == PrintingScale.FitPage)
+                        if (printingScale == PrintingScale.FitPage)
                         {
                             xCount = 1;
                             yCount = 1;
@@ -327,20 +327,20 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         public DelegateCommand UndoCommand
         {
-            get { return VO7Od4kN4V; }
-            set { VO7Od4kN4V = value; }
+            get { return undoCommand; }
+            set { undoCommand = value; }
         }
 
         public DelegateCommand RedoCommand
         {
-            get { return KMIOBQ8iNd; }
-            set { KMIOBQ8iNd = value; }
+            get { return redoCommand; }
+            set { redoCommand = value; }
         }
 
         public SequenceHost SequenceHost
         {
-            get { return cF8OQ383rT; }
-            set { cF8OQ383rT = value; }
+            get { return sequenceHost; }
+            set { sequenceHost = value; }
         }
 
         #endregion Properties
@@ -362,16 +362,16 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </summary>
         public SequenceStateElement SelectedSequenceState
         {
-            get { return qsXOTw9cHW; }
+            get { return selectedState; }
             set
             {
-                qsXOTw9cHW = value;
-                if (qsXOTw9cHW != null)
+                selectedState = value;
+                if (selectedState != null)
                 {
-                    SequenceSelectionService.Instance.Select(qsXOTw9cHW.Sequence);
-                    qsXOTw9cHW.Sequence.BringIntoView();
+                    SequenceSelectionService.Instance.Select(selectedState.Sequence);
+                    selectedState.Sequence.BringIntoView();
                 }
-                ActiveSequenceState = qsXOTw9cHW;
+                ActiveSequenceState = selectedState;
                 RaisePropertyChanged("SelectedSequenceState");
             }
         }
@@ -404,14 +404,14 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </summary>
         public SequenceStateElement ActiveSequenceState
         {
-            get { return JRdOLXiwFM; }
+            get { return activeState; }
             private set
             {
                 if (value == null) return;
 
-                if (JRdOLXiwFM == null || !JRdOLXiwFM.Equals(value))
+                if (activeState == null || !activeState.Equals(value))
                 {
-                    JRdOLXiwFM = value;
+                    activeState = value;
                     if (SequenceHost != null)
                     {
                         SequenceHost.SetActiveState(value);
@@ -419,8 +419,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 }
                 Messager.Publish(new DiagramOutputListChangedMessage());
 
-                if (JRdOLXiwFM == null) return;
-                if (!JRdOLXiwFM.Equals(BaseState))
+                if (activeState == null) return;
+                if (!activeState.Equals(BaseState))
                 {
                     SequenceProgramExpanderIsExpanded = true;
                 }

@@ -167,8 +167,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             try
             {
-                jd4OX9Apxw = factory.ReadSourceCodeFromFile(fileName);
-                NZTOomCIUf = factory.ProgramSourceLineCounter;
+                blockFileContent = factory.ReadSourceCodeFromFile(fileName);
+                blockSourceId = factory.ProgramSourceLineCounter;
             }
             catch (Exception ex)
             {
@@ -185,7 +185,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         private BlockFileAndProgramFileImportResult ImportBlockDefinitionAndProgramFile(string fileName)
         {
-            eZ3OlFacZm = null;
+            this.programMetadata = null;
 
             try
             {
@@ -212,16 +212,16 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
                         if (!DriveSettings.StandaloneApp)
                         {
-                            if (!string.IsNullOrEmpty(pAYOVQi1kB.PGZVersionInformation.VersionDeprecationDate)) // new pgz version information
+                            if (!string.IsNullOrEmpty(driveProgramMetadata.PGZVersionInformation.VersionDeprecationDate)) // new pgz version information
                             {
-                                if (!IsSameOrNewerDeprecationDate(pAYOVQi1kB.PGZVersionInformation.VersionDeprecationDate, programMetadata.PGZVersionInformation.VersionDeprecationDate))
+                                if (!IsSameOrNewerDeprecationDate(driveProgramMetadata.PGZVersionInformation.VersionDeprecationDate, programMetadata.PGZVersionInformation.VersionDeprecationDate))
                                 {
                                     pgzIsNewerVersion = true;
                                 }
                             }
                             else // use the old pgz version information in case of non existing new information
                             {
-                                if (pAYOVQi1kB.PGZVersionInformation.AssemblyBuildDate < programMetadata.PGZVersionInformation.AssemblyBuildDate)
+                                if (driveProgramMetadata.PGZVersionInformation.AssemblyBuildDate < programMetadata.PGZVersionInformation.AssemblyBuildDate)
                                 {
                                     pgzIsNewerVersion = true;
                                 }
@@ -229,7 +229,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                         }
                         else
                         {
-                            eZ3OlFacZm = programMetadata;
+                            this.programMetadata = programMetadata;
                         }
                     }
 
@@ -283,7 +283,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                         if (!DriveSettings.StandaloneApp)
                         {
                             factory.InitializeFromPgzFile(memStreamBlocks.ToArray());
-                            NZTOomCIUf = factory.ProgramSourceLineCounter;
+                            blockSourceId = factory.ProgramSourceLineCounter;
                         }
                         else
                         {
@@ -292,8 +292,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
                             try
                             {
                                 factory.OpenControlGroupId = programBinaryParser.NeededApEngineVersion;
-                                jd4OX9Apxw = factory.ReadProgramSourceCode(memStreamBlocks.ToArray());
-                                NZTOomCIUf = factory.ProgramSourceLineCounter;
+                                blockFileContent = factory.ReadProgramSourceCode(memStreamBlocks.ToArray());
+                                blockSourceId = factory.ProgramSourceLineCounter;
                             }
                             catch (Exception ex)
                             {

@@ -139,7 +139,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 case 0:
                     WorkMode = ApWorkMode.EditMode;
                     RefreshUserInterface();
-                    if (tCSOrVZKkT)
+                    if (upperAreaWasMaximized)
                     {
                         MaximizeSequenceOutputAreaFromHost();
                     }
@@ -180,11 +180,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 }
             }
 
-            var c = new ProgramBinaryProvider.ProgramBinaryGenerator(1u, DriveSettings.DriveType, BxkO1fC4QA, DriveSettings.ApVersion);
+            var c = new ProgramBinaryProvider.ProgramBinaryGenerator(1u, DriveSettings.DriveType, availableDriveMemorySize, DriveSettings.ApVersion);
             byte[] data = c.Generate(SequenceHost);
-            if (c.Size > BxkO1fC4QA)
+            if (c.Size > availableDriveMemorySize)
             {
-                var args = new object[] { BxkO1fC4QA, c.Size };
+                var args = new object[] { availableDriveMemorySize, c.Size };
                 var message = string.Format(Resources.MessageParameterSetTooBig, args);
                 MessageBox.Show(message, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;

@@ -55,8 +55,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             try
             {
-                this.jd4OX9Apxw = (byte[])bdFactory.GenerateProgramBackup(data);
-                this.NZTOomCIUf = bdFactory.CalculateChecksum();
+                this.blockFileContent = (byte[])bdFactory.GenerateProgramBackup(data);
+                this.blockSourceId = bdFactory.CalculateChecksum();
             }
             catch (Exception ex)
             {
@@ -89,8 +89,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
             var outputs = bdFactory.GetOutputs(Application.Current.Dispatcher);
             var states = bdFactory.GetStates(Application.Current.Dispatcher);
             var transitionOutputs = bdFactory.GetStateTransitions(Application.Current.Dispatcher);
-            this.BxkO1fC4QA = bdFactory.AvailableDriveMemorySize;
-            this.HQNONiNsVj = bdFactory.BlockLimit;
+            this.availableDriveMemorySize = bdFactory.AvailableDriveMemorySize;
+            this.blockLimit = bdFactory.BlockLimit;
 
             var bdFactoryParsedProgram = new BlockFileImportResult
             {
@@ -279,7 +279,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 return;
             }
 
-            this.tCSOrVZKkT = UpperAreaViewModel.GetIsMaximized(upperAreaViewModel);
+            this.upperAreaWasMaximized = UpperAreaViewModel.GetIsMaximized(upperAreaViewModel);
             UpperAreaViewModel.SetIsMaximized(upperAreaViewModel, false);
         }
 
@@ -291,7 +291,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
 
             var upperAreaViewModel = ((SequenceHostViewModel)this.SequenceHost.DataContext).UpperAreaViewModel;
-            if (upperAreaViewModel == null || !this.tCSOrVZKkT)
+            if (upperAreaViewModel == null || !this.upperAreaWasMaximized)
             {
                 return;
             }

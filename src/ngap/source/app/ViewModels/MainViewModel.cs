@@ -24,17 +24,17 @@ namespace Dravevio.NextGenAP.App.ViewModels
   {
     private void DriveAccessibilityChanged()
     {
-      if (f8FOMd8oQ5)
+      if (isBlockCountExceeded)
       {
         DownloadButtonToolTip = Translator.Translate(Tokens.UnsupportedDeviceType);
       }
-      else if (N9MO9u1Ld8.IsWritable())
+      else if (driveAccessibility.IsWritable())
       {
         DownloadButtonToolTip = string.Empty;
       }
       else
       {
-        DownloadButtonToolTip = N9MO9u1Ld8.ToDescription();
+        DownloadButtonToolTip = driveAccessibility.ToDescription();
       }
     }
 

@@ -46,9 +46,9 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 return;
             }
 
-            IDtOtkyocu = (BaseIoElement)c.Sender;
-            Type type = IDtOtkyocu.GetType();
-            Type dataType = IDtOtkyocu.DataType;
+            selectedIoElement = (BaseIoElement)c.Sender;
+            Type type = selectedIoElement.GetType();
+            Type dataType = selectedIoElement.DataType;
             string specifiedParameterName = string.Empty;
 
             if (!string.IsNullOrEmpty((string)c.Value))
@@ -108,7 +108,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 type = ParameterType.ParameterPointer;
             }
 
-            ((Messager)Messager).Publish(new ParameterSelectedMessage(IDtOtkyocu, c.Parameter.Name, c.Parameter.ParameterType, (string)c.Parameter.BindingName, c.Bit, (int)type));
+            ((Messager)Messager).Publish(new ParameterSelectedMessage(selectedIoElement, c.Parameter.Name, c.Parameter.ParameterType, (string)c.Parameter.BindingName, c.Bit, (int)type));
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </returns>
         private bool ExportZipEntriesSelector(ZipEntry c)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).Equals(pfLO4Y0deV);
+            return ZipEntryExtensions.GetZipEntryDirectory(c).Equals(blockFileName);
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </returns>
         private bool ImportBlockZipEntriesSelector(ZipEntry c)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).Equals(dfGOcCT0NJ);
+            return ZipEntryExtensions.GetZipEntryDirectory(c).Equals(programFileName);
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </returns>
         private bool ImportStateZipEntriesSelector(ZipEntry c)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(lnaOJIh1Gm);
+            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(metadataFileName);
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </returns>
         private bool ExportZipSubEntriesSelector(ZipEntry c)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(pfLO4Y0deV);
+            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(blockFileName);
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </returns>
         private bool ImportBlockZipSubEntriesSelector(ZipEntry c)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(dfGOcCT0NJ);
+            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(programFileName);
         }
 
         /// <summary>
@@ -366,7 +366,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </returns>
         private bool CanDoCommissioning()
         {
-            return IsSequenceLoaded() && WorkMode == ApWorkMode.Engineering && IsWorkModeValid() && !f8FOMd8oQ5 && N9MO9u1Ld8.IsAccessible;
+            return IsSequenceLoaded() && WorkMode == ApWorkMode.Engineering && IsWorkModeValid() && !isBlockCountExceeded && driveAccessibility.IsAccessible;
         }
 
         /// <summary>
@@ -377,7 +377,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </returns>
         private bool CanLeaveCommissioning()
         {
-            return IsSequenceLoaded() && WorkMode == ApWorkMode.Commissioning && IsWorkModeValid() && N9MO9u1Ld8.IsAccessible;
+            return IsSequenceLoaded() && WorkMode == ApWorkMode.Commissioning && IsWorkModeValid() && driveAccessibility.IsAccessible;
         }
 
         /// <summary>
@@ -388,7 +388,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </returns>
         private bool CanFeedback()
         {
-            return IsSequenceLoaded() && WorkMode == ApWorkMode.Engineering && IsWorkModeValid() && N9MO9u1Ld8.IsAccessible;
+            return IsSequenceLoaded() && WorkMode == ApWorkMode.Engineering && IsWorkModeValid() && driveAccessibility.IsAccessible;
         }
 
         /// <summary>

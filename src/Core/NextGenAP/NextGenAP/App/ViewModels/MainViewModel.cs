@@ -69,7 +69,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 return false;
             }
 
-            this.qYoOYRyry9 = programVersion;
+            this.programVersion = programVersion;
 
             var sequenceStateConverter =
                 new Mapper<SequenceStateContainer, SequenceStateElement>(programBinaryParser.GetType().Assembly);
@@ -186,20 +186,20 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
 
             var zipFile = new ZipFile();
-            zipFile.UpdateEntry(this.pfLO4Y0deV, this.jd4OX9Apxw);
+            zipFile.UpdateEntry(this.blockFileName, this.blockFileContent);
 
             ProgramBinaryGenerator programBinaryGenerator = this.DriveSettings.IsVirtualized
-                ? new ProgramBinaryGenerator(1, this.NZTOomCIUf, this.BxkO1fC4QA, this.qYoOYRyry9)
+                ? new ProgramBinaryGenerator(1, this.blockSourceId, this.availableDriveMemorySize, this.programVersion)
                 : new ProgramBinaryGenerator(
                     1,
                     DriveSettings.DriveCreationDate,
-                    this.BxkO1fC4QA,
+                    this.availableDriveMemorySize,
                     DriveSettings.ProgramVersion);
 
             try
             {
                 var sequenceBinary = (byte[])programBinaryGenerator.GenerateSequenceBinaryFormat(this.SequenceHost);
-                zipFile.UpdateEntry(this.dfGOcCT0NJ, sequenceBinary);
+                zipFile.UpdateEntry(this.programFileName, sequenceBinary);
             }
             catch (Exception)
             {
@@ -211,15 +211,15 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 return;
             }
 
-            var meta = this.eZ3OlFacZm ?? this.pAYOVQi1kB;
+            var meta = this.programMetadata ?? this.driveProgramMetadata;
 
             if (this.DriveSettings.IsOnline && !this.DriveSettings.IsVirtualized)
             {
-                meta = this.pAYOVQi1kB;
+                meta = this.driveProgramMetadata;
             }
 
             var metadataContent = meta.ToXmlString();
-            zipFile.UpdateEntry(this.lnaOJIh1Gm, metadataContent);
+            zipFile.UpdateEntry(this.metadataFileName, metadataContent);
 
             try
             {
