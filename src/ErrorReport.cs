@@ -159,7 +159,7 @@ namespace Dravevio.NextGenAP.App.Diagnostics
 
         private static string GetText(int id)
         {
-            return (string)baJfn1h1kQYbyGot0N.qM7QwmjgFy9MJfGCv0.in2pXiErga(id);
+            return StringTable.Texts.GetString(id);
         }
     }
 }

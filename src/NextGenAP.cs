@@ -14,10 +14,10 @@ namespace Dravevio.NextGenAP.App.Controls
 {
 	internal partial class GroupBarLabelAdorner : Adorner
 	{
-		private readonly object f1EYjMqQNs;
+		private readonly object adornedViewer;
 		public GroupBarLabelAdorner(UIElement adornedElement) : base(adornedElement)
 		{
-			f1EYjMqQNs = adornedElement;
+			adornedViewer = adornedElement;
 			IsHitTestVisible = false;
 			adornedElement.IsVisibleChanged += OnAdornedElementIsVisibleChanged;
 			((GroupedScrollViewer)adornedElement).HorizontalBarGroupDescriptions.CollectionChanged += OnGroupDescriptionsCollectionChanged;
@@ -36,10 +36,10 @@ namespace Dravevio.NextGenAP.App.Controls
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void OnRender(DrawingContext c)
 		{
-			if (!((UIElement)f1EYjMqQNs).IsVisible)
+			if (!((UIElement)adornedViewer).IsVisible)
 				return;
 
-			GroupedScrollViewer viewer = (GroupedScrollViewer)f1EYjMqQNs;
+			GroupedScrollViewer viewer = (GroupedScrollViewer)adornedViewer;
 			double totalItemsCount = viewer.HorizontalBarGroupDescriptions.Sum(group => group.ItemsCount);
 			int barWidthAndHeight = 18;
 			double scrollViewerWidth = viewer.IsVisible ? viewer.ActualWidth - barWidthAndHeight * 2 : 0;
@@ -53,7 +53,7 @@ namespace Dravevio.NextGenAP.App.Controls
 				double groupWidth = group.ItemsCount / totalItemsCount * scrollViewerWidth;
 				offset += groupWidth;
 				c.PushTransform(new TranslateTransform(offset, 0));
-				FormattedText text = new FormattedText(string.Format(baJfn1h1kQYbyGot0N.qM7QwmjgFy9MJfGCv0.in2pXiErga(982), group.Name, group.ItemsCount), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, Dravevio.NextGenAP.Controls.Resources.ResourceConstants.DefaultTypeface, 10, brush, this.GetPixelsPerDip());
+				FormattedText text = new FormattedText(string.Format(StringTable.Texts.GetString(982), group.Name, group.ItemsCount), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, Dravevio.NextGenAP.Controls.Resources.ResourceConstants.DefaultTypeface, 10, brush, this.GetPixelsPerDip());
 				text.MaxTextWidth = Math.Max(0, groupWidth - 2);
 				text.MaxTextHeight = textHeight;
 				text.Trimming = TextTrimming.CharacterEllipsis;

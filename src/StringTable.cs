@@ -3,9 +3,9 @@ using System.Collections.Generic;
 /// <summary>
 /// String table of the application's fixed format texts, looked up by their ids.
 /// </summary>
-internal static class baJfn1h1kQYbyGot0N
+internal static class StringTable
 {
-    internal static class qM7QwmjgFy9MJfGCv0
+    internal static class Texts
     {
         private static readonly Dictionary<int, string> texts = new Dictionary<int, string>
         {
@@ -20,7 +20,7 @@ internal static class baJfn1h1kQYbyGot0N
             { 982, "{0} ({1})" },
         };
 
-        internal static string in2pXiErga(int id)
+        internal static string GetString(int id)
         {
             return texts[id];
         }
