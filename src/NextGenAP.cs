@@ -34,7 +34,7 @@ namespace Dravevio.NextGenAP.App.Controls
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnGroupDescriptionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => InvalidateVisual();
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		protected override void OnRender(DrawingContext c)
+		protected override void OnRender(DrawingContext drawingContext)
 		{
 			if (!((UIElement)adornedViewer).IsVisible)
 				return;
@@ -45,22 +45,22 @@ namespace Dravevio.NextGenAP.App.Controls
 			double scrollViewerWidth = viewer.IsVisible ? viewer.ActualWidth - barWidthAndHeight * 2 : 0;
 			double scrollViewerHeight = viewer.ActualHeight;
 			int textHeight = 17;
-			c.PushTransform(new TranslateTransform(barWidthAndHeight, scrollViewerHeight - textHeight));
+			drawingContext.PushTransform(new TranslateTransform(barWidthAndHeight, scrollViewerHeight - textHeight));
 			SolidColorBrush brush = new SolidColorBrush(Color.FromArgb(255, 3, 3, 3));
 			double offset = 0;
 			foreach (GroupDescription group in viewer.HorizontalBarGroupDescriptions)
 			{
 				double groupWidth = group.ItemsCount / totalItemsCount * scrollViewerWidth;
 				offset += groupWidth;
-				c.PushTransform(new TranslateTransform(offset, 0));
+				drawingContext.PushTransform(new TranslateTransform(offset, 0));
 				FormattedText text = new FormattedText(string.Format(StringTable.Texts.GetString(982), group.Name, group.ItemsCount), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, Dravevio.NextGenAP.Controls.Resources.ResourceConstants.DefaultTypeface, 10, brush, this.GetPixelsPerDip());
 				text.MaxTextWidth = Math.Max(0, groupWidth - 2);
 				text.MaxTextHeight = textHeight;
 				text.Trimming = TextTrimming.CharacterEllipsis;
-				c.DrawText(text, new Point(-groupWidth + 3, 3));
-				c.Pop();
+				drawingContext.DrawText(text, new Point(-groupWidth + 3, 3));
+				drawingContext.Pop();
 			}
-			c.Pop();
+			drawingContext.Pop();
 		}
 	}
 }

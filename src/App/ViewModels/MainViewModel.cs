@@ -166,9 +166,9 @@ namespace Dravevio.NextGenAP.App.ViewModels
             AvailableStateTransitionOutputs.AddRange(stateTransitions.Select(output => ConvertToViewModel(output)));
         }
 
-        private void UpdateBlockCountMessageAction(UpdateBlockCountIndicatorMessage obj)
+        private void UpdateBlockCountMessageAction(UpdateBlockCountIndicatorMessage message)
         {
-            if (!IsCorrectDevice(obj.Channel, obj.DriveNode))
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
             {
                 return;
             }

@@ -50,29 +50,29 @@ namespace Dravevio.NextGenAP.App.ViewModels
             Messager.Unsubscribe<DriveWritingLockMessage>(DriveWritingLock);
         }
 
-        private void OnDriveConnectedMessage(DriveConnectedMessage c)
+        private void OnDriveConnectedMessage(DriveConnectedMessage message)
         {
-            if (!IsCorrectDevice(c.Channel, c.DriveNode))
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
                 return;
 
             WorkMode = ApWorkMode.Offline;
-            this.DriveSettings.DriveType = c.DriveType;
-            this.DriveSettings.Channel = c.Channel;
-            this.DriveSettings.DriveNode = c.DriveNode;
+            this.DriveSettings.DriveType = message.DriveType;
+            this.DriveSettings.Channel = message.Channel;
+            this.DriveSettings.DriveNode = message.DriveNode;
             this.DriveSettings.IsConnected = true;
-            this.DriveSettings.DriveName = c.DriveName;
-            this.DriveSettings.FirmwareVersion = c.FirmwareVersion;
-            this.DriveSettings.BlockLibVersion = c.BlockLibVersion.GetValueOrDefault();
-            this.DriveSettings.ApEngineVersion = c.ApEngineVersion;
+            this.DriveSettings.DriveName = message.DriveName;
+            this.DriveSettings.FirmwareVersion = message.FirmwareVersion;
+            this.DriveSettings.BlockLibVersion = message.BlockLibVersion.GetValueOrDefault();
+            this.DriveSettings.ApEngineVersion = message.ApEngineVersion;
 
-            SequenceHost.Channel = c.Channel;
-            SequenceHost.DriveNode = c.DriveNode;
+            SequenceHost.Channel = message.Channel;
+            SequenceHost.DriveNode = message.DriveNode;
 
-            driveProgramMetadata.SerialNumber = c.SerialNumber;
-            driveProgramMetadata.FirmwareVersion = c.FirmwareVersion.ToString("");
-            driveProgramMetadata.BlockLibVersion = c.BlockLibVersion.GetValueOrDefault().ToString("");
+            driveProgramMetadata.SerialNumber = message.SerialNumber;
+            driveProgramMetadata.FirmwareVersion = message.FirmwareVersion.ToString("");
+            driveProgramMetadata.BlockLibVersion = message.BlockLibVersion.GetValueOrDefault().ToString("");
             driveProgramMetadata.FileVersion = 1.ToString("");
-            driveProgramMetadata.DriveName = c.DriveName;
+            driveProgramMetadata.DriveName = message.DriveName;
 
             if (DriveSettings.IsVirtualDrive)
             {
@@ -107,9 +107,9 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
         }
 
-        private void OnDriveDisconnectedMessage(DriveDisconnectedMessage c)
+        private void OnDriveDisconnectedMessage(DriveDisconnectedMessage message)
         {
-            if (!this.IsCorrectDevice(c.Channel, c.DriveNode))
+            if (!this.IsCorrectDevice(message.Channel, message.DriveNode))
             {
                 return;
             }
@@ -140,41 +140,41 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
         }
 
-        private void OnUnsupportedDriveMessage(UnsupportedDriveMessage c)
+        private void OnUnsupportedDriveMessage(UnsupportedDriveMessage message)
         {
 
         }
 
-        private void OnBlockDefinitionFileReadMessage(BlockDefinitionFileReadMessage c)
+        private void OnBlockDefinitionFileReadMessage(BlockDefinitionFileReadMessage message)
         {
 
-            if (!IsCorrectDevice(c.Channel, c.DriveNode))
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
                 return;
-            this.ImportBlocksFromDriveCommand.Execute(c.Buffer);
+            this.ImportBlocksFromDriveCommand.Execute(message.Buffer);
         }
 
-        private void OnUnlockPasswordResultMessage(UnlockPasswordResultMessage c)
+        private void OnUnlockPasswordResultMessage(UnlockPasswordResultMessage message)
         {
-            if (!this.IsCorrectDevice(c.Channel, c.DriveNode))
+            if (!this.IsCorrectDevice(message.Channel, message.DriveNode))
                 return;
 
-            if (c.Result == null || c.Result.Count() == 0)
+            if (message.Result == null || message.Result.Count() == 0)
             {
                 SetErrorState();
                 MessageBox.Show(LocalizationProvider.GetString(""), LocalizationProvider.GetString("alert"), MessageBoxButton.OK, MessageBoxImage.Error);
-                Messager.Publish(new UnsupportedDriveMessage(c.Channel, c.DriveNode));
+                Messager.Publish(new UnsupportedDriveMessage(message.Channel, message.DriveNode));
 
                 return;
             }
 
-            if (c.Result[0] == 0)
+            if (message.Result[0] == 0)
             {
                 Messager.Publish(new ProgramFileReadingRequestMessage(this.DriveSettings.Channel,
                     this.DriveSettings.DriveNode, this.DriveSettings.DriveId, this.DriveSettings.ApFileId));
                 return;
             }
 
-            if (c.Result[0] == 2)
+            if (message.Result[0] == 2)
             {
                 MessageBox.Show(LocalizationProvider.GetString("ap_offline_Protected_message"), LocalizationProvider.GetString("alert"), MessageBoxButton.OK, MessageBoxImage.Error);
                 Messager.Publish(new ProgramFileReadingRequestMessage(this.DriveSettings.Channel,

@@ -22,8 +22,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using IdBlockMap = System.Collections.Generic.Dictionary<uint, Dravevio.NextGenAP.Controls.Abstract.BaseBlockElement>;
-using InternalData_ProgramComponentId = System.UInt32;
 
 namespace Dravevio.NextGenAP.App.ViewModels
 {

@@ -105,10 +105,10 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Method is called upon Selection of Scale Method changes in PrintSettings
         /// </summary>
-        /// <param name="obj"></param>
-        private void OnPrintSettingsScaleChanged(PrintingScale obj)
+        /// <param name="scale"></param>
+        private void OnPrintSettingsScaleChanged(PrintingScale scale)
         {
-            printingScale = obj;
+            printingScale = scale;
         }
 
         /// <summary>

@@ -25,20 +25,20 @@ namespace Dravevio.NextGenAP.App.ViewModels
 {
     public partial class MainViewModel : ProgressViewModel, IPrintable, IPrintableContentSelection, IPrintableUserParameters
     {
-        private void OnProgramOutputsUpdatedGuarded(BlockIoValueResultMessage c)
+        private void OnProgramOutputsUpdatedGuarded(BlockIoValueResultMessage message)
         {
             if (WorkMode != ApWorkMode.Running)
                 return;
 
-            if (!IsCorrectDevice(c.Channel, c.DriveNode))
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
                 return;
 
-            if (c.Pins == null)
+            if (message.Pins == null)
                 return;
 
             // Collect block elements for the active sequence
             var blockElements = ((DiagramHost)ActiveSequenceState.GetUiSequenceState()).GetBlockElements().ToList();
-            uint[] blockIdsForIndexes = c.BlockIds;
+            uint[] blockIdsForIndexes = message.BlockIds;
 
             for (int index = 0; index < blockIdsForIndexes.Length; index++)
             {
@@ -49,13 +49,13 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 if (blockElement == null)
                     continue;
 
-                switch (c.PinType)
+                switch (message.PinType)
                 {
                     case 0:
-                        UpdateInputBlockElement(c, blockElement);
+                        UpdateInputBlockElement(message, blockElement);
                         break;
                     case 1:
-                        UpdateOutputBlockElement(c, blockElement);
+                        UpdateOutputBlockElement(message, blockElement);
                         break;
                     default:
                         break;
@@ -63,21 +63,21 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
         }
 
-        private void OnActiveSequenceStateGuarded(ActiveSequenceStateResultMessage c)
+        private void OnActiveSequenceStateGuarded(ActiveSequenceStateResultMessage message)
         {
             if (WorkMode != ApWorkMode.Running)
                 return;
-            if (!IsCorrectDevice(c.Channel, c.DriveNode))
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
                 return;
 
-            if (c.Result == null)
+            if (message.Result == null)
                 return;
-            if (!c.Result.Any())
+            if (!message.Result.Any())
                 return;
             if (SequenceHost == null)
                 return;
 
-            ushort index = c.Result.FirstOrDefault();
+            ushort index = message.Result.FirstOrDefault();
 
             // Collect all sequence state elements of the selected program
             var sequenceStateElements = SequenceHost.GetSequenceStates().ToList();
@@ -94,16 +94,16 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
         }
 
-        private void UpdateInputBlockElement(BlockIoValueResultMessage c,
+        private void UpdateInputBlockElement(BlockIoValueResultMessage message,
                                              BlockElement blockElement)
         {
-            if (c.Pins == null)
+            if (message.Pins == null)
                 return;
 
-            if (!c.Pins.ContainsKey(blockElement.BlockId))
+            if (!message.Pins.ContainsKey(blockElement.BlockId))
                 return;
 
-            var inputStructs = c.Pins[blockElement.BlockId];
+            var inputStructs = message.Pins[blockElement.BlockId];
             if (inputStructs == null)
                 return;
 
@@ -130,22 +130,22 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
         }
 
-        private void UpdateOutputBlockElement(BlockIoValueResultMessage c,
-                                              BlockElement              e)
+        private void UpdateOutputBlockElement(BlockIoValueResultMessage message,
+                                              BlockElement blockElement)
         {
-            if (c.Pins == null)
+            if (message.Pins == null)
                 return;
 
-            if (c.Pins.Count == 0)
+            if (message.Pins.Count == 0)
                 return;
 
-            if (!c.Pins.ContainsKey(e.BlockId))
+            if (!message.Pins.ContainsKey(blockElement.BlockId))
                 return;
 
-            var dataElement = e.BlockIoPlaceholder as BaseBlockIoElement;
+            var dataElement = blockElement.BlockIoPlaceholder as BaseBlockIoElement;
 
 
-            var value = c.Pins[e.BlockId];
+            var value = message.Pins[blockElement.BlockId];
             if (value == null)
                 return;
 

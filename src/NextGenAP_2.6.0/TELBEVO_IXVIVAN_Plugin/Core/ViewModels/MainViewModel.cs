@@ -68,9 +68,9 @@ namespace Dravevio.NextGenAP.App.ViewModels
             if (message.Result == null || message.Result.Count == 0)
             {
                 Logger.Instance.Log("erong 9034845732178459");
-                var clearText1 = Resources.MessageEngineStatusUnknown;
-                Logger.Instance.Log(clearText1);
-                MessageBox.Show(clearText1, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                var statusText = Resources.MessageEngineStatusUnknown;
+                Logger.Instance.Log(statusText);
+                MessageBox.Show(statusText, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                 WorkMode = ApWorkMode.Unknown;
                 RefreshUserInterface();
                 return;
@@ -180,11 +180,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 }
             }
 
-            var c = new ProgramBinaryProvider.ProgramBinaryGenerator(1u, DriveSettings.DriveType, availableDriveMemorySize, DriveSettings.ApVersion);
-            byte[] data = c.Generate(SequenceHost);
-            if (c.Size > availableDriveMemorySize)
+            var generator = new ProgramBinaryProvider.ProgramBinaryGenerator(1u, DriveSettings.DriveType, availableDriveMemorySize, DriveSettings.ApVersion);
+            byte[] data = generator.Generate(SequenceHost);
+            if (generator.Size > availableDriveMemorySize)
             {
-                var args = new object[] { availableDriveMemorySize, c.Size };
+                var args = new object[] { availableDriveMemorySize, generator.Size };
                 var message = string.Format(Resources.MessageParameterSetTooBig, args);
                 MessageBox.Show(message, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;

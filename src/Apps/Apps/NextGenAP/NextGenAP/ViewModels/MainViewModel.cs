@@ -35,10 +35,10 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Publish parameter choosed to the ParameterSelectionWindowRequestMessage to open the parameter/signal/constant selection window
         /// </summary>
-        /// <param name="c">
+        /// <param name="message">
         /// Message holding the BaseIoElement type input element which sent the message
         /// </param>
-        private void OpenSelectionWindow(ParameterSelectionRequestMessage c)
+        private void OpenSelectionWindow(ParameterSelectionRequestMessage message)
         {
             if (DriveSettings.IsOffline)
             {
@@ -46,20 +46,20 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 return;
             }
 
-            selectedIoElement = (BaseIoElement)c.Sender;
+            selectedIoElement = (BaseIoElement)message.Sender;
             Type type = selectedIoElement.GetType();
             Type dataType = selectedIoElement.DataType;
             string specifiedParameterName = string.Empty;
 
-            if (!string.IsNullOrEmpty((string)c.Value))
+            if (!string.IsNullOrEmpty((string)message.Value))
             {
-                if (((string)c.Value).Contains("VariableInput"))
+                if (((string)message.Value).Contains("VariableInput"))
                 {
-                    specifiedParameterName = ((string)c.Value).Replace("VariableInput", string.Empty);
+                    specifiedParameterName = ((string)message.Value).Replace("VariableInput", string.Empty);
                 }
                 else
                 {
-                    specifiedParameterName = (string)c.Value;
+                    specifiedParameterName = (string)message.Value;
                 }
             }
 
@@ -81,42 +81,42 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Handle the published parameter selection window result message
         /// </summary>
-        /// <param name="c">
+        /// <param name="message">
         /// DriveParameterSelectedMessage type message which contains information about the parameter
         /// selected using the parameter selection window
         /// </param>
-        private void HandleSelectedParameter(DriveParameterSelectedMessage c)
+        private void HandleSelectedParameter(DriveParameterSelectedMessage message)
         {
-            if (!IsCorrectDevice(c.Channel, c.DriveNode))
+            if (!IsCorrectDevice(message.Channel, message.DriveNode))
             {
                 return;
             }
 
-            if (c.Parameter == null)
+            if (message.Parameter == null)
             {
                 return;
             }
 
             ParameterType type = ParameterType.Parameter;
 
-            if (c.ParameterType == DriveParameterType.ConstantBit)
+            if (message.ParameterType == DriveParameterType.ConstantBit)
             {
                 type = ParameterType.ParameterBitPointer;
             }
-            else if (c.ParameterType == DriveParameterType.Constant)
+            else if (message.ParameterType == DriveParameterType.Constant)
             {
                 type = ParameterType.ParameterPointer;
             }
 
-            ((Messager)Messager).Publish(new ParameterSelectedMessage(selectedIoElement, c.Parameter.Name, c.Parameter.ParameterType, (string)c.Parameter.BindingName, c.Bit, (int)type));
+            ((Messager)Messager).Publish(new ParameterSelectedMessage(selectedIoElement, message.Parameter.Name, message.Parameter.ParameterType, (string)message.Parameter.BindingName, message.Bit, (int)type));
         }
 
         /// <summary>
         /// Enables/Disables save as zip command
         /// </summary>
-        /// <param name="c"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void HandleChangeInZipFolderComboBoxItems(object c, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        private void HandleChangeInZipFolderComboBoxItems(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             SaveToZipCommand.RaiseCanExecuteChanged();
         }
@@ -124,10 +124,10 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Method for enable and disable Redo and Undo buttons appropriately
         /// </summary>
-        /// <param name="c">
+        /// <param name="message">
         /// SequenceHostContextChangedMessage type message object
         /// </param>
-        private void HandleSequenceHostContextChanged(SequenceHostContextChangedMessage c)
+        private void HandleSequenceHostContextChanged(SequenceHostContextChangedMessage message)
         {
             UndoCommand.RaiseCanExecuteChanged();
             RedoCommand.RaiseCanExecuteChanged();
@@ -136,25 +136,25 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Converts a diagram output element into a ViewModel
         /// </summary>
-        /// <param name="c">
+        /// <param name="output">
         /// Model of the diagram output element
         /// </param>
         /// <returns>
         /// Returns a new DiagramOutputElementViewModel
         /// </returns>
-        private DiagramOutputElementViewModel ConvertToViewModel(StateTransitionDiagramOutput c)
+        private DiagramOutputElementViewModel ConvertToViewModel(StateTransitionDiagramOutput output)
         {
-            return new DiagramOutputElementViewModel(c, SequenceHost);
+            return new DiagramOutputElementViewModel(output, SequenceHost);
         }
 
         /// <summary>
         /// Validation method for checking whether is there any available block(s) in the Block Library
         /// </summary>
-        /// <param name="c"></param>
+        /// <param name="parameter"></param>
         /// <returns>
         /// Boolean value as the validation result
         /// </returns>
-        private bool CanGetRandomBlockExecute(string c)
+        private bool CanGetRandomBlockExecute(string parameter)
         {
             return AvailableBlocks.Any();
         }
@@ -162,11 +162,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Validation method whether save as zip command is executable or not
         /// </summary>
-        /// <param name="c"></param>
+        /// <param name="path"></param>
         /// <returns>
         /// Boolean value as the validation result
         /// </returns>
-        private bool CanSaveToZipExecute(string c)
+        private bool CanSaveToZipExecute(string path)
         {
             return WorkMode == ApWorkMode.Engineering || WorkMode == ApWorkMode.Startup;
         }
@@ -174,177 +174,177 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Validation method for export zipentries based on their directories
         /// </summary>
-        /// <param name="c">
+        /// <param name="entry">
         /// Element in zip file
         /// </param>
         /// <returns>
         /// Boolean value of validation
         /// </returns>
-        private bool ExportZipEntriesSelector(ZipEntry c)
+        private bool ExportZipEntriesSelector(ZipEntry entry)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).Equals(blockFileName);
+            return ZipEntryExtensions.GetZipEntryDirectory(entry).Equals(blockFileName);
         }
 
         /// <summary>
         /// Validation method for import block zipentries based on their directories
         /// </summary>
-        /// <param name="c">
+        /// <param name="entry">
         /// Element in zip file
         /// </param>
         /// <returns>
         /// Boolean value of validation
         /// </returns>
-        private bool ImportBlockZipEntriesSelector(ZipEntry c)
+        private bool ImportBlockZipEntriesSelector(ZipEntry entry)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).Equals(programFileName);
+            return ZipEntryExtensions.GetZipEntryDirectory(entry).Equals(programFileName);
         }
 
         /// <summary>
         /// Validation method for import state zipentries based on their directories
         /// </summary>
-        /// <param name="c">
+        /// <param name="entry">
         /// Element in zip file
         /// </param>
         /// <returns>
         /// Boolean value of validation
         /// </returns>
-        private bool ImportStateZipEntriesSelector(ZipEntry c)
+        private bool ImportStateZipEntriesSelector(ZipEntry entry)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(metadataFileName);
+            return ZipEntryExtensions.GetZipEntryDirectory(entry).StartsWith(metadataFileName);
         }
 
         /// <summary>
         /// Validation method for export zipentries based on the start of their directories
         /// </summary>
-        /// <param name="c">
+        /// <param name="entry">
         /// Element in zip file
         /// </param>
         /// <returns>
         /// Boolean value of validation
         /// </returns>
-        private bool ExportZipSubEntriesSelector(ZipEntry c)
+        private bool ExportZipSubEntriesSelector(ZipEntry entry)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(blockFileName);
+            return ZipEntryExtensions.GetZipEntryDirectory(entry).StartsWith(blockFileName);
         }
 
         /// <summary>
         /// Validation method for import block zipentries based on the start of their directories
         /// </summary>
-        /// <param name="c">
+        /// <param name="entry">
         /// Element in zip file
         /// </param>
         /// <returns>
         /// Boolean value of validation
         /// </returns>
-        private bool ImportBlockZipSubEntriesSelector(ZipEntry c)
+        private bool ImportBlockZipSubEntriesSelector(ZipEntry entry)
         {
-            return ZipEntryExtensions.GetZipEntryDirectory(c).StartsWith(programFileName);
+            return ZipEntryExtensions.GetZipEntryDirectory(entry).StartsWith(programFileName);
         }
 
         /// <summary>
         /// Upgrade the Sequence of blocks
         /// </summary>
-        /// <param name="c">
+        /// <param name="state">
         /// SequenceStateElement type state element
         /// </param>
-        private void UpgradeSequence(SequenceStateElement c)
+        private void UpgradeSequence(SequenceStateElement state)
         {
-            UpgradeSequence(c, SequenceHost);
+            UpgradeSequence(state, SequenceHost);
         }
 
         /// <summary>
         /// Swap the Sequence of blocks
         /// </summary>
-        /// <param name="c">
+        /// <param name="state">
         /// SequenceStateElement type state element
         /// </param>
-        private void SwapSequence(SequenceStateElement c)
+        private void SwapSequence(SequenceStateElement state)
         {
-            UpgradeSequence(c, SequenceHost);
+            UpgradeSequence(state, SequenceHost);
         }
 
         /// <summary>
         /// Create a new StateElementViewModel for External Actions
         /// </summary>
-        /// <param name="c">
+        /// <param name="state">
         /// External SequenceStateElement
         /// </param>
         /// <returns>
         /// Returns a créated StateElementViewModel
         /// </returns>
-        private StateElementViewModel ConvertToViewModel(SequenceStateElement c)
+        private StateElementViewModel ConvertToViewModel(SequenceStateElement state)
         {
-            return new StateElementViewModel(c, SequenceHost);
+            return new StateElementViewModel(state, SequenceHost);
         }
 
         /// <summary>
         /// Create a new BlockElementViewModel for Technology blocks
         /// </summary>
-        /// <param name="c">
+        /// <param name="block">
         /// External BlockElement
         /// </param>
         /// <returns>
         /// Returns a created BlockElementViewModel
         /// </returns>
-        private BlockElementViewModel ToBlockElementViewModel(BlockElement c)
+        private BlockElementViewModel ToBlockElementViewModel(BlockElement block)
         {
-            return new BlockElementViewModel(c, SequenceHost);
+            return new BlockElementViewModel(block, SequenceHost);
         }
 
         /// <summary>
         /// Create a new BlockElementViewModel for Technology blocks
         /// </summary>
-        /// <param name="c">
+        /// <param name="block">
         /// External BlockElement
         /// </param>
         /// <returns>
         /// Returns a created BlockElementViewModel
         /// </returns>
-        private BlockElementViewModel ToHandlerBlockElementViewModel(BlockElement c)
+        private BlockElementViewModel ToHandlerBlockElementViewModel(BlockElement block)
         {
-            return new BlockElementViewModel(c, SequenceHost);
+            return new BlockElementViewModel(block, SequenceHost);
         }
 
         /// <summary>
         /// Create a new DiagramOutputElementViewModel for LastTransitionTime
         /// </summary>
-        /// <param name="c">
+        /// <param name="output">
         /// External StateTransitionDiagramOutput
         /// </param>
         /// <returns>
         /// Returns a créated DiagramOutputElementViewModel
         /// </returns>
-        private DiagramOutputElementViewModel ToLastTransitionViewModel(StateTransitionDiagramOutput c)
+        private DiagramOutputElementViewModel ToLastTransitionViewModel(StateTransitionDiagramOutput output)
         {
-            return new DiagramOutputElementViewModel(c, SequenceHost);
+            return new DiagramOutputElementViewModel(output, SequenceHost);
         }
 
         /// <summary>
         /// Create a new DiagramOutputElementViewModel for External Ios
         /// </summary>
-        /// <param name="c">
+        /// <param name="output">
         /// External BaseDiagramOutputElement
         /// </param>
         /// <returns>
         /// Returns a créated DiagramOutputElementViewModel
         /// </returns>
-        private DiagramOutputElementViewModel ToViewModel(BaseDiagramOutputElement c)
+        private DiagramOutputElementViewModel ToViewModel(BaseDiagramOutputElement output)
         {
-            return new DiagramOutputElementViewModel(c, SequenceHost);
+            return new DiagramOutputElementViewModel(output, SequenceHost);
         }
 
         /// <summary>
         /// Create a new BlockInputElementViewModel for Function Block element
         /// </summary>
-        /// <param name="c">
+        /// <param name="input">
         /// External BaseBlockIoElement
         /// </param>
         /// <returns>
         /// Returns a created BlockInputElementViewModel
         /// </returns>
-        private BlockInputElementViewModel ToViewModel(BaseBlockIoElement c)
+        private BlockInputElementViewModel ToViewModel(BaseBlockIoElement input)
         {
-            return new BlockInputElementViewModel(c, SequenceHost);
+            return new BlockInputElementViewModel(input, SequenceHost);
         }
 
         /// <summary>
@@ -427,9 +427,9 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Handles the Undo command Validator
         /// </summary>
-        /// <param name="c"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void UndoOnChanged(object c, EventArgs e)
+        private void UndoOnChanged(object sender, EventArgs e)
         {
             UndoCommand.RaiseCanExecuteChanged();
             RedoCommand.RaiseCanExecuteChanged();
@@ -438,9 +438,9 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Handles the redo command validator
         /// </summary>
-        /// <param name="c"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void RedoOnChanged(object c, EventArgs e)
+        private void RedoOnChanged(object sender, EventArgs e)
         {
             UndoCommand.RaiseCanExecuteChanged();
             RedoCommand.RaiseCanExecuteChanged();
@@ -449,9 +449,9 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Refreshes the undo and redo commands
         /// </summary>
-        /// <param name="c"></param>
+        /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void HandleSequenceHostContextChanged(object c, EventArgs e)
+        private void HandleSequenceHostContextChanged(object sender, EventArgs e)
         {
             UndoCommand.RaiseCanExecuteChanged();
             RedoCommand.RaiseCanExecuteChanged();
@@ -460,8 +460,8 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Refreshes the undo and redo commands
         /// </summary>
-        /// <param name="c"></param>
-        private void OnSequenceHostContextChanged(SequenceHostContextChangedMessage c)
+        /// <param name="message"></param>
+        private void OnSequenceHostContextChanged(SequenceHostContextChangedMessage message)
         {
             UndoCommand.RaiseCanExecuteChanged();
             RedoCommand.RaiseCanExecuteChanged();
