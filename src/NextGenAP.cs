@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
@@ -22,18 +21,14 @@ namespace Dravevio.NextGenAP.App.Controls
 			adornedElement.IsVisibleChanged += OnAdornedElementIsVisibleChanged;
 			((GroupedScrollViewer)adornedElement).HorizontalBarGroupDescriptions.CollectionChanged += OnGroupDescriptionsCollectionChanged;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnAdornedElementIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) => InvalidateVisual();
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static public void Attach(object element)
 		{
 			AdornerLayer layer = AdornerLayer.GetAdornerLayer((Visual)element);
 			if (layer != null)
 				layer.Add(new GroupBarLabelAdorner((UIElement)element));
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnGroupDescriptionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => InvalidateVisual();
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void OnRender(DrawingContext drawingContext)
 		{
 			if (!((UIElement)adornedViewer).IsVisible)
@@ -168,9 +163,7 @@ namespace Dravevio.NextGenAP.App.Messages
         }
         public string OutputGroupName
         {
-	        [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-	        [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
     }
@@ -182,9 +175,7 @@ namespace Dravevio.NextGenAP.App.Messages
         }
         public string InputGroupName
         {
-	        [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-	        [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
     }
@@ -219,9 +210,7 @@ namespace Dravevio.NextGenAP.App.Messages
         }
         public bool IsEditOrDemoMode
         {
-	        [MethodImpl(MethodImplOptions.NoInlining)]
             set;
-	        [MethodImpl(MethodImplOptions.NoInlining)]
             get;
         }
     }

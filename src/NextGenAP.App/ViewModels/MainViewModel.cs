@@ -41,7 +41,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// Handles the result of ending the edit mode on the drive.
         /// </summary>
         /// <param name="message">The result message.</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnEndEditModeResult(EndEditModeResultMessage message)
         {
             if (!IsCorrectDevice(message.Channel, message.DriveNode))
@@ -86,7 +85,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Requests the running mode from the drive.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RequestRunningMode()
         {
             Messager.Instance.Publish(new RequestRunningModeMessage(DriveSettings.Channel, DriveSettings.DriveNode));
@@ -96,7 +94,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// Handles the result of the running mode request.
         /// </summary>
         /// <param name="message">The result message.</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnRequestRunningModeResult(RequestRunningModeResultMessage message)
         {
             if (!IsCorrectDevice(message.Channel, message.DriveNode))
@@ -150,7 +147,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Asks the user for confirmation and requests erasing the program on the drive.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void EraseProgram()
         {
             if (MessageBox.Show(LocalizationManager.Instance.GetString(this, "Text6220"),
@@ -167,7 +163,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// Handles the result of erasing the program and reloads the program file on success.
         /// </summary>
         /// <param name="message">The result message.</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnEraseProgramResult(EraseProgramResultMessage message)
         {
             if (!IsCorrectDevice(message.Channel, message.DriveNode))
@@ -201,7 +196,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// Starts or stops the value updates.
         /// </summary>
         /// <param name="message">The value updates message.</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnValueUpdates(ValueUpdatesMessage message)
         {
             if (!IsCorrectDevice(message.Channel, message.DriveNode))
@@ -226,7 +220,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// Starts the background worker for value updates, or defers the start
         /// until the active sequence state is loaded.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void StartValueUpdates()
         {
             if (ActiveSequenceState == null)
@@ -254,7 +247,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// <summary>
         /// Stops the background worker for value updates.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void StopBackgroundWorkerForValueUpdates()
         {
             if (backgroundWorker.IsBusy)
@@ -268,7 +260,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </summary>
         /// <param name="sender">The sender.</param>
         /// <param name="e">The <see cref="DoWorkEventArgs"/> instance containing the event data.</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnValueUpdatesDoWork(object sender, DoWorkEventArgs e)
         {
             Application.Current.Dispatcher.Invoke(new Action(OnActiveHostChanged));
@@ -343,7 +334,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
         /// </summary>
         /// <param name="canAdjustInputs">if set to <c>true</c> parameters can be adjusted by user.</param>
         /// <param name="elementsToChange">The elements to change.</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SetElementsAdjustability(bool canAdjustInputs, IEnumerable<BlockElement> elementsToChange)
         {
             if (elementsToChange.Any())

@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace Dravevio.NextGenAP.App.Views.Printing
 {
     /// <summary>
@@ -7,7 +5,6 @@ namespace Dravevio.NextGenAP.App.Views.Printing
     /// </summary>
     public partial class PrintSettingsControl
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PrintSettingsControl()
         {
             InitializeComponent();

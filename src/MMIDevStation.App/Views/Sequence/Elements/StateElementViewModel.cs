@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using Dravevio.NextGenAP.Controls.BlockElements;
 using Dravevio.NextGenAP.Controls.Hosts;
 using Dravevio.NextGenAP.Core.Models;
@@ -119,7 +118,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         #region Ctor
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected GroupedElementViewModel(BaseElement element)
             : base()
         {
@@ -133,19 +131,16 @@ namespace Dravevio.NextGenAP.App.ViewModels
     {
         private SequenceHost _sequenceHost;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void _element_MouseEnter(object sender, MouseEventArgs e)
         {
             HighlightElement();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void _element_MouseLeave(object sender, MouseEventArgs e)
         {
             UnHighlightElement();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HighlightElement()
         {
             Task.Factory.StartNew(() =>
@@ -162,7 +157,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
             });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ManageElementHighlight(bool isSelected)
         {
             if (_sequenceHost == null)
@@ -213,7 +207,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void UnHighlightElement()
         {
             Task.Factory.StartNew(() =>

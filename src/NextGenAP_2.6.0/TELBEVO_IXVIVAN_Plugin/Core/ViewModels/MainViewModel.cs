@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Windows;
 using Dravevio.NextGenAP.App.Models;
 using Dravevio.NextGenAP.Controls;
@@ -19,7 +18,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
     {
         #region Task Processing
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void handleProgramReading(ProgramFileReadMessage programReadMessage)
         {
             if (!IsCorrectDevice(programReadMessage.Channel, programReadMessage.DriveNode))
@@ -57,7 +55,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
             Messager.Instance.Publish(new EngineStatusMessage(DriveSettings.Channel, DriveSettings.DriveId)); // Read current status.
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void handleEngineStatusResult(EngineStatusResultMessage message)
         {
             if (!IsCorrectDevice(message.Channel, message.DriveNode))
@@ -105,7 +102,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
             RefreshUserInterface();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void editButtonTask()
         {
             string message = Resources.MessageWillEdit;
@@ -120,7 +116,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void handleRequestEditModeResult(RequestEditModeResultMessage message)
         {
             if (!IsCorrectDevice(message.Channel, message.DriveNode))
@@ -163,7 +158,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void saveButtonTask()
         {
             BaseState.State.ApplyChanges();
@@ -193,7 +187,6 @@ namespace Dravevio.NextGenAP.App.ViewModels
             Messager.Instance.Publish(new ProgramFileWritingRequestMessage(DriveSettings.Channel, DriveSettings.DriveId, DriveSettings.DriveId, DriveSettings.ApFileId, data));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void handleProgramFileWritten(ProgramFileWrittenMessage message)
         {
             if (IsCorrectDevice(message.Channel, message.DriveNode))
