@@ -1,0 +1,8 @@
+namespace Dravevio.NextGenAP.App.Converters
+{
+	public interface IGrouped
+	{
+		string Group { get;}
+        int GroupOrder { get; }
+    }
+}
