@@ -34,7 +34,7 @@ namespace Dravevio.NextGenAP.App.Dialogs
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
-            if (MessageBox.Show(this, (string)Dravevio.Tools.Common.Localization.LocalizationManager.Instance[this, "AboutWindowClosingMessage"], (string)Dravevio.Tools.Common.Localization.LocalizationManager.Instance[this, "AboutWindowClosingTitle"], MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
+            if (MessageBox.Show(this, Dravevio.Tools.Common.Localization.LocalizationManager.Instance[this, "AboutWindowClosingMessage"], Dravevio.Tools.Common.Localization.LocalizationManager.Instance[this, "AboutWindowClosingTitle"], MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
             {
                 e.Cancel = true;
             }

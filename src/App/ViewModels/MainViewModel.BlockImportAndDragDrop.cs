@@ -55,7 +55,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             try
             {
-                this.blockFileContent = (byte[])bdFactory.GenerateProgramBackup(data);
+                this.blockFileContent = bdFactory.GenerateProgramBackup(data);
                 this.blockSourceId = bdFactory.CalculateChecksum();
             }
             catch (Exception ex)

@@ -174,13 +174,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
             var numericConstants = blockElements
                 .SelectMany(x => x.InputPlaceholders)
                 .Where(x => x.GetType() == typeof(ConstantNumericIoElement))
-                .Select(x => (BaseIoElement)x)
                 .OfType<ConstantNumericIoElement>()
                 .ToList();
             var boolConstants = blockElements
                 .SelectMany(x => x.InputPlaceholders)
                 .Where(x => x.GetType() == typeof(ConstantBooleanIoElement))
-                .Select(x => (BaseIoElement)x)
                 .OfType<ConstantBooleanIoElement>()
                 .ToList();
 
@@ -200,13 +198,11 @@ namespace Dravevio.NextGenAP.App.ViewModels
             var numericConstants = blockElements
                 .SelectMany(x => x.InputPlaceholders)
                 .Where(x => x.GetType() == typeof(ConstantNumericIoElement))
-                .Select(x => (BaseIoElement)x)
                 .OfType<ConstantNumericIoElement>()
                 .ToList();
             var boolConstants = blockElements
                 .SelectMany(x => x.InputPlaceholders)
                 .Where(x => x.GetType() == typeof(ConstantBooleanIoElement))
-                .Select(x => (BaseIoElement)x)
                 .OfType<ConstantBooleanIoElement>()
                 .ToList();
 

@@ -31,7 +31,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 var accessMessage = Resources.MessageReading;
                 Logger.Instance.Log(accessMessage);
                 MessageBox.Show(accessMessage, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
-                Messager.Instance.Publish(new EngineStatusResultMessage(programReadMessage.Channel, programReadMessage.DriveNode, new List<ushort> { 0x10, 0 }));
+                Messager.Instance.Publish(new EngineStatusResultMessage(programReadMessage.Channel, programReadMessage.DriveNode, new List<ushort> { DriveConnectionHelper.AP_STATE_ACCESS_DENIED, DriveConnectionHelper.AP_STATE_NONE }));
                 return;
             }
 
@@ -178,8 +178,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             byte[] data = generator.Generate(SequenceHost);
             if (generator.Size > availableDriveMemorySize)
             {
-                var args = new object[] { availableDriveMemorySize, generator.Size };
-                var message = string.Format(Resources.MessageParameterSetTooBig, args);
+                var message = string.Format(Resources.MessageParameterSetTooBig, availableDriveMemorySize, generator.Size);
                 MessageBox.Show(message, Resources.MessageTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }

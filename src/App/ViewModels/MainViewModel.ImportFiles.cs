@@ -206,7 +206,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                             memStream.Seek(0, SeekOrigin.Begin);
                             using (StreamReader reader = new StreamReader(memStream))
                             {
-                                programMetadata = (ProgramMetadata)ProgramMetadata.Load(reader.ReadToEnd());
+                                programMetadata = ProgramMetadata.Load(reader.ReadToEnd());
                             }
                         }
 

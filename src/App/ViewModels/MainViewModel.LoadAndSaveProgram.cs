@@ -95,7 +95,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             SequenceHost?.UpdateDisplayMetrics(new Size(double.PositiveInfinity, double.PositiveInfinity));
 
-            var programSection = (ProgramSection)programBinaryParser.ProgramSection;
+            var programSection = programBinaryParser.ProgramSection;
 
             if (programSection.BlockContainers != null && programSection.BlockContainers.Any())
             {
@@ -198,7 +198,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             try
             {
-                var sequenceBinary = (byte[])programBinaryGenerator.GenerateSequenceBinaryFormat(this.SequenceHost);
+                var sequenceBinary = programBinaryGenerator.GenerateSequenceBinaryFormat(this.SequenceHost);
                 zipFile.UpdateEntry(this.programFileName, sequenceBinary);
             }
             catch (Exception)

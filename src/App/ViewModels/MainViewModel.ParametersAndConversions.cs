@@ -65,16 +65,16 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
             if (type == typeof(ParameterBooleanIoElement))
             {
-                ((Messager)Messager).Publish(new ParameterSelectionWindowRequestMessage(DriveSettings.Channel, DriveSettings.DriveNode, false, true, dataType, specifiedParameterName));
+                Messager.Publish(new ParameterSelectionWindowRequestMessage(DriveSettings.Channel, DriveSettings.DriveNode, false, true, dataType, specifiedParameterName));
             }
             else if (type == typeof(ParameterNumericIoElement))
             {
-                ((Messager)Messager).Publish(new ParameterSelectionWindowRequestMessage(DriveSettings.Channel, DriveSettings.DriveNode, false, false, dataType, specifiedParameterName));
+                Messager.Publish(new ParameterSelectionWindowRequestMessage(DriveSettings.Channel, DriveSettings.DriveNode, false, false, dataType, specifiedParameterName));
             }
             else if (type == typeof(ParameterBooleanDiagramOutput) ||
                      type == typeof(ParameterNumericDiagramOutput))
             {
-                ((Messager)Messager).Publish(new ParameterSelectionWindowRequestMessage(DriveSettings.Channel, DriveSettings.DriveNode, true, false, dataType, specifiedParameterName));
+                Messager.Publish(new ParameterSelectionWindowRequestMessage(DriveSettings.Channel, DriveSettings.DriveNode, true, false, dataType, specifiedParameterName));
             }
         }
 
@@ -108,7 +108,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 type = ParameterType.ParameterPointer;
             }
 
-            ((Messager)Messager).Publish(new ParameterSelectedMessage(selectedIoElement, message.Parameter.Name, message.Parameter.ParameterType, (string)message.Parameter.BindingName, message.Bit, (int)type));
+            Messager.Publish(new ParameterSelectedMessage(selectedIoElement, message.Parameter.Name, message.Parameter.ParameterType, message.Parameter.BindingName, message.Bit, (int)type));
         }
 
         /// <summary>

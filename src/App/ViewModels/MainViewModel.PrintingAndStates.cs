@@ -254,20 +254,20 @@ namespace Dravevio.NextGenAP.App.ViewModels
                             yCount = (int)Math.Ceiling(printPresentation.DesiredSize.Height * scaleValue / contentPlaceHolder.ActualHeight);
                         }
 
-                        if ((double)pageIndexX * contentPlaceHolder.ActualWidth + contentPlaceHolder.ActualWidth > printPresentation.DesiredSize.Width)
+                        if (pageIndexX * contentPlaceHolder.ActualWidth + contentPlaceHolder.ActualWidth > printPresentation.DesiredSize.Width)
                         {
-                            var height = (int)((double)pageIndexX * contentPlaceHolder.ActualWidth + contentPlaceHolder.ActualWidth - printPresentation.DesiredSize.Width);
+                            var height = (int)(pageIndexX * contentPlaceHolder.ActualWidth + contentPlaceHolder.ActualWidth - printPresentation.DesiredSize.Width);
                             scrollViewer.Width = scrollViewer.Width - height;
                         }
 
-                        if ((double)pageIndexY * contentPlaceHolder.ActualHeight + contentPlaceHolder.ActualHeight > printPresentation.DesiredSize.Height)
+                        if (pageIndexY * contentPlaceHolder.ActualHeight + contentPlaceHolder.ActualHeight > printPresentation.DesiredSize.Height)
                         {
-                            var width = (int)((double)pageIndexY * contentPlaceHolder.ActualHeight + contentPlaceHolder.ActualHeight - printPresentation.DesiredSize.Height);
+                            var width = (int)(pageIndexY * contentPlaceHolder.ActualHeight + contentPlaceHolder.ActualHeight - printPresentation.DesiredSize.Height);
                             scrollViewer.Height = scrollViewer.Height - width;
                         }
 
-                        scrollViewer.ScrollToHorizontalOffset((double)pageIndexX * contentPlaceHolder.ActualWidth);
-                        scrollViewer.ScrollToVerticalOffset((double)pageIndexY * contentPlaceHolder.ActualHeight);
+                        scrollViewer.ScrollToHorizontalOffset(pageIndexX * contentPlaceHolder.ActualWidth);
+                        scrollViewer.ScrollToVerticalOffset(pageIndexY * contentPlaceHolder.ActualHeight);
 
                         contentPlaceHolder.Content = scrollViewer;
                         contents.Add(page2Print);

@@ -179,11 +179,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
 
         private void UpdateWorkModeState()
         {
-            var control = SequenceHost;
-            if (control != null)
-            {
-                control.Refresh();
-            }
+            SequenceHost?.Refresh();
 
             OpenDiagramBinaryCommand?.RaiseCanExecuteChanged();
 

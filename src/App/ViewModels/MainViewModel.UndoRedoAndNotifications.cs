@@ -57,7 +57,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             if (stateNumber > 0 && states.Count >= stateNumber)
                 SelectedSequenceState = states[stateNumber - 1];
             else
-                BaseState = (SequenceStateElement)SequenceHost.BaseState;
+                BaseState = SequenceHost.BaseState;
 
             int stateCountAfter = SequenceHost.Elements.OfType<SequenceStateElement>().ToList().Count;
             if (stateCountBefore != stateCountAfter)
@@ -78,7 +78,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
             if (stateNumber > 0 && states.Count >= stateNumber)
                 SelectedSequenceState = states[stateNumber - 1];
             else
-                BaseState = (SequenceStateElement)SequenceHost.BaseState;
+                BaseState = SequenceHost.BaseState;
 
             PublishSequenceChanges();
         }
@@ -116,7 +116,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         private void DriveWritingLock(Core.Messages.DriveConnection.DriveWritingLockMessage message)
         {
             if (IsCorrectDevice(message.Channel, message.DriveNode))
-                Dispatcher.CurrentDispatcher.Invoke(() => LockDriveAccessibility = (DriveAccessibility)message.driveAccessibility, DispatcherPriority.Normal);
+                Dispatcher.CurrentDispatcher.Invoke(() => LockDriveAccessibility = message.driveAccessibility, DispatcherPriority.Normal);
         }
 
         private void ApProgramProtectionChanged(ApProgramProtectionChangedMessage message)
@@ -127,7 +127,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 {
                     if (message.Status == ApProgramProtectionStatus.Protected)
                     {
-                        Messager.Publish(new EngineStatusResultMessage(message.Channel, message.DriveNode, new List<ushort>() { (ushort)16, (ushort)0 }));
+                        Messager.Publish(new EngineStatusResultMessage(message.Channel, message.DriveNode, new List<ushort>() { DriveConnectionHelper.AP_STATE_ACCESS_DENIED, DriveConnectionHelper.AP_STATE_NONE }));
                     }
                 }
                 else if (message.Status == ApProgramProtectionStatus.Unprotected)
