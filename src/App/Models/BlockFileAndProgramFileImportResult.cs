@@ -15,7 +15,6 @@ namespace Dravevio.NextGenAP.App.Models
 		public uint BlockFileVersion { get; set; }
 		public bool IsDriveTypeSupported { get; set; } = true;
 		public uint NeededApEngineVersion => ProgramFileParser?.NeededApEngineVersion ?? 0;
-		public ProgramBinaryParser ProgramBinaryParser { get => ProgramFileParser; set => ProgramFileParser = value; }
 		public uint ProgramSourceLineCounter { get; set; }
 		public bool UseDataDictionaryWithoutFile { get; set; }
 		public bool IsVersionDeprecated { get; set; }

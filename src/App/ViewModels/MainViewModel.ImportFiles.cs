@@ -114,7 +114,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 SequenceProgrammingSupported = e.SequenceProgrammingSupported;
             }
 
-            OpenBinaryFileStreamInDiagram(e.ProgramBinaryParser);
+            OpenBinaryFileStreamInDiagram(e.ProgramFileParser);
             Mouse.OverrideCursor = null;
         }
 
@@ -315,7 +315,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
                         }
 
 
-                        result.ProgramBinaryParser = programBinaryParser;
+                        result.ProgramFileParser = programBinaryParser;
                         result.ProgramSourceLineCounter = factory.ProgramSourceLineCounter;
                         result.UseDataDictionaryWithoutFile = factory.UseDataDictionaryWithoutFile;
                         result.IsVersionDeprecated = !pgzIsNewerVersion;

@@ -116,7 +116,7 @@ namespace Dravevio.NextGenAP.App.ViewModels
         private void DriveWritingLock(Core.Messages.DriveConnection.DriveWritingLockMessage message)
         {
             if (IsCorrectDevice(message.Channel, message.DriveNode))
-                Dispatcher.CurrentDispatcher.Invoke(() => LockDriveAccessibility = message.driveAccessibility, DispatcherPriority.Normal);
+                Dispatcher.CurrentDispatcher.Invoke(() => LockDriveAccessibility = message.Accessibility, DispatcherPriority.Normal);
         }
 
         private void ApProgramProtectionChanged(ApProgramProtectionChangedMessage message)

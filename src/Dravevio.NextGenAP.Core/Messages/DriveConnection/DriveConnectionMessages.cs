@@ -72,10 +72,5 @@ namespace Dravevio.NextGenAP.Core.Messages.DriveConnection
         }
 
         public DriveAccessibility Accessibility { get; }
-
-        /// <summary>
-        /// Same as Accessibility.
-        /// </summary>
-        public DriveAccessibility driveAccessibility => Accessibility;
     }
 }
