@@ -79,19 +79,19 @@ namespace Dravevio.NextGenAP.App.ViewModels
                 return;
             }
 
-            switch (value[0])
+            switch ((ushort)value[0])
             {
-                case 2:
+                case DriveConnectionHelper.AP_STATE_EDIT:
                     WorkMode = ApWorkMode.EditMode;
                     break;
-                case 8:
+                case DriveConnectionHelper.AP_STATE_RUNNING:
                     WorkMode = ApWorkMode.Running;
                     StartValueUpdates();
                     break;
-                case 4:
+                case DriveConnectionHelper.AP_STATE_EDIT_DONE:
                     WorkMode = ApWorkMode.Stopped;
                     break;
-                case 16:
+                case DriveConnectionHelper.AP_STATE_ACCESS_DENIED:
                     WorkMode = ApWorkMode.Locked;
                     break;
                 default:
